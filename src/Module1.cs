@@ -1,0 +1,3058 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Threading;
+
+internal partial class Module1
+{
+  [FixedAddressValueType]
+  internal static int exitHandled = 0;
+  [FixedAddressValueType]
+  internal static b.Progress.State progressStateA;
+  [FixedAddressValueType]
+  internal static bool startupFlag = false;
+  [FixedAddressValueType]
+  internal static b.Progress.State progressStateB;
+  [FixedAddressValueType]
+  internal static int appDomainRegistered = 0;
+  [FixedAddressValueType]
+  internal static b.Progress.State progressStateC;
+  [FixedAddressValueType]
+  internal static b.Progress.State progressStateD;
+  [FixedAddressValueType]
+  internal static uint __exit_list_size_app_domain = 0;
+  [FixedAddressValueType]
+  internal static b.fe languageHandle;
+  [FixedAddressValueType]
+  internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+  [FixedAddressValueType]
+  internal static unsafe delegate*<void>* __onexitend_app_domain;
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe std.ai* NarrowStringConstruct(std.ai* param0, std.ai* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe std.ai* NarrowStringConstruct(std.ai* param0, sbyte* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void NarrowStringDestroy(std.ai* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe sbyte* NarrowStringCStr(std.ai* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe std.am* WideStringConstruct(std.am* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe std.am* WideStringConstruct(std.am* param0, std.am* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void WideStringDestroy(std.am* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe std.am* WideStringAssign(std.am* param0, std.am* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe std.am* WideStringAssign(std.am* param0, char* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe std.am* WideStringAppend(std.am* param0, [MarshalAs(UnmanagedType.U2)] char param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe char* WideStringCStr(std.am* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void WideStringSwap(std.am* param0, std.am* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe sbyte* CharNextA(sbyte* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int InterlockedDecrement(int* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int InterlockedIncrement(int* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe uint GetModuleFileNameA(HINSTANCE__* param0, sbyte* param1, uint param2);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int lstrlenA(sbyte* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int MultiByteToWideChar(uint param0, uint param1, sbyte* param2, int param3, char* param4, int param5);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern int _resetstkoflw();
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void* malloc(uint param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int LoadTypeLib(char* param0, ITypeLib** param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int LoadRegTypeLib(_GUID* param0, ushort param1, ushort param2, uint param3, ITypeLib** param4);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void SysFreeString(char* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe uint SysStringLen(char* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int lstrlenW(char* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void* _recalloc(void* param0, uint param1, uint param2);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void RaiseException(uint param0, uint param1, uint param2, uint* param3);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe char* SysAllocString(char* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void DeleteCriticalSection(
+    _RTL_CRITICAL_SECTION* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern uint GetLastError();
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void* calloc(uint param0, uint param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int WideCharToMultiByte(
+    uint param0,
+    uint param1,
+    char* param2,
+    int param3,
+    sbyte* param4,
+    int param5,
+    sbyte* param6,
+    int* param7);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int RegOpenKeyExA(
+    HKEY__* param0,
+    sbyte* param1,
+    uint param2,
+    uint param3,
+    HKEY__** param4);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int RegCloseKey(HKEY__* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int RegCreateKeyExA(
+    HKEY__* param0,
+    sbyte* param1,
+    uint param2,
+    sbyte* param3,
+    uint param4,
+    uint param5,
+    _SECURITY_ATTRIBUTES* param6,
+    HKEY__** param7,
+    uint* param8);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int RegEnumKeyExA(
+    HKEY__* param0,
+    uint param1,
+    sbyte* param2,
+    uint* param3,
+    uint* param4,
+    sbyte* param5,
+    uint* param6,
+    _FILETIME* param7);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int RegDeleteKeyA(HKEY__* param0, sbyte* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int RegSetValueExA(
+    HKEY__* param0,
+    sbyte* param1,
+    uint param2,
+    uint param3,
+    byte* param4,
+    uint param5);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern int IsDBCSLeadByte(byte param0);
+
+  [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe HINSTANCE__* GetResourceInstanceAt(ATL.CAtlBaseModule* param0, int param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe HRSRC__* FindResourceExA(
+    HINSTANCE__* param0,
+    sbyte* param1,
+    sbyte* param2,
+    ushort param3);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void* LoadResource(HINSTANCE__* param0, HRSRC__* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void* LockResource(void* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe uint SizeofResource(
+    HINSTANCE__* param0,
+    HRSRC__* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe HRSRC__* FindResourceA(
+    HINSTANCE__* param0,
+    sbyte* param1,
+    sbyte* param2);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int VarUI4FromStr(char* param0, uint param1, uint param2, uint* param3);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int _mbsnbcpy_s(byte* param0, uint param1, byte* param2, uint param3);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int lstrcmpiA(sbyte* param0, sbyte* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int strcpy_s(sbyte* param0, uint param1, sbyte* param2);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe HINSTANCE__* GetModuleHandleA(sbyte* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int StringFromCLSID(_GUID* param0, char** param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void CoTaskMemFree(void* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe uint SHGetFileInfoA(
+    sbyte* param0,
+    uint param1,
+    _SHFILEINFOA* param2,
+    uint param3,
+    uint param4);
+
+  [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern void SetNativeFlag(
+    [MarshalAs(UnmanagedType.U1)] bool param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  public static extern void _invalid_parameter_noinfo();
+
+  [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void* AllocateNative(uint param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void __CxxUnregisterExceptionObject(
+    void* param0,
+    int param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern int __CxxQueryExceptionSize();
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int __CxxDetectRethrow(void* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int __CxxRegisterExceptionObject(void* param0, void* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int __CxxExceptionFilter(
+    void* param0,
+    void* param1,
+    int param2,
+    void* param3);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void* @new(uint param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe std.exception* ExceptionConstruct(
+    std.exception* param0,
+    std.exception* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void _CxxThrowException(void* param0, _s__ThrowInfo* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void free(void* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe std.exception* ExceptionConstruct(std.exception* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int memcpy_s(
+    void* param0,
+    uint param1,
+    void* param2,
+    uint param3);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void ReleaseNative(void* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void delete(void* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  public static extern unsafe void ExceptionDestroy(std.exception* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe std.exception* ExceptionConstruct(std.exception* param0, sbyte** param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int CoCreateInstance(
+    _GUID* param0,
+    IUnknown* param1,
+    uint param2,
+    _GUID* param3,
+    void** param4);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int StringFromGUID2(_GUID* param0, char* param1, int param2);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int strcat_s(sbyte* param0, uint param1, sbyte* param2);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int RegQueryInfoKeyA(
+    HKEY__* param0,
+    sbyte* param1,
+    uint* param2,
+    uint* param3,
+    uint* param4,
+    uint* param5,
+    uint* param6,
+    uint* param7,
+    uint* param8,
+    uint* param9,
+    uint* param10,
+    _FILETIME* param11);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int UnRegisterTypeLib(
+    _GUID* param0,
+    ushort param1,
+    ushort param2,
+    uint param3,
+    int param4);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int wcsncpy_s(
+    char* param0,
+    uint param1,
+    char* param2,
+    uint param3);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int RegisterTypeLib(ITypeLib* param0, char* param1, char* param2);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  public static extern int SetThreadLocale(uint param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern uint GetThreadLocale();
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  public static extern unsafe HINSTANCE__* LoadLibraryExA(
+    sbyte* param0,
+    void* param1,
+    uint param2);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  public static extern unsafe void* CoTaskMemAlloc(uint param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void* CoTaskMemRealloc(void* param0, uint param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int RegDeleteValueA(HKEY__* param0, sbyte* param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int FreeLibrary(HINSTANCE__* param0);
+
+  [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void* _getFiberPtrId();
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  public static extern void _amsg_exit(int param0);
+
+  [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern void __security_init_cookie();
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern void Sleep(uint param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  public static extern void ThrowModuleLoadException(string param0, Exception param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern void ThrowModuleLoadException(
+    string param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern void NativeCleanup();
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  public static extern void ThrowUnloadException(Exception param0, Exception param1);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern void RegisterUnloadHandler(EventHandler param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern void _cexit();
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* param0);
+
+  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  public static extern void terminate();
+
+  internal static unsafe sbyte* GetLogicErrorMessage(std.logic_error* p)
+  {
+    // The message text lives in a narrow string 12 bytes into the exception object.
+    return Module1.NarrowStringCStr((std.ai*) ((IntPtr) p + 12));
+  }
+
+  internal static unsafe int GetLocaleCount(CATLMTParserInfoFile* p, uint* pNbLocales)
+  {
+    int num;
+    // A null begin pointer means the locale vector has never allocated, so it counts as empty
+    // rather than being subtracted.
+    uint begin = (uint) *(int*) ((IntPtr) p + 100 + 4);
+    if (begin == 0U)
+      num = 0;
+    else
+      num = (*(int*) ((IntPtr) p + 100 + 8) - (int) begin) / 28;
+    *pNbLocales = (uint) num;
+    return 0;
+  }
+
+  internal static unsafe int GetLocaleName(CATLMTParserInfoFile* p, uint id, char** pLocale)
+  {
+    uint begin = (uint) *(int*) ((IntPtr) p + 100 + 4);
+    // An id equal to or above the current count, or an empty vector, goes to the invalid-parameter
+    // handler before the element address is formed.
+    if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 100 + 8) - (int) begin) / 28))
+      Module1._invalid_parameter_noinfo();
+    // The element address is begin plus id times 28. For example, id 2 lies 56 bytes past begin.
+    std.am* locale = (std.am*) ((int) (id * 28U) + *(int*) ((IntPtr) p + 100 + 4));
+    *pLocale = Module1.SysAllocString(Module1.WideStringCStr(locale));
+    return 0;
+  }
+
+  internal static unsafe int GetFunctionCount(CATLMTParserInfoFile* p, uint* pNbFuncs)
+  {
+    int num;
+    uint begin = (uint) *(int*) ((IntPtr) p + 116 + 4);
+    if (begin == 0U)
+      num = 0;
+    else
+      num = (*(int*) ((IntPtr) p + 116 + 8) - (int) begin) / 140;
+    *pNbFuncs = (uint) num;
+    return 0;
+  }
+
+  internal static unsafe int GetOperationCount(CATLMTParserInfoFile* p, uint* pNbOps)
+  {
+    int num;
+    uint begin = (uint) *(int*) ((IntPtr) p + 132 + 4);
+    if (begin == 0U)
+      num = 0;
+    else
+      num = (*(int*) ((IntPtr) p + 132 + 8) - (int) begin) / 112;
+    *pNbOps = (uint) num;
+    return 0;
+  }
+
+  internal static unsafe int GetConstantCount(CATLMTParserInfoFile* p, uint* pNbConsts)
+  {
+    int num;
+    uint begin = (uint) *(int*) ((IntPtr) p + 148 + 4);
+    if (begin == 0U)
+      num = 0;
+    else
+      num = (*(int*) ((IntPtr) p + 148 + 8) - (int) begin) / 56;
+    *pNbConsts = (uint) num;
+    return 0;
+  }
+
+  internal static unsafe int GetVariableCount(CATLMTParserInfoFile* p, uint* pNbVars)
+  {
+    int num;
+    uint begin = (uint) *(int*) ((IntPtr) p + 164 + 4);
+    if (begin == 0U)
+      num = 0;
+    else
+      num = (*(int*) ((IntPtr) p + 164 + 8) - (int) begin) / 56;
+    *pNbVars = (uint) num;
+    return 0;
+  }
+
+  internal static unsafe int GetExceptionCount(CATLMTParserInfoFile* p, uint* pNbExceps)
+  {
+    int num;
+    uint begin = (uint) *(int*) ((IntPtr) p + 180 + 4);
+    if (begin == 0U)
+      num = 0;
+    else
+      num = (*(int*) ((IntPtr) p + 180 + 8) - (int) begin) / 56;
+    *pNbExceps = (uint) num;
+    return 0;
+  }
+
+  internal static unsafe int GetFunctionInfo(CATLMTParserInfoFile* p, uint id, SATLFuncInfo* pFunc)
+  {
+    // The entry's five strings are copied in field order into consecutive 4-byte pointer slots of
+    // the output structure.
+    for (int field = 0; field < 5; ++field)
+    {
+      // Bounds are re-read and re-checked on every pass, so the id is validated before every
+      // string is read.
+      uint begin = (uint) *(int*) ((IntPtr) p + 116 + 4);
+      if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 116 + 8) - (int) begin) / 140))
+        Module1._invalid_parameter_noinfo();
+      // The string address is begin plus id times 140, plus field times 28. For example, id 1 and
+      // field 2 give begin + 196.
+      std.am* text = (std.am*) (*(int*) ((IntPtr) p + 116 + 4) + (int) id * 140 + field * 28);
+      *(IntPtr*) ((IntPtr) pFunc + field * 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr(text));
+    }
+    return 0;
+  }
+
+  internal static unsafe int GetOperationInfo(CATLMTParserInfoFile* p, uint id, SATLOpInfo* pOp)
+  {
+    // The four operator strings map one-to-one onto four 4-byte output slots.
+    for (int field = 0; field < 4; ++field)
+    {
+      uint begin = (uint) *(int*) ((IntPtr) p + 132 + 4);
+      if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 132 + 8) - (int) begin) / 112))
+        Module1._invalid_parameter_noinfo();
+      // The string address is begin plus id times 112, plus field times 28.
+      std.am* text = (std.am*) (*(int*) ((IntPtr) p + 132 + 4) + (int) id * 112 + field * 28);
+      *(IntPtr*) ((IntPtr) pOp + field * 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr(text));
+    }
+    return 0;
+  }
+
+  internal static unsafe int GetConstantInfo(CATLMTParserInfoFile* p, uint id, SATLConstInfo* pConst)
+  {
+    // Only the two strings of the 56-byte entry are copied out.
+    for (int field = 0; field < 2; ++field)
+    {
+      uint begin = (uint) *(int*) ((IntPtr) p + 148 + 4);
+      if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 148 + 8) - (int) begin) / 56))
+        Module1._invalid_parameter_noinfo();
+      // The string address is begin plus id times 56, plus field times 28. For example, id 3 and
+      // field 1 give begin + 196.
+      std.am* text = (std.am*) (*(int*) ((IntPtr) p + 148 + 4) + (int) id * 56 + field * 28);
+      *(IntPtr*) ((IntPtr) pConst + field * 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr(text));
+    }
+    return 0;
+  }
+
+  internal static unsafe int GetVariableInfo(CATLMTParserInfoFile* p, uint id, SATLVarInfo* pVar)
+  {
+    for (int field = 0; field < 2; ++field)
+    {
+      uint begin = (uint) *(int*) ((IntPtr) p + 164 + 4);
+      if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 164 + 8) - (int) begin) / 56))
+        Module1._invalid_parameter_noinfo();
+      // This uses the same 56-byte layout as constants, reading from the vector at object offset
+      // 164.
+      std.am* text = (std.am*) (*(int*) ((IntPtr) p + 164 + 4) + (int) id * 56 + field * 28);
+      *(IntPtr*) ((IntPtr) pVar + field * 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr(text));
+    }
+    return 0;
+  }
+
+  internal static unsafe int GetExceptionInfo(CATLMTParserInfoFile* p, uint id, SATLExcepInfo* pVar)
+  {
+    for (int field = 0; field < 2; ++field)
+    {
+      uint begin = (uint) *(int*) ((IntPtr) p + 180 + 4);
+      if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 180 + 8) - (int) begin) / 56))
+        Module1._invalid_parameter_noinfo();
+      // This uses the same 56-byte layout, reading from the vector at object offset 180.
+      std.am* text = (std.am*) (*(int*) ((IntPtr) p + 180 + 4) + (int) id * 56 + field * 28);
+      *(IntPtr*) ((IntPtr) pVar + field * 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr(text));
+    }
+    return 0;
+  }
+
+  /// <summary>
+  /// Six library strings are copied from fixed 28-byte slots at object offsets 196 through 336. The
+  /// output slots are not filled in source order: the slot at +8 is taken from offset 252 and is
+  /// written last. Each returned COM string is owned by the caller.
+  /// </summary>
+  internal static unsafe int GetLibraryInfo(CATLMTParserInfoFile* p, SATLLibInfo* pLib)
+  {
+    *(IntPtr*) pLib = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 196)));
+    *(IntPtr*) ((IntPtr) pLib + 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 224)));
+    *(IntPtr*) ((IntPtr) pLib + 12) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 280)));
+    *(IntPtr*) ((IntPtr) pLib + 16) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 308)));
+    *(IntPtr*) ((IntPtr) pLib + 20) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 336)));
+    *(IntPtr*) ((IntPtr) pLib + 8) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 252)));
+    return 0;
+  }
+
+  internal static unsafe sbyte* GetObjectDescription()
+  {
+    // No description string is provided.
+    return (sbyte*) 0;
+  }
+
+  /// <summary>
+  /// A null output pointer yields E_POINTER. Otherwise exactly one type description is reported.
+  /// </summary>
+  internal static unsafe int GetTypeInfoCount(ATL.aj* p, uint* pctinfo)
+  {
+    if (pctinfo == null)
+      return -2147467261;
+    *pctinfo = 1U;
+    return 0;
+  }
+
+  internal static unsafe void DestroyWideStringVector(std.aq* p)
+  {
+    Module1.TidyWideStringVector(p);
+  }
+
+  internal static unsafe uint WideStringVectorSize(std.aq* p)
+  {
+    // A null begin means an empty vector, so the count is zero.
+    uint num = (uint) *(int*) ((IntPtr) p + 4);
+    int num1;
+    if ((int) num == 0)
+      num1 = 0;
+    else
+      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 28UL);
+    return (uint) num1;
+  }
+
+  internal static unsafe void DestroyFuncInfoVector(std.ar* p)
+  {
+    Module1.TidyFuncInfoVector(p);
+  }
+
+  internal static unsafe uint FuncInfoVectorSize(std.ar* p)
+  {
+    uint num = (uint) *(int*) ((IntPtr) p + 4);
+    int num1;
+    if ((int) num == 0)
+      num1 = 0;
+    else
+      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 140UL);
+    return (uint) num1;
+  }
+
+  internal static unsafe void TidyOpInfoVector(std.at* p)
+  {
+    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    if (begin != 0U)
+    {
+      // Operator entries are destroyed over the whole range, then the block is freed.
+      Module1.zu(begin, *(int*) ((IntPtr) p + 8), (NativeSwapBuffer*) p, new std._Nonscalar_ptr_iterator_tag());
+      Module1.delete(*(void**) ((IntPtr) p + 4));
+    }
+    *(int*) ((IntPtr) p + 4) = 0;
+    *(int*) ((IntPtr) p + 8) = 0;
+    *(int*) ((IntPtr) p + 12) = 0;
+  }
+
+  internal static unsafe uint OpInfoVectorSize(std.at* p)
+  {
+    uint num = (uint) *(int*) ((IntPtr) p + 4);
+    int num1;
+    if ((int) num == 0)
+      num1 = 0;
+    else
+      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 112UL);
+    return (uint) num1;
+  }
+
+  internal static unsafe void DestroyConstInfoVector(std.au* p)
+  {
+    Module1.TidyConstInfoVector(p);
+  }
+
+  internal static unsafe uint ConstInfoVectorSize(std.au* p)
+  {
+    uint num = (uint) *(int*) ((IntPtr) p + 4);
+    int num1;
+    if ((int) num == 0)
+      num1 = 0;
+    else
+      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 56UL);
+    return (uint) num1;
+  }
+
+  internal static unsafe void DestroyVarInfoVector(std.av* p)
+  {
+    Module1.TidyVarInfoVector(p);
+  }
+
+  internal static unsafe uint VarInfoVectorSize(std.av* p)
+  {
+    uint num = (uint) *(int*) ((IntPtr) p + 4);
+    int num1;
+    if ((int) num == 0)
+      num1 = 0;
+    else
+      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 56UL);
+    return (uint) num1;
+  }
+
+  internal static unsafe void DestroyExcepInfoVector(std.aw* p)
+  {
+    Module1.TidyExcepInfoVector(p);
+  }
+
+  internal static unsafe uint ExcepInfoVectorSize(std.aw* p)
+  {
+    uint num = (uint) *(int*) ((IntPtr) p + 4);
+    int num1;
+    if ((int) num == 0)
+      num1 = 0;
+    else
+      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 56UL);
+    return (uint) num1;
+  }
+
+  internal static unsafe int CreateInstanceDispatch(void* pv, _GUID* riid, void** ppv)
+  {
+    int num;
+    if (pv == null)
+      num = Module1.wp((void*) null, riid, ppv);
+    else
+      num = Module1.wq(pv, riid, ppv);
+    return num;
+  }
+
+  internal static unsafe void TidyWideStringVector(std.aq* p)
+  {
+    // The offset +4 holds begin and +8 holds end. Each 28-byte string is destroyed before the
+    // block is released.
+    std.am* amPtr = (std.am*) *(int*) ((IntPtr) p + 4);
+    if (amPtr != null)
+    {
+      std.am* pam = *(std.am**) ((IntPtr) p + 8);
+      while ((IntPtr) amPtr != (IntPtr) pam)
+      {
+        Module1.WideStringDestroy(amPtr);
+        amPtr = (std.am*) ((IntPtr) amPtr + 28);
+      }
+      // The storage is freed only after every element is destroyed, because the destructors read
+      // that memory.
+      Module1.delete(*(void**) ((IntPtr) p + 4));
+    }
+    *(int*) ((IntPtr) p + 4) = 0;
+    *(int*) ((IntPtr) p + 8) = 0;
+    *(int*) ((IntPtr) p + 12) = 0;
+  }
+
+  internal static unsafe void TidyFuncInfoVector(std.ar* p)
+  {
+    CATLMTParserInfoFile.sFuncInfo* sFuncInfoPtr = *(CATLMTParserInfoFile.sFuncInfo**) ((IntPtr) p + 4);
+    if (sFuncInfoPtr != (CATLMTParserInfoFile.sFuncInfo*) null)
+    {
+      CATLMTParserInfoFile.sFuncInfo* funcInfoPtr = *(CATLMTParserInfoFile.sFuncInfo**) ((IntPtr) p + 8);
+      while ((IntPtr) sFuncInfoPtr != (IntPtr) funcInfoPtr)
+      {
+        Module1.tn(sFuncInfoPtr);
+        sFuncInfoPtr = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) sFuncInfoPtr + 140);
+      }
+      Module1.delete(*(void**) ((IntPtr) p + 4));
+    }
+    *(int*) ((IntPtr) p + 4) = 0;
+    *(int*) ((IntPtr) p + 8) = 0;
+    *(int*) ((IntPtr) p + 12) = 0;
+  }
+
+  internal static unsafe void TidyConstInfoVector(std.au* p)
+  {
+    CATLMTParserInfoFile.sConstInfo* sConstInfoPtr = *(CATLMTParserInfoFile.sConstInfo**) ((IntPtr) p + 4);
+    if (sConstInfoPtr != (CATLMTParserInfoFile.sConstInfo*) null)
+    {
+      CATLMTParserInfoFile.sConstInfo* sConstInfoPtr1 = *(CATLMTParserInfoFile.sConstInfo**) ((IntPtr) p + 8);
+      while ((IntPtr) sConstInfoPtr != (IntPtr) sConstInfoPtr1)
+      {
+        Module1.aaa((NativeRefBuffer*) p, sConstInfoPtr);
+        sConstInfoPtr = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) sConstInfoPtr + 56);
+      }
+      Module1.delete(*(void**) ((IntPtr) p + 4));
+    }
+    *(int*) ((IntPtr) p + 4) = 0;
+    *(int*) ((IntPtr) p + 8) = 0;
+    *(int*) ((IntPtr) p + 12) = 0;
+  }
+
+  internal static unsafe void TidyVarInfoVector(std.av* p)
+  {
+    CATLMTParserInfoFile.sVarInfo* sVarInfoPtr = *(CATLMTParserInfoFile.sVarInfo**) ((IntPtr) p + 4);
+    if (sVarInfoPtr != (CATLMTParserInfoFile.sVarInfo*) null)
+    {
+      CATLMTParserInfoFile.sVarInfo* sVarInfoPtr1 = *(CATLMTParserInfoFile.sVarInfo**) ((IntPtr) p + 8);
+      while ((IntPtr) sVarInfoPtr != (IntPtr) sVarInfoPtr1)
+      {
+        Module1.aac((NativeSlotBuffer*) p, sVarInfoPtr);
+        sVarInfoPtr = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) sVarInfoPtr + 56);
+      }
+      Module1.delete(*(void**) ((IntPtr) p + 4));
+    }
+    *(int*) ((IntPtr) p + 4) = 0;
+    *(int*) ((IntPtr) p + 8) = 0;
+    *(int*) ((IntPtr) p + 12) = 0;
+  }
+
+  internal static unsafe void TidyExcepInfoVector(std.aw* p)
+  {
+    CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr = *(CATLMTParserInfoFile.sExcepInfo**) ((IntPtr) p + 4);
+    if (sExcepInfoPtr != (CATLMTParserInfoFile.sExcepInfo*) null)
+    {
+      CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr1 = *(CATLMTParserInfoFile.sExcepInfo**) ((IntPtr) p + 8);
+      while ((IntPtr) sExcepInfoPtr != (IntPtr) sExcepInfoPtr1)
+      {
+        Module1.aae((NativeAssignBuffer*) p, sExcepInfoPtr);
+        sExcepInfoPtr = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) sExcepInfoPtr + 56);
+      }
+      Module1.delete(*(void**) ((IntPtr) p + 4));
+    }
+    *(int*) ((IntPtr) p + 4) = 0;
+    *(int*) ((IntPtr) p + 8) = 0;
+    *(int*) ((IntPtr) p + 12) = 0;
+  }
+
+  internal static unsafe void DestroyWideStringRange(std.aq* p, std.am* _First, std.am* _Last)
+  {
+    // Elements in [_First, _Last) are destroyed one at a time, and the storage itself is not
+    // freed.
+    while ((IntPtr) _First != (IntPtr) _Last)
+    {
+      Module1.WideStringDestroy(_First);
+      _First = (std.am*) ((IntPtr) _First + 28);
+    }
+  }
+
+  /// <summary>
+  /// This only releases storage. The element count argument is ignored, and the elements must
+  /// already be destroyed.
+  /// </summary>
+  internal static unsafe void DeallocateWideStrings(NativeMoveBuffer* p, std.am* _Ptr, uint __unnamed001)
+  {
+    Module1.delete((void*) _Ptr);
+  }
+
+  internal static unsafe void DestroyFuncInfoRange(
+    std.ar* p,
+    CATLMTParserInfoFile.sFuncInfo* _First,
+    CATLMTParserInfoFile.sFuncInfo* _Last)
+  {
+    while ((IntPtr) _First != (IntPtr) _Last)
+    {
+      Module1.tn(_First);
+      _First = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _First + 140);
+    }
+  }
+
+  internal static unsafe void DeallocateFuncInfos(
+    NativeCopyBuffer* p,
+    CATLMTParserInfoFile.sFuncInfo* _Ptr,
+    uint __unnamed001)
+  {
+    Module1.delete((void*) _Ptr);
+  }
+
+  internal static unsafe void DestroyOpInfoRange(
+    std.at* p,
+    CATLMTParserInfoFile.sOpInfo* _First,
+    CATLMTParserInfoFile.sOpInfo* _Last)
+  {
+    Module1.zu((uint) _First, (uint) _Last, (NativeSwapBuffer*) p, new std._Nonscalar_ptr_iterator_tag());
+  }
+
+  internal static unsafe void DeallocateOpInfos(NativeSwapBuffer* p, CATLMTParserInfoFile.sOpInfo* _Ptr, uint __unnamed001)
+  {
+    Module1.delete((void*) _Ptr);
+  }
+
+  internal static unsafe void DestroyConstInfoRange(
+    std.au* p,
+    CATLMTParserInfoFile.sConstInfo* _First,
+    CATLMTParserInfoFile.sConstInfo* _Last)
+  {
+    while ((IntPtr) _First != (IntPtr) _Last)
+    {
+      Module1.aaa((NativeRefBuffer*) p, _First);
+      _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
+    }
+  }
+
+  internal static unsafe void DeallocateConstInfos(
+    NativeRefBuffer* p,
+    CATLMTParserInfoFile.sConstInfo* _Ptr,
+    uint __unnamed001)
+  {
+    Module1.delete((void*) _Ptr);
+  }
+
+  internal static unsafe void DestroyVarInfoRange(std.av* p, CATLMTParserInfoFile.sVarInfo* _First, CATLMTParserInfoFile.sVarInfo* _Last)
+  {
+    while ((IntPtr) _First != (IntPtr) _Last)
+    {
+      Module1.aac((NativeSlotBuffer*) p, _First);
+      _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
+    }
+  }
+
+  internal static unsafe void DeallocateVarInfos(NativeSlotBuffer* p, CATLMTParserInfoFile.sVarInfo* _Ptr, uint __unnamed001)
+  {
+    Module1.delete((void*) _Ptr);
+  }
+
+  internal static unsafe void DestroyExcepInfoRange(
+    std.aw* p,
+    CATLMTParserInfoFile.sExcepInfo* _First,
+    CATLMTParserInfoFile.sExcepInfo* _Last)
+  {
+    while ((IntPtr) _First != (IntPtr) _Last)
+    {
+      Module1.aae((NativeAssignBuffer*) p, _First);
+      _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
+    }
+  }
+
+  internal static unsafe void DeallocateExcepInfos(
+    NativeAssignBuffer* p,
+    CATLMTParserInfoFile.sExcepInfo* _Ptr,
+    uint __unnamed001)
+  {
+    Module1.delete((void*) _Ptr);
+  }
+
+  internal static unsafe uint AddRefObject(ATL.be* p)
+  {
+    // The reference count is at +12, and is incremented atomically so concurrent AddRef calls are
+    // counted.
+    return (uint) Module1.InterlockedIncrement((int*) ((IntPtr) p + 12));
+  }
+
+  internal static unsafe uint AddRefClassFactory(ATL.bf* p)
+  {
+    return (uint) Module1.InterlockedIncrement((int*) ((IntPtr) p + 4));
+  }
+
+  internal static unsafe void ReleaseInfoFileObject(ATL.bg* p)
+  {
+    Module1.yk((CATLMTParserInfoFile*) p);
+  }
+
+  internal static unsafe std.am* MoveWideStringsBackward(std.am* _First, std.am* _Last, std.am* _Dest)
+  {
+    // The result is computed before the loop: the destination start is _Dest minus the whole
+    // element span, rounded down to whole 28-byte strings. For example, three strings (84 bytes)
+    // ending at _Dest give _Dest - 84.
+    std.am* akPtr = (std.am*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 28 * 28);
+    std.am* akPtr2 = _Last;
+    if ((IntPtr) _First != (IntPtr) _Last)
+    {
+      // This is the fixed byte distance between each source element and its target. It is applied
+      // to every element as the loop moves backward.
+      int num = (int) ((byte*) _Dest - (byte*) _Last);
+      do
+      {
+        akPtr2 = (std.am*) ((IntPtr) akPtr2 - 28);
+        // The loop swaps rather than assigns, so each target takes over the source's contents and
+        // the source keeps the target's old value. It walks from the back so that ranges
+        // overlapping toward higher addresses are not overwritten before they are read.
+        Module1.WideStringSwap((std.am*) ((byte*) akPtr2 + num), akPtr2);
+      }
+      while ((IntPtr) akPtr2 != (IntPtr) _First);
+    }
+    return akPtr;
+  }
+
+  internal static unsafe void FillConstInfos(
+    CATLMTParserInfoFile.sConstInfo* _First,
+    CATLMTParserInfoFile.sConstInfo* _Last,
+    CATLMTParserInfoFile.sConstInfo* _Val)
+  {
+    if ((IntPtr) _First == (IntPtr) _Last)
+      return;
+    // The value's second string is located once, before the loop. Each entry in the range receives
+    // copies of both strings.
+    CATLMTParserInfoFile.sConstInfo* sConstInfoPtr1 = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _Val + 28);
+    do
+    {
+      Module1.WideStringAssign((std.am*) _First, (std.am*) _Val);
+      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 28), (std.am*) sConstInfoPtr1);
+      _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
+    }
+    while ((IntPtr) _First != (IntPtr) _Last);
+  }
+
+  internal static unsafe void FillVarInfos(
+    CATLMTParserInfoFile.sVarInfo* _First,
+    CATLMTParserInfoFile.sVarInfo* _Last,
+    CATLMTParserInfoFile.sVarInfo* _Val)
+  {
+    if ((IntPtr) _First == (IntPtr) _Last)
+      return;
+    CATLMTParserInfoFile.sVarInfo* sVarInfoPtr1 = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _Val + 28);
+    do
+    {
+      Module1.WideStringAssign((std.am*) _First, (std.am*) _Val);
+      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 28), (std.am*) sVarInfoPtr1);
+      _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
+    }
+    while ((IntPtr) _First != (IntPtr) _Last);
+  }
+
+  internal static unsafe void FillExcepInfos(
+    CATLMTParserInfoFile.sExcepInfo* _First,
+    CATLMTParserInfoFile.sExcepInfo* _Last,
+    CATLMTParserInfoFile.sExcepInfo* _Val)
+  {
+    if ((IntPtr) _First == (IntPtr) _Last)
+      return;
+    CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr1 = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _Val + 28);
+    do
+    {
+      Module1.WideStringAssign((std.am*) _First, (std.am*) _Val);
+      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 28), (std.am*) sExcepInfoPtr1);
+      _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
+    }
+    while ((IntPtr) _First != (IntPtr) _Last);
+  }
+
+  internal static unsafe CATLMTParserInfoFile.sConstInfo* CopyConstInfos(
+    CATLMTParserInfoFile.sConstInfo* _First,
+    CATLMTParserInfoFile.sConstInfo* _Last,
+    CATLMTParserInfoFile.sConstInfo* _Dest,
+    std.random_access_iterator_tag __unnamed003,
+    std._Nonscalar_ptr_iterator_tag __unnamed004,
+    std._Range_checked_iterator_tag __unnamed005)
+  {
+    // The returned pointer is _Dest advanced by the whole source span. For example, four constants
+    // (224 bytes) give _Dest + 224.
+    CATLMTParserInfoFile.sConstInfo* sConstInfoPtr = (CATLMTParserInfoFile.sConstInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    if ((IntPtr) _First != (IntPtr) _Last)
+    {
+      // One byte offset maps each source string onto its destination. Both 28-byte halves of every
+      // entry are assigned through it.
+      int num = (int) ((byte*) _Dest - (byte*) _First);
+      do
+      {
+        // Copying runs front to back, so it is suited to non-overlapping ranges or to destinations
+        // below the source.
+        Module1.WideStringAssign((std.am*) ((byte*) _First + num), (std.am*) _First);
+        CATLMTParserInfoFile.sConstInfo* melt = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 28);
+        Module1.WideStringAssign((std.am*) ((byte*) melt + num), (std.am*) melt);
+        _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
+      }
+      while ((IntPtr) _First != (IntPtr) _Last);
+    }
+    return sConstInfoPtr;
+  }
+
+  internal static unsafe CATLMTParserInfoFile.sVarInfo* CopyVarInfos(
+    CATLMTParserInfoFile.sVarInfo* _First,
+    CATLMTParserInfoFile.sVarInfo* _Last,
+    CATLMTParserInfoFile.sVarInfo* _Dest,
+    std.random_access_iterator_tag __unnamed003,
+    std._Nonscalar_ptr_iterator_tag __unnamed004,
+    std._Range_checked_iterator_tag __unnamed005)
+  {
+    CATLMTParserInfoFile.sVarInfo* sVarInfoPtr1 = (CATLMTParserInfoFile.sVarInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    if ((IntPtr) _First != (IntPtr) _Last)
+    {
+      int num = (int) ((byte*) _Dest - (byte*) _First);
+      do
+      {
+        Module1.WideStringAssign((std.am*) ((byte*) _First + num), (std.am*) _First);
+        CATLMTParserInfoFile.sVarInfo* sVarInfoPtr2 = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 28);
+        Module1.WideStringAssign((std.am*) ((byte*) sVarInfoPtr2 + num), (std.am*) sVarInfoPtr2);
+        _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
+      }
+      while ((IntPtr) _First != (IntPtr) _Last);
+    }
+    return sVarInfoPtr1;
+  }
+
+  internal static unsafe CATLMTParserInfoFile.sExcepInfo* CopyExcepInfos(
+    CATLMTParserInfoFile.sExcepInfo* _First,
+    CATLMTParserInfoFile.sExcepInfo* _Last,
+    CATLMTParserInfoFile.sExcepInfo* _Dest,
+    std.random_access_iterator_tag __unnamed003,
+    std._Nonscalar_ptr_iterator_tag __unnamed004,
+    std._Range_checked_iterator_tag __unnamed005)
+  {
+    CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr1 = (CATLMTParserInfoFile.sExcepInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    if ((IntPtr) _First != (IntPtr) _Last)
+    {
+      int num = (int) ((byte*) _Dest - (byte*) _First);
+      do
+      {
+        Module1.WideStringAssign((std.am*) ((byte*) _First + num), (std.am*) _First);
+        CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr2 = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 28);
+        Module1.WideStringAssign((std.am*) ((byte*) sExcepInfoPtr2 + num), (std.am*) sExcepInfoPtr2);
+        _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
+      }
+      while ((IntPtr) _First != (IntPtr) _Last);
+    }
+    return sExcepInfoPtr1;
+  }
+
+  internal static unsafe void FillFuncInfos(
+    CATLMTParserInfoFile.sFuncInfo* _First,
+    CATLMTParserInfoFile.sFuncInfo* _Last,
+    CATLMTParserInfoFile.sFuncInfo* _Val)
+  {
+    if ((IntPtr) _First == (IntPtr) _Last)
+      return;
+    // The value's five field addresses are precomputed, and each 140-byte entry gets all five
+    // assigned.
+    CATLMTParserInfoFile.sFuncInfo* funcInfoPtr1 = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 28);
+    CATLMTParserInfoFile.sFuncInfo* funcInfoPtr2 = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 56);
+    CATLMTParserInfoFile.sFuncInfo* funcInfoPtr3 = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 84);
+    CATLMTParserInfoFile.sFuncInfo* funcInfoPtr4 = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 112);
+    do
+    {
+      Module1.WideStringAssign((std.am*) _First, (std.am*) _Val);
+      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 28), (std.am*) funcInfoPtr1);
+      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 56), (std.am*) funcInfoPtr2);
+      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 84), (std.am*) funcInfoPtr3);
+      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 112), (std.am*) funcInfoPtr4);
+      _First = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _First + 140);
+    }
+    while ((IntPtr) _First != (IntPtr) _Last);
+  }
+
+  internal static unsafe void FillOpInfos(
+    CATLMTParserInfoFile.sOpInfo* _First,
+    CATLMTParserInfoFile.sOpInfo* _Last,
+    CATLMTParserInfoFile.sOpInfo* _Val)
+  {
+    if ((IntPtr) _First == (IntPtr) _Last)
+      return;
+    // The value's four field addresses are precomputed for the 112-byte operator entries.
+    CATLMTParserInfoFile.sOpInfo* sOpInfoPtr1 = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Val + 28);
+    CATLMTParserInfoFile.sOpInfo* sOpInfoPtr2 = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Val + 56);
+    CATLMTParserInfoFile.sOpInfo* sOpInfoPtr3 = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Val + 84);
+    do
+    {
+      Module1.WideStringAssign((std.am*) _First, (std.am*) _Val);
+      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 28), (std.am*) sOpInfoPtr1);
+      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 56), (std.am*) sOpInfoPtr2);
+      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 84), (std.am*) sOpInfoPtr3);
+      _First = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _First + 112);
+    }
+    while ((IntPtr) _First != (IntPtr) _Last);
+  }
+
+  internal static unsafe void ConstructWideString(
+    NativeMoveBuffer* p,
+    std.am* _Ptr,
+    std.am* _Val)
+  {
+    // The flag records whether construction completed. If construction throws, the finally block
+    // sees the flag still false and calls the placement-delete counterpart, which does nothing
+    // here.
+    bool constructed = false;
+    try
+    {
+      // A null target skips construction but still counts as done.
+      if (_Ptr != null)
+        Module1.WideStringConstruct(_Ptr, _Val);
+      constructed = true;
+    }
+    finally
+    {
+      if (!constructed)
+        Module1.delete((void*) _Ptr, (void*) _Ptr);
+    }
+  }
+
+  internal static unsafe void ConstructFuncInfo(
+    NativeCopyBuffer* p,
+    CATLMTParserInfoFile.sFuncInfo* _Ptr,
+    CATLMTParserInfoFile.sFuncInfo* _Val)
+  {
+    // This follows the same construct-or-placement-delete pattern as the wide-string case, applied
+    // to a 140-byte function entry.
+    bool constructed = false;
+    try
+    {
+      if (_Ptr != null)
+        Module1.tm(_Ptr, _Val);
+      constructed = true;
+    }
+    finally
+    {
+      if (!constructed)
+        Module1.delete((void*) _Ptr, (void*) _Ptr);
+    }
+  }
+
+  internal static unsafe void ConstructOpInfo(
+    NativeSwapBuffer* p,
+    CATLMTParserInfoFile.sOpInfo* _Ptr,
+    CATLMTParserInfoFile.sOpInfo* _Val)
+  {
+    // This follows the same pattern for a 112-byte operator entry.
+    bool constructed = false;
+    try
+    {
+      if (_Ptr != null)
+        Module1.to(_Ptr, _Val);
+      constructed = true;
+    }
+    finally
+    {
+      if (!constructed)
+        Module1.delete((void*) _Ptr, (void*) _Ptr);
+    }
+  }
+
+  internal static unsafe CATLMTParserInfoFile.sFuncInfo* CopyFuncInfos(
+    CATLMTParserInfoFile.sFuncInfo* _First,
+    CATLMTParserInfoFile.sFuncInfo* _Last,
+    CATLMTParserInfoFile.sFuncInfo* _Dest,
+    std.forward_iterator_tag __unnamed003,
+    std._Nonscalar_ptr_iterator_tag __unnamed004,
+    std._Range_checked_iterator_tag __unnamed005)
+  {
+    // This copies forward entry by entry and returns the position one past the last written
+    // destination.
+    if ((IntPtr) _First != (IntPtr) _Last)
+    {
+      do
+      {
+        Module1.WideStringAssign((std.am*) _Dest, (std.am*) _First);
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 28), (std.am*) ((IntPtr) _First + 28));
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 56), (std.am*) ((IntPtr) _First + 56));
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 84), (std.am*) ((IntPtr) _First + 84));
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 112), (std.am*) ((IntPtr) _First + 112));
+        _Dest = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Dest + 140);
+        _First = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _First + 140);
+      }
+      while ((IntPtr) _First != (IntPtr) _Last);
+    }
+    return _Dest;
+  }
+
+  internal static unsafe CATLMTParserInfoFile.sOpInfo* CopyOpInfos(
+    CATLMTParserInfoFile.sOpInfo* _First,
+    CATLMTParserInfoFile.sOpInfo* _Last,
+    CATLMTParserInfoFile.sOpInfo* _Dest,
+    std.forward_iterator_tag __unnamed003,
+    std._Nonscalar_ptr_iterator_tag __unnamed004,
+    std._Range_checked_iterator_tag __unnamed005)
+  {
+    if ((IntPtr) _First != (IntPtr) _Last)
+    {
+      do
+      {
+        Module1.WideStringAssign((std.am*) _Dest, (std.am*) _First);
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 28), (std.am*) ((IntPtr) _First + 28));
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 56), (std.am*) ((IntPtr) _First + 56));
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 84), (std.am*) ((IntPtr) _First + 84));
+        _Dest = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Dest + 112);
+        _First = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _First + 112);
+      }
+      while ((IntPtr) _First != (IntPtr) _Last);
+    }
+    return _Dest;
+  }
+
+  internal static unsafe CATLMTParserInfoFile.sConstInfo* CopyConstInfosBackward(
+    CATLMTParserInfoFile.sConstInfo* _First,
+    CATLMTParserInfoFile.sConstInfo* _Last,
+    CATLMTParserInfoFile.sConstInfo* _Dest,
+    std.random_access_iterator_tag __unnamed003,
+    std._Nonscalar_ptr_iterator_tag __unnamed004,
+    std._Range_checked_iterator_tag __unnamed005)
+  {
+    // The returned pointer is the start of the destination block, which is _Dest minus the span.
+    CATLMTParserInfoFile.sConstInfo* sConstInfoPtr1 = (CATLMTParserInfoFile.sConstInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    CATLMTParserInfoFile.sConstInfo* sConstInfoPtr2 = _Last;
+    if ((IntPtr) _First != (IntPtr) _Last)
+    {
+      int num = (int) ((byte*) _Dest - (byte*) _Last);
+      do
+      {
+        // Stepping backward from _Last lets a destination that overlaps above the source be
+        // written without clobbering unread entries.
+        sConstInfoPtr2 = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) sConstInfoPtr2 - 56);
+        Module1.WideStringAssign((std.am*) ((byte*) sConstInfoPtr2 + num), (std.am*) sConstInfoPtr2);
+        CATLMTParserInfoFile.sConstInfo* melt = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) sConstInfoPtr2 + 28);
+        Module1.WideStringAssign((std.am*) ((byte*) melt + num), (std.am*) melt);
+      }
+      while ((IntPtr) sConstInfoPtr2 != (IntPtr) _First);
+    }
+    return sConstInfoPtr1;
+  }
+
+  internal static unsafe CATLMTParserInfoFile.sVarInfo* CopyVarInfosBackward(
+    CATLMTParserInfoFile.sVarInfo* _First,
+    CATLMTParserInfoFile.sVarInfo* _Last,
+    CATLMTParserInfoFile.sVarInfo* _Dest,
+    std.random_access_iterator_tag __unnamed003,
+    std._Nonscalar_ptr_iterator_tag __unnamed004,
+    std._Range_checked_iterator_tag __unnamed005)
+  {
+    CATLMTParserInfoFile.sVarInfo* sVarInfoPtr1 = (CATLMTParserInfoFile.sVarInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    CATLMTParserInfoFile.sVarInfo* sVarInfoPtr2 = _Last;
+    if ((IntPtr) _First != (IntPtr) _Last)
+    {
+      int num = (int) ((byte*) _Dest - (byte*) _Last);
+      do
+      {
+        sVarInfoPtr2 = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) sVarInfoPtr2 - 56);
+        Module1.WideStringAssign((std.am*) ((byte*) sVarInfoPtr2 + num), (std.am*) sVarInfoPtr2);
+        CATLMTParserInfoFile.sVarInfo* melt = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) sVarInfoPtr2 + 28);
+        Module1.WideStringAssign((std.am*) ((byte*) melt + num), (std.am*) melt);
+      }
+      while ((IntPtr) sVarInfoPtr2 != (IntPtr) _First);
+    }
+    return sVarInfoPtr1;
+  }
+
+  internal static unsafe CATLMTParserInfoFile.sExcepInfo* CopyExcepInfosBackward(
+    CATLMTParserInfoFile.sExcepInfo* _First,
+    CATLMTParserInfoFile.sExcepInfo* _Last,
+    CATLMTParserInfoFile.sExcepInfo* _Dest,
+    std.random_access_iterator_tag __unnamed003,
+    std._Nonscalar_ptr_iterator_tag __unnamed004,
+    std._Range_checked_iterator_tag __unnamed005)
+  {
+    CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr1 = (CATLMTParserInfoFile.sExcepInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr2 = _Last;
+    if ((IntPtr) _First != (IntPtr) _Last)
+    {
+      int num = (int) ((byte*) _Dest - (byte*) _Last);
+      do
+      {
+        sExcepInfoPtr2 = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) sExcepInfoPtr2 - 56);
+        Module1.WideStringAssign((std.am*) ((byte*) sExcepInfoPtr2 + num), (std.am*) sExcepInfoPtr2);
+        CATLMTParserInfoFile.sExcepInfo* melt = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) sExcepInfoPtr2 + 28);
+        Module1.WideStringAssign((std.am*) ((byte*) melt + num), (std.am*) melt);
+      }
+      while ((IntPtr) sExcepInfoPtr2 != (IntPtr) _First);
+    }
+    return sExcepInfoPtr1;
+  }
+
+  internal static unsafe CATLMTParserInfoFile.sFuncInfo* CopyFuncInfosBackward(
+    CATLMTParserInfoFile.sFuncInfo* _First,
+    CATLMTParserInfoFile.sFuncInfo* _Last,
+    CATLMTParserInfoFile.sFuncInfo* _Dest,
+    std.forward_iterator_tag __unnamed003,
+    std._Nonscalar_ptr_iterator_tag __unnamed004,
+    std._Range_checked_iterator_tag __unnamed005)
+  {
+    if ((IntPtr) _First != (IntPtr) _Last)
+    {
+      do
+      {
+        // Both pointers step back one entry before each assignment, so _Dest ends at the first
+        // written entry and is returned as such.
+        _Last = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Last - 140);
+        _Dest = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Dest - 140);
+        Module1.WideStringAssign((std.am*) _Dest, (std.am*) _Last);
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 28), (std.am*) ((IntPtr) _Last + 28));
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 56), (std.am*) ((IntPtr) _Last + 56));
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 84), (std.am*) ((IntPtr) _Last + 84));
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 112), (std.am*) ((IntPtr) _Last + 112));
+      }
+      while ((IntPtr) _Last != (IntPtr) _First);
+    }
+    return _Dest;
+  }
+
+  internal static unsafe CATLMTParserInfoFile.sOpInfo* CopyOpInfosBackward(
+    CATLMTParserInfoFile.sOpInfo* _First,
+    CATLMTParserInfoFile.sOpInfo* _Last,
+    CATLMTParserInfoFile.sOpInfo* _Dest,
+    std.forward_iterator_tag __unnamed003,
+    std._Nonscalar_ptr_iterator_tag __unnamed004,
+    std._Range_checked_iterator_tag __unnamed005)
+  {
+    if ((IntPtr) _First != (IntPtr) _Last)
+    {
+      do
+      {
+        _Last = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Last - 112);
+        _Dest = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Dest - 112);
+        Module1.WideStringAssign((std.am*) _Dest, (std.am*) _Last);
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 28), (std.am*) ((IntPtr) _Last + 28));
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 56), (std.am*) ((IntPtr) _Last + 56));
+        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 84), (std.am*) ((IntPtr) _Last + 84));
+      }
+      while ((IntPtr) _Last != (IntPtr) _First);
+    }
+    return _Dest;
+  }
+
+  internal static unsafe void delete(void* p, void* t)
+  {
+  }
+
+  internal static unsafe int IsIUnknownGuid(_GUID* rguid1)
+  {
+    // Returns 1 only when all four 32-bit words match the fixed values, which is the form
+    // IUnknown's identifier takes here.
+    return *(int*) rguid1 == 0 && *(int*) ((IntPtr) rguid1 + 4) == 0 && *(int*) ((IntPtr) rguid1 + 8) == 192 && *(int*) ((IntPtr) rguid1 + 12) == 1174405120 ? 1 : 0;
+  }
+
+  internal static unsafe int InitializeCriticalSectionSafe(ATL.CComCriticalSection* p)
+  {
+    // The result defaults to E_FAIL and is overwritten on success.
+    int num1 = -2147467259;
+    try
+    {
+      Module1.InitializeCriticalSection((_RTL_CRITICAL_SECTION*) p);
+      num1 = 0;
+    }
+    catch when (Marshal.GetExceptionCode() == -1073741801)
+    {
+      num1 = -2147024882;
+    }
+    return num1;
+  }
+
+  internal static unsafe void LeaveCriticalSectionIfOwned(ATL.bh* p)
+  {
+    // The byte at +4 records whether the lock is held, so leaving is skipped when it is not owned.
+    if ((int) *((byte*) p + 4) == 0)
+      return;
+    Module1.LeaveCriticalSection(*(_RTL_CRITICAL_SECTION**) p);
+    *((sbyte*) p + 4) = (sbyte) 0;
+  }
+
+  internal static unsafe int MultiplyIntChecked(int* piResult, int iLeft, int iRight)
+  {
+    // The product is formed in 64 bits so overflow can be seen. Adding 2^31 shifts the int range
+    // onto 0..2^32-1, which a single unsigned compare can check. For example, 65536 × 65536 = 2^32
+    // fails the check and yields E_INVALIDARG.
+    long num1 = (long) iLeft * (long) iRight;
+    ulong num2 = (ulong) (num1 + 2147483648L);
+    if (num2 <= (ulong) uint.MaxValue)
+    {
+      *(int*) piResult = (int) num1;
+      return 0;
+    }
+    return -2147024809;
+  }
+
+  internal static unsafe int AddUintChecked(uint* ptResult, uint tLeft, uint tRight)
+  {
+    // Overflow is detected before adding: if the headroom above tLeft is smaller than tRight, the
+    // sum would wrap.
+    if (uint.MaxValue - tLeft < tRight)
+      return -2147024809;
+    *(int*) ptResult = (int) (tLeft + tRight);
+    return 0;
+  }
+
+  internal static unsafe void* AllocateSafeBuffer(ATL._ATL_SAFE_ALLOCA_IMPL.cz* p, uint nRequestedSize)
+  {
+    uint tMaxBytes = 0;
+    // Eight extra bytes hold the list-link header in front of the user block. The check makes sure
+    // adding them cannot wrap.
+    if (uint.MaxValue - nRequestedSize >= 8U)
+      tMaxBytes = nRequestedSize + 8U;
+    else
+      Module1.ace(-2147024809);
+    ATL._ATL_SAFE_ALLOCA_IMPL.cz.CAtlSafeAllocBufferNode* memblock = (ATL._ATL_SAFE_ALLOCA_IMPL.cz.CAtlSafeAllocBufferNode*) Module1.malloc(tMaxBytes);
+    // An allocation failure returns null instead of throwing.
+    if (memblock == null)
+      return (void*) 0;
+    *(int*) memblock = *(int*) p;
+    *(int*) p = (int) memblock;
+    // The caller receives the memory just past the 8-byte header.
+    return (void*) ((IntPtr) memblock + 8);
+  }
+
+  internal static unsafe void FreeDispidName(ATL.CComTypeInfoHolder.stringdispid* p)
+  {
+    Module1.SysFreeString(*(char**) p);
+  }
+
+  internal static unsafe void FreeComBstr(ATL.CComBSTR* p)
+  {
+    Module1.SysFreeString(*(char**) p);
+  }
+
+  internal static unsafe void ClearVmExpansionVector(ATL.CVMExpansionVector* p)
+  {
+    // Both arrays are freed and nulled, and the count at +8 is reset, so the vector can be reused
+    // or cleared again.
+    uint num = (uint) *(int*) p;
+    if ((int) num != 0)
+    {
+      Module1.free((void*) num);
+      *(int*) p = 0;
+    }
+    uint num2 = (uint) *(int*) ((IntPtr) p + 4);
+    if ((int) num2 != 0)
+    {
+      Module1.free((void*) num2);
+      *(int*) ((IntPtr) p + 4) = 0;
+    }
+    *(int*) ((IntPtr) p + 8) = 0;
+  }
+
+  internal static unsafe int IsEqualGUID(_GUID* rguid1, _GUID* rguid2)
+  {
+    sbyte* left = (sbyte*) rguid1;
+    sbyte* right = (sbyte*) rguid2;
+    // The two GUIDs are compared byte by byte over all 16 bytes and return 1 only on full
+    // equality.
+    for (int index = 0; index < 16; ++index)
+    {
+      if (left[index] != right[index])
+        return 0;
+    }
+    return 1;
+  }
+
+  /// <summary>
+  /// Reference counting is a no-op for this object; the count is always reported as 1.
+  /// </summary>
+  internal static unsafe uint AddRefRegistryMachine(ATL.CRegistryVirtualMachine* p)
+  {
+    return 1;
+  }
+
+  internal static unsafe uint ReleaseRegistryMachine(ATL.CRegistryVirtualMachine* p)
+  {
+    return 1;
+  }
+
+  internal static unsafe void ConvertWideToAnsi(ATL.di* p, char* psz, uint nConvertCodePage)
+  {
+    // A null input leaves a null result instead of an empty string.
+    if (psz == null)
+    {
+      *(int*) p = 0;
+    }
+    else
+    {
+      // The length includes the terminator, so the converted text is null-terminated.
+      int num1 = Module1.lstrlenW(psz) + 1;
+      // The first attempt assumes at most four bytes per wide character. For example, 10
+      // characters give a 40-byte buffer.
+      int nLength = num1 << 2;
+      Module1.ReallocateConversionBuffer((sbyte**) p, nLength, (sbyte*) ((IntPtr) p + 4), 128);
+      if (0 == Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, num1, *(sbyte**) p, nLength, (sbyte*) null, (int*) null))
+      {
+        // Only error 122 (insufficient buffer) triggers a retry. The retry first asks for the
+        // exact size by passing a zero-length output.
+        if ((int) Module1.GetLastError() == 122)
+        {
+          int num2 = Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, num1, (sbyte*) null, 0, (sbyte*) null, (int*) null);
+          Module1.ReallocateConversionBuffer((sbyte**) p, num2, (sbyte*) ((IntPtr) p + 4), 128);
+          if (0 != Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, num1, *(sbyte**) p, num2, (sbyte*) null, (int*) null))
+            return;
+        }
+        // Any other failure, or a failed retry, is raised as an HRESULT built from the last error.
+        Module1.ThrowLastError();
+      }
+    }
+  }
+
+  internal static unsafe void ReallocateConversionBuffer(sbyte** ppBuff, int nLength, sbyte* pszFixedBuffer, int nFixedBufferLength)
+  {
+    if (ppBuff == null)
+      Module1.ace(-2147024809);
+    if (nLength < 0)
+      Module1.ace(-2147024809);
+    if (pszFixedBuffer == null)
+      Module1.ace(-2147024809);
+    // The buffer in use is either the inline fixed buffer or a heap block. The branches keep heap
+    // memory only when the request exceeds the fixed length.
+    uint num = (uint) *(int*) ppBuff;
+    if ((int) num != (int) pszFixedBuffer)
+    {
+      if (nLength > nFixedBufferLength)
+      {
+        // A heap buffer that is still too small grows with _recalloc. On failure, E_OUTOFMEMORY is
+        // raised, and the old block is not overwritten before the check.
+        sbyte* memblock = (sbyte*) Module1._recalloc((void*) num, (uint) nLength, 1U);
+        if (memblock == null)
+          Module1.ace(-2147024882);
+        *(IntPtr*) ppBuff = (IntPtr) memblock;
+      }
+      else
+      {
+        // A request that now fits the fixed buffer frees the heap block and switches back to the
+        // inline storage.
+        Module1.free((void*) num);
+        *(IntPtr*) ppBuff = (IntPtr) pszFixedBuffer;
+      }
+    }
+    else if (nLength > nFixedBufferLength)
+      *(IntPtr*) ppBuff = (IntPtr) Module1.calloc((uint) nLength, 1U);
+    else
+      *(IntPtr*) ppBuff = (IntPtr) pszFixedBuffer;
+    // A null result from any branch is reported as out of memory.
+    if (*(int*) ppBuff != 0)
+      return;
+    Module1.ace(-2147024882);
+  }
+
+  internal static void ThrowLastError()
+  {
+    uint lastError = Module1.GetLastError();
+    uint hr;
+    // Values that are zero or negative are passed through as already being HRESULTs. Positive
+    // Win32 codes keep their low 16 bits and get the Win32 facility and failure bit. For example,
+    // error 5 becomes 0x80070005.
+    if ((int) lastError <= 0)
+      hr = lastError;
+    else
+      hr = (uint) (int) lastError & (uint) ushort.MaxValue | 2147942400U;
+    Module1.ace((int) hr);
+  }
+
+  internal static unsafe void FreeConversionBuffer(ATL.di* p)
+  {
+    sbyte* memblock = *(sbyte**) p;
+    // The inline buffer at +4 is never freed; only a heap block is.
+    if (memblock == (sbyte*) ((IntPtr) p + 4))
+      return;
+    Module1.free((void*) memblock);
+  }
+
+  internal static unsafe int InlineIsEqualGUID(_GUID* rguid1, _GUID* rguid2)
+  {
+    // The same equality test is done as four 32-bit word compares.
+    return *(int*) rguid1 == *(int*) rguid2 && *(int*) ((IntPtr) rguid1 + 4) == *(int*) ((IntPtr) rguid2 + 4) && *(int*) ((IntPtr) rguid1 + 8) == *(int*) ((IntPtr) rguid2 + 8) && *(int*) ((IntPtr) rguid1 + 12) == *(int*) ((IntPtr) rguid2 + 12) ? 1 : 0;
+  }
+
+  internal static unsafe int CloseRegKey(ATL.CRegKey* p)
+  {
+    int num = 0;
+    // A zero handle is skipped, and the stored handle is zeroed after closing so it is never
+    // closed twice.
+    uint key = (uint) *(int*) p;
+    if ((int) key != 0)
+    {
+      num = Module1.RegCloseKey((HKEY__*) key);
+      *(int*) p = 0;
+    }
+    return num;
+  }
+
+  internal static unsafe int SetRegStringValue(ATL.CRegKey* p, sbyte* pszValueName, sbyte* pszValue, uint dwType)
+  {
+    // A null string raises E_FAIL instead of reaching the registry call.
+    if (pszValue == null)
+      Module1.ace(-2147467259);
+    // The byte count includes the terminating null.
+    return Module1.RegSetValueExA(*(HKEY__**) p, pszValueName, 0U, dwType, (byte*) pszValue, (uint) (Module1.lstrlenA(pszValue) + 1));
+  }
+
+  internal static unsafe ATL.dm* InitTempCharBuffer(ATL.dm* p)
+  {
+    *(int*) p = 0;
+    return p;
+  }
+
+  internal static unsafe void DestroyTempCharBuffer(ATL.dm* p)
+  {
+    // The buffer is freed only when it points away from its inline storage at +4.
+    if (*(IntPtr*) p == (IntPtr) p + 4)
+      return;
+    Module1.FreeTempCharBufferHeap(p);
+  }
+
+  internal static unsafe void FreeTempCharBufferHeap(ATL.dm* p)
+  {
+    Module1.free((void*) *(int*) p);
+  }
+
+  internal static unsafe sbyte* AllocateTempCharBuffer(ATL.dm* p, uint nElements)
+  {
+    uint nBytes = 0;
+    ulong num = (ulong) nElements;
+    uint tMaxElements = 4294967295;
+    // The element count cannot exceed 32 bits here, so this check is always met. A failure would
+    // raise E_INVALIDARG.
+    if (num <= tMaxElements)
+      nBytes = (uint) num;
+    else
+      Module1.ace(-2147024809);
+    // Requests over 1024 bytes go to the heap, and smaller ones use the inline storage at +4.
+    if (nBytes > 1024U)
+      Module1.AllocateTempCharBufferHeap(p, nBytes);
+    else
+      *(IntPtr*) p = (IntPtr) p + 4;
+    return *(sbyte**) p;
+  }
+
+  internal static unsafe void AllocateTempCharBufferHeap(ATL.dm* p, uint nBytes)
+  {
+    sbyte* memblock = (sbyte*) Module1.malloc(nBytes);
+    if (memblock == null)
+      Module1.ace(-2147024882);
+    *(IntPtr*) p = (IntPtr) memblock;
+  }
+
+  internal static unsafe int SetRegMultiStringValue(ATL.CRegKey* p, sbyte* pszValueName, sbyte* pszValue)
+  {
+    if (pszValue == null)
+      Module1.ace(-2147467259);
+    sbyte* pszValue1 = pszValue;
+    uint num1;
+    uint num2 = 0U;
+    // This walks the double-null-terminated list, adding each string's length plus one. It stops
+    // at the empty string, whose contribution of 1 counts the final null. For example, "a\0bc\0\0"
+    // totals 2 + 3 + 1 = 6 bytes.
+    do
+    {
+      num1 = (uint) (Module1.lstrlenA(pszValue1) + 1);
+      pszValue1 = pszValue1 + (int) num1;
+      num2 = num1 + num2;
+    }
+    while (num1 != 1U);
+    // Type 7 is the registry multi-string type.
+    return Module1.RegSetValueExA(*(HKEY__**) p, pszValueName, 0U, 7U, (byte*) pszValue, num2);
+  }
+
+  internal static unsafe sbyte* GetTempCharBuffer(ATL.dm* p)
+  {
+    return *(sbyte**) p;
+  }
+
+  internal static unsafe int GetRgsDword(ATL.CRegistryVirtualMachine* p, ATL.RGSDWORD* rgDWORDS, uint iLoc, uint* dwValueOrIndex)
+  {
+    // Each entry is 8 bytes: a 32-bit value, then a byte flag at +4. The function returns 1 only
+    // when that flag equals 1.
+    byte* entry = (byte*) rgDWORDS + (int) (iLoc * 8U);
+    *(int*) dwValueOrIndex = *(int*) entry;
+    return (int) *(entry + 4) == 1 ? 1 : 0;
+  }
+
+  internal static unsafe void PrepareStringWrite(ATL.dp* p, int nLength)
+  {
+    // The string header sits 16 bytes before the character data. It holds the length at +4, the
+    // allocation size at +8 and the reference count at +12.
+    ATL.CStringData* cstringDataPtr = (ATL.CStringData*) (*(int*) p - 16);
+    int num1 = *(int*) ((IntPtr) cstringDataPtr + 4);
+    // The request is never smaller than the current length, so existing characters survive.
+    if (num1 > nLength)
+      nLength = num1;
+    // A shared buffer, with a reference count above 1, must be separated before writing.
+    if (*(int*) ((IntPtr) cstringDataPtr + 12) > 1)
+    {
+      Module1.adr(p, nLength);
+    }
+    else
+    {
+      // An unshared buffer that is already big enough is left as it is.
+      int num2 = *(int*) ((IntPtr) cstringDataPtr + 8);
+      if (num2 >= nLength)
+        return;
+      int val2 = num2;
+      // Growth doubles up to 1024 characters, then adds 1024 at a time, and uses the larger of
+      // that and the request. For example, 600 grows to 1200, and 2000 grows to 3024.
+      if (val2 > 1024)
+        val2 += 1024;
+      else
+        val2 <<= 1;
+      if (val2 >= nLength)
+        nLength = val2;
+      Module1.adt(p, nLength);
+    }
+  }
+
+  internal static void ThrowOutOfMemory()
+  {
+    Module1.ace(-2147024882);
+  }
+
+  internal static unsafe void CopyWideChars(char* pszDest, int nDestLength, char* pszSrc, int nSrcLength)
+  {
+    // A length of -1 means measure up to the terminator and include it.
+    if (nSrcLength == -1)
+    {
+      char* pszSrc1 = pszSrc;
+      if ((int) *(char*) pszSrc != 0)
+      {
+        do
+        {
+          pszSrc1 = (char*) ((IntPtr) pszSrc1 + 2);
+        }
+        while ((int) *(char*) pszSrc1 != 0);
+      }
+      // The count is in characters; the conversions below shift it left by one to get bytes.
+      nSrcLength = (int) (pszSrc1 - pszSrc) + 1;
+    }
+    // The secure copy's return codes are mapped to HRESULTs. Zero and 80 count as success, 12
+    // becomes out of memory, 22 and 34 become invalid argument, and anything else becomes E_FAIL.
+    switch (Module1.memcpy_s((void*) pszDest, (uint) (nDestLength << 1), (void*) pszSrc, (uint) (nSrcLength << 1)))
+    {
+      case 0:
+      case 80:
+        break;
+      case 12:
+        Module1.ace(-2147024882);
+        break;
+      case 22:
+      case 34:
+        Module1.ace(-2147024809);
+        break;
+      default:
+        Module1.ace(-2147467259);
+        break;
+    }
+  }
+
+  internal static unsafe char* GetStringBuffer(ATL.dp* p)
+  {
+    return *(char**) p;
+  }
+
+  internal static unsafe ATL.dq* InitCharArray(ATL.dq* p)
+  {
+    *(int*) p = 0;
+    *(int*) ((IntPtr) p + 4) = 0;
+    *(int*) ((IntPtr) p + 8) = 0;
+    return p;
+  }
+
+  internal static unsafe void ClearCharArray(ATL.dq* p)
+  {
+    uint num = (uint) *(int*) p;
+    if ((int) num != 0)
+    {
+      Module1.free((void*) num);
+      *(int*) p = 0;
+    }
+    *(int*) ((IntPtr) p + 4) = 0;
+    *(int*) ((IntPtr) p + 8) = 0;
+  }
+
+  internal static unsafe ATL.dr* InitTempByteBuffer(ATL.dr* p)
+  {
+    *(int*) p = 0;
+    return p;
+  }
+
+  internal static unsafe void DestroyTempByteBuffer(ATL.dr* p)
+  {
+    if (*(IntPtr*) p == (IntPtr) p + 4)
+      return;
+    Module1.FreeTempByteBufferHeap(p);
+  }
+
+  internal static unsafe void FreeTempByteBufferHeap(ATL.dr* p)
+  {
+    Module1.free((void*) *(int*) p);
+  }
+
+  internal static unsafe int GetRgsBinary(
+    ATL.CRegistryVirtualMachine* p,
+    ATL.RGSBinary* rgBinary,
+    uint iLoc,
+    byte** ppValue,
+    uint* pdwLen)
+  {
+    // Each binary entry is 12 bytes: a data pointer, a 32-bit length, and a byte flag at +8. The
+    // function returns 1 only when the flag equals 1.
+    ATL.RGSBinary* rgsBinaryPtr = (ATL.RGSBinary*) ((byte*) rgBinary + (int) (iLoc * 12U));
+    *(IntPtr*) ppValue = *(IntPtr*) rgsBinaryPtr;
+    *(int*) pdwLen = *(int*) ((IntPtr) rgsBinaryPtr + 4);
+    return (int) *((byte*) rgsBinaryPtr + 8) == 1 ? 1 : 0;
+  }
+
+  internal static unsafe byte* AllocateTempByteBuffer(ATL.dr* p, uint nElements)
+  {
+    uint nBytes = 0;
+    ulong num = (ulong) nElements;
+    uint tMaxElements = 4294967295;
+    if (num <= tMaxElements)
+      nBytes = (uint) num;
+    else
+      Module1.ace(-2147024809);
+    // Byte buffers follow the same rule: more than 1024 bytes uses the heap, otherwise the inline
+    // storage at +4.
+    if (nBytes > 1024U)
+      Module1.AllocateTempByteBufferHeap(p, nBytes);
+    else
+      *(IntPtr*) p = (IntPtr) p + 4;
+    return *(byte**) p;
+  }
+
+  internal static unsafe void AllocateTempByteBufferHeap(ATL.dr* p, uint nBytes)
+  {
+    byte* memblock = (byte*) Module1.malloc(nBytes);
+    if (memblock == null)
+      Module1.ace(-2147024882);
+    *(IntPtr*) p = (IntPtr) memblock;
+  }
+
+  internal static unsafe byte* GetTempByteBuffer(ATL.dr* p)
+  {
+    return *(byte**) p;
+  }
+
+  internal static unsafe byte MachineHexDigitValue(ATL.CRegistryVirtualMachine* p, sbyte ch)
+  {
+    // The character is offset from '0'. Digits map to 0–9, 'A'–'F' map to 10–15 via ch-55, and
+    // 'a'–'f' map to 10–15 via ch-87. Anything else yields 0, so malformed input is not
+    // distinguishable from '0'.
+    int num = (int) ch - 48;
+    switch (num)
+    {
+      case 0:
+      case 1:
+      case 2:
+      case 3:
+      case 4:
+      case 5:
+      case 6:
+      case 7:
+      case 8:
+      case 9:
+        return (byte) num;
+      case 17:
+      case 18:
+      case 19:
+      case 20:
+      case 21:
+      case 22:
+        return (byte) ((int) ch - 55);
+      case 49:
+      case 50:
+      case 51:
+      case 52:
+      case 53:
+      case 54:
+        return (byte) ((int) ch - 87);
+      default:
+        return 0;
+    }
+  }
+
+  internal static unsafe int CopyMultiByteChars(sbyte* _Dest, uint _SizeInChars, sbyte* _Source, uint _Count)
+  {
+    // The codes are mapped the same way as the other secure copies. On an unknown code, 0 is
+    // returned after raising.
+    int num = Module1._mbsnbcpy_s((byte*) _Dest, _SizeInChars, (byte*) _Source, _Count);
+    switch (num)
+    {
+      case 0:
+      case 80:
+        break;
+      case 12:
+        Module1.ace(-2147024882);
+        break;
+      case 22:
+      case 34:
+        Module1.ace(-2147024809);
+        break;
+      default:
+        Module1.ace(-2147467259);
+        return 0;
+    }
+    return num;
+  }
+
+  internal static unsafe int AddToCharArray(ATL.dq* p, sbyte* t)
+  {
+    int* sizePtr = (int*) ((IntPtr) p + 4);
+    int* allocatedPtr = (int*) ((IntPtr) p + 8);
+    // The array grows only when full. It starts at one slot and otherwise doubles, giving 1, 2, 4,
+    // 8 and so on.
+    if (*sizePtr == *allocatedPtr)
+    {
+      int num2;
+      if (*allocatedPtr == 0)
+      {
+        num2 = 1;
+      }
+      else
+      {
+        num2 = *sizePtr << 1;
+        // A doubled size that overflows int aborts the add and returns 0.
+        if (num2 < 0 || (uint) num2 > int.MaxValue)
+          return 0;
+      }
+      // On failure the old block and size are left unchanged and 0 is returned.
+      sbyte* memblock = (sbyte*) Module1._recalloc(*(void**) p, (uint) num2, 1U);
+      if (memblock == null)
+        return 0;
+      *allocatedPtr = num2;
+      *(IntPtr*) p = (IntPtr) memblock;
+    }
+    int num1 = *sizePtr;
+    sbyte* amount = *(sbyte**) p + num1;
+    bool stored = false;
+    try
+    {
+      if (amount != null)
+        *amount = *t;
+      stored = true;
+    }
+    finally
+    {
+      if (!stored)
+        Module1.PlacementDeleteChar((void*) amount, *(sbyte**) p + num1);
+    }
+    *sizePtr = *sizePtr + 1;
+    return 1;
+  }
+
+  internal static unsafe void PlacementDeleteChar(void* p, sbyte* t)
+  {
+  }
+
+  internal static unsafe ATL.CRegKey* InitRegKey(ATL.CRegKey* p)
+  {
+    *(int*) p = 0;
+    return p;
+  }
+
+  internal static unsafe void DestroyRegKey(ATL.CRegKey* p)
+  {
+    uint key = (uint) *(int*) p;
+    // A zero handle means nothing is open. The handle is cleared after closing.
+    if ((int) key == 0)
+      return;
+    Module1.RegCloseKey((HKEY__*) key);
+    *(int*) p = 0;
+  }
+
+  internal static unsafe int SetRegBinaryValue(ATL.CRegKey* p, sbyte* pszValueName, void* pValue, uint nBytes)
+  {
+    // Type 3 is the registry binary type.
+    return Module1.RegSetValueExA(*(HKEY__**) p, pszValueName, 0U, 3U, (byte*) pValue, nBytes);
+  }
+
+  internal static int HResultFromWin32(uint nError)
+  {
+    uint nHr;
+    if ((int) nError <= 0)
+      nHr = nError;
+    else
+      nHr = (uint) (int) nError & (uint) ushort.MaxValue | 2147942400U;
+    return (int) nHr;
+  }
+
+  internal static unsafe void ReleaseHeldBuffer(ATL.ds* p)
+  {
+    Module1.ReleaseNative(*(void**) p);
+    *(int*) p = 0;
+  }
+
+  internal static unsafe void CopyAnsiString(sbyte* _Dst, uint _SizeInChars, sbyte* _Src)
+  {
+    switch (Module1.strcpy_s(_Dst, _SizeInChars, _Src))
+    {
+      case 0:
+      case 80:
+        break;
+      case 12:
+        Module1.ace(-2147024882);
+        break;
+      case 22:
+      case 34:
+        Module1.ace(-2147024809);
+        break;
+      default:
+        Module1.ace(-2147467259);
+        break;
+    }
+  }
+
+  internal static unsafe int AddAnsiMapEntry(ATL.an* p, sbyte** key, sbyte** val)
+  {
+    // The key and value arrays each grow by one pointer slot. If the second grow fails, the first
+    // array has already been enlarged but the count is unchanged, so both arrays stay consistent
+    // for the existing entries.
+    sbyte** memblock1 = (sbyte**) Module1._recalloc(*(void**) p, (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
+    if (memblock1 == null)
+      return 0;
+    *(IntPtr*) p = (IntPtr) memblock1;
+    sbyte** memblock2 = (sbyte**) Module1._recalloc(*(void**) ((IntPtr) p + 4), (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
+    if (memblock2 == null)
+      return 0;
+    *(IntPtr*) ((IntPtr) p + 4) = (IntPtr) memblock2;
+    Module1.SetAnsiMapEntry(p, *(int*) ((IntPtr) p + 8), key, val);
+    // The count rises only after both new slots are filled.
+    ++*(int*) ((IntPtr) p + 8);
+    return 1;
+  }
+
+  internal static unsafe void SetAnsiMapEntry(ATL.an* p, int nIndex, sbyte** key, sbyte** val)
+  {
+    // The slot offset is nIndex times 4 bytes, applied to both the key and value arrays.
+    int num1 = nIndex * 4;
+    ATL.an.ao* amount1 = (ATL.an.ao*) (*(int*) p + num1);
+    bool keyStored = false;
+    try
+    {
+      if (amount1 != null)
+        *(int*) amount1 = *(int*) key;
+      keyStored = true;
+    }
+    finally
+    {
+      if (!keyStored)
+        Module1.PlacementDeleteAnsiPointer((void*) amount1, (sbyte**) (*(int*) p + nIndex * 4));
+    }
+    ATL.an.ao* amount2 = (ATL.an.ao*) (*(int*) ((IntPtr) p + 4) + num1);
+    bool valueStored = false;
+    try
+    {
+      if (amount2 != null)
+        *(int*) amount2 = *(int*) val;
+      valueStored = true;
+    }
+    finally
+    {
+      if (!valueStored)
+        Module1.PlacementDeleteAnsiPointer((void*) amount2, (sbyte**) (*(int*) ((IntPtr) p + 4) + nIndex * 4));
+    }
+  }
+
+  internal static unsafe void PlacementDeleteAnsiPointer(void* p, sbyte** t)
+  {
+  }
+
+  internal static int HResultFromLastError()
+  {
+    uint lastError = Module1.GetLastError();
+    uint num;
+    if ((int) lastError <= 0)
+      num = lastError;
+    else
+      num = (uint) (int) lastError & (uint) ushort.MaxValue | 2147942400U;
+    return (int) num;
+  }
+
+  internal static unsafe void DeleteModuleCriticalSection(ATL.ak* p)
+  {
+    // The critical section starts 4 bytes into the object, and its initialized flag is 24 bytes
+    // past that.
+    ATL.CComAutoDeleteCriticalSection* deleteCriticalSection = (ATL.CComAutoDeleteCriticalSection*) ((IntPtr) p + 4);
+    ATL.CComAutoDeleteCriticalSection* autoDeleteCriticalSection = (ATL.CComAutoDeleteCriticalSection*) ((IntPtr) deleteCriticalSection + 24);
+    // The lock is deleted only when it was initialized, and the flag is cleared first, so a
+    // repeated call does nothing.
+    if ((int) *(byte*) autoDeleteCriticalSection == 0)
+      return;
+    *(sbyte*) autoDeleteCriticalSection = (sbyte) 0;
+    Module1.DeleteCriticalSection((_RTL_CRITICAL_SECTION*) deleteCriticalSection);
+  }
+
+  internal static unsafe ATL._ATL_CATMAP_ENTRY* GetCategoryMap()
+  {
+    // No component categories are registered.
+    return (ATL._ATL_CATMAP_ENTRY*) null;
+  }
+
+  internal static unsafe void TermInfoFileModule(CMTParserInfoFileModule* p)
+  {
+    Module1.afk((ATL.ec*) p);
+  }
+
+  internal static unsafe int GetModuleLockCount(ATL.CAtlModule* p)
+  {
+    // The lock count at +8 is changed only through interlocked increment and decrement, so it
+    // stays consistent across threads.
+    return *(int*) ((IntPtr) p + 8);
+  }
+
+  internal static unsafe int UnlockModule(ATL.CAtlModule* p)
+  {
+    return Module1.InterlockedDecrement((int*) ((IntPtr) p + 8));
+  }
+
+  internal static unsafe int LockModule(ATL.CAtlModule* p)
+  {
+    return Module1.InterlockedIncrement((int*) ((IntPtr) p + 8));
+  }
+
+  internal static unsafe void CopyAnsiStringSafe(sbyte* _S1, uint _S1max, sbyte* _S2)
+  {
+    switch (Module1.strcpy_s(_S1, _S1max, _S2))
+    {
+      case 0:
+      case 80:
+        break;
+      case 12:
+        Module1.ace(-2147024882);
+        break;
+      case 22:
+      case 34:
+        Module1.ace(-2147024809);
+        break;
+      default:
+        Module1.ace(-2147467259);
+        break;
+    }
+  }
+
+  internal static unsafe void AppendAnsiString(sbyte* _Dst, uint _SizeInChars, sbyte* _Src)
+  {
+    switch (Module1.strcat_s(_Dst, _SizeInChars, _Src))
+    {
+      case 0:
+      case 80:
+        break;
+      case 12:
+        Module1.ace(-2147024882);
+        break;
+      case 22:
+      case 34:
+        Module1.ace(-2147024809);
+        break;
+      default:
+        Module1.ace(-2147467259);
+        break;
+    }
+  }
+
+  internal static unsafe sbyte* FindFileExtension(sbyte* psz)
+  {
+    // A null input returns null.
+    if (psz == null)
+      return (sbyte*) 0;
+    sbyte* sbytePtr1 = (sbyte*) 0;
+    int num = (int) *psz;
+    while (num != 0)
+    {
+      // The last '.' seen is remembered, but a later '\' resets it, so a dot inside a folder name
+      // is not taken as the extension.
+      if (num == 46)
+        sbytePtr1 = psz;
+      else if (num == 92)
+        sbytePtr1 = (sbyte*) 0;
+      // CharNextA steps over whole multibyte characters, so trail bytes are never tested as '.' or
+      // '\'.
+      psz = Module1.CharNextA(psz);
+      num = (int) *psz;
+    }
+    if (sbytePtr1 != null)
+      return sbytePtr1;
+    // With no extension, the pointer to the terminating null is returned rather than null.
+    return psz;
+  }
+
+  internal static unsafe uint GetDirectoryLength(char* lpszPathName)
+  {
+    if (lpszPathName == null)
+      return 0;
+    char* chPtr1 = lpszPathName;
+    char* chPtr2 = lpszPathName;
+    while (*chPtr2 != '\0')
+    {
+      char current = *chPtr2;
+      char* next = chPtr2 + 1;
+      // The length runs up to and including the last '\', '/' or ':'. For example, "C:\dir\f.txt"
+      // gives 7.
+      if (current == '\\' || current == '/' || current == ':')
+        chPtr1 = next;
+      chPtr2 = next;
+    }
+    return (uint) (chPtr1 - lpszPathName);
+  }
+
+  internal static unsafe int RegObjectQueryInterface(ATL.CRegObject* p, _GUID* _t, void** _0)
+  {
+    // Always returns E_NOTIMPL; this object hands out no interfaces.
+    return -2147467263;
+  }
+
+  internal static unsafe uint RegObjectAddRef(ATL.CRegObject* p)
+  {
+    return 1;
+  }
+
+  internal static unsafe uint RegObjectRelease(ATL.CRegObject* p)
+  {
+    // Release reports 0 and AddRef reports 1, so reference counts do not govern this object's
+    // lifetime.
+    return 0;
+  }
+
+  internal static unsafe int RegObjectClearReplacements(ATL.CRegObject* p)
+  {
+    return Module1.ago((ATL.CExpansionVector*) ((IntPtr) p + 4));
+  }
+
+  internal static unsafe void ClearReplacementMap(ATL.eo* p)
+  {
+    uint num1 = (uint) *(int*) p;
+    if ((int) num1 != 0)
+    {
+      Module1.free((void*) num1);
+      *(int*) p = 0;
+    }
+    uint num2 = (uint) *(int*) ((IntPtr) p + 4);
+    if ((int) num2 != 0)
+    {
+      Module1.free((void*) num2);
+      *(int*) ((IntPtr) p + 4) = 0;
+    }
+    *(int*) ((IntPtr) p + 8) = 0;
+  }
+
+  [return: MarshalAs(UnmanagedType.U1)]
+  internal static unsafe bool ocscpy_s(char* dest, uint maxSize, char* src)
+  {
+    // The destination size is in characters and the source byte count includes the terminator. The
+    // result is true only on a successful copy.
+    return (int) (byte) (0 == Module1.memcpy_s((void*) dest, maxSize << 1, (void*) src, (uint) (Module1.lstrlenW(src) * 2 + 2)) ? 1 : 0) != 0;
+  }
+
+  internal static unsafe void ReleaseHeldWideBuffer(ATL.er* p)
+  {
+    Module1.ReleaseNative(*(void**) p);
+    *(int*) p = 0;
+  }
+
+  internal static unsafe void CopyMemoryChecked(void* _S1, uint _S1max, void* _S2, uint _N)
+  {
+    switch (Module1.memcpy_s(_S1, _S1max, _S2, _N))
+    {
+      case 0:
+      case 80:
+        break;
+      case 12:
+        Module1.ace(-2147024882);
+        break;
+      case 22:
+      case 34:
+        Module1.ace(-2147024809);
+        break;
+      default:
+        Module1.ace(-2147467259);
+        break;
+    }
+  }
+
+  internal static unsafe int AddReplacement(ATL.eo* p, sbyte** key, char** val)
+  {
+    // Replacements grow by one slot per add, in the same way as the ANSI map.
+    sbyte** memblock1 = (sbyte**) Module1._recalloc(*(void**) p, (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
+    if (memblock1 == null)
+      return 0;
+    *(IntPtr*) p = (IntPtr) memblock1;
+    char** memblock2 = (char**) Module1._recalloc(*(void**) ((IntPtr) p + 4), (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
+    if (memblock2 == null)
+      return 0;
+    *(IntPtr*) ((IntPtr) p + 4) = (IntPtr) memblock2;
+    Module1.SetReplacementEntry(p, *(int*) ((IntPtr) p + 8), key, val);
+    ++*(int*) ((IntPtr) p + 8);
+    return 1;
+  }
+
+  internal static unsafe void SetReplacementEntry(ATL.eo* p, int nIndex, sbyte** key, char** val)
+  {
+    int num1 = nIndex * 4;
+    ATL.eo.ep* amount1 = (ATL.eo.ep*) (*(int*) p + num1);
+    bool keyStored = false;
+    try
+    {
+      if (amount1 != null)
+        *(int*) amount1 = *(int*) key;
+      keyStored = true;
+    }
+    finally
+    {
+      if (!keyStored)
+        Module1.PlacementDeleteKeyPointer((void*) amount1, (sbyte**) (*(int*) p + nIndex * 4));
+    }
+    ATL.eo.eq* amount2 = (ATL.eo.eq*) (*(int*) ((IntPtr) p + 4) + num1);
+    bool valueStored = false;
+    try
+    {
+      if (amount2 != null)
+        *(int*) amount2 = *(int*) val;
+      valueStored = true;
+    }
+    finally
+    {
+      if (!valueStored)
+        Module1.PlacementDeleteValuePointer((void*) amount2, (char**) (*(int*) ((IntPtr) p + 4) + nIndex * 4));
+    }
+  }
+
+  internal static unsafe void PlacementDeleteKeyPointer(void* p, sbyte** t)
+  {
+  }
+
+  internal static unsafe void PlacementDeleteValuePointer(void* p, char** t)
+  {
+  }
+
+  internal static unsafe ATL.CRegParser.CParseBuffer* InitParseBuffer(ATL.CRegParser.CParseBuffer* p, int nInitial)
+  {
+    // Requests under 100 are raised to 1000 characters.
+    if (nInitial < 100)
+      nInitial = 1000;
+    *(int*) p = 0;
+    *(int*) ((IntPtr) p + 4) = nInitial;
+    void* pointer;
+    if ((ulong) nInitial <= (ulong) uint.MaxValue)
+    {
+      uint cb = (uint) nInitial;
+      pointer = Module1.CoTaskMemAlloc(cb);
+    }
+    else
+      pointer = (void*) 0;
+    *(IntPtr*) ((IntPtr) p + 8) = (IntPtr) pointer;
+    // The first byte is set to zero, so a fresh buffer reads as an empty string. A failed
+    // allocation leaves the pointer null.
+    if (pointer != null)
+      *(sbyte*) pointer = (sbyte) 0;
+    return p;
+  }
+
+  internal static unsafe void DestroyParseBuffer(ATL.CRegParser.CParseBuffer* p)
+  {
+    Module1.CoTaskMemFree(*(void**) ((IntPtr) p + 8));
+  }
+
+  internal static unsafe sbyte* FindCharacter(sbyte* lpsz, sbyte ch)
+  {
+    if (lpsz == null)
+      return (sbyte*) 0;
+    int num = (int) *lpsz;
+    sbyte* sbytePtr = (sbyte*) 0;
+    if (num != 0)
+    {
+      do
+      {
+        // The first match is returned. Stepping with CharNextA skips trail bytes, and null is
+        // returned when no match is found.
+        if (num == (int) ch)
+        {
+          sbytePtr = lpsz;
+          break;
+        }
+        lpsz = Module1.CharNextA(lpsz);
+        num = (int) *lpsz;
+      }
+      while (num != 0);
+    }
+    return sbytePtr;
+  }
+
+  internal static unsafe void* ReallocateArray(void* pvMemory, uint nCount, uint nSize)
+  {
+    // The product is formed in 64 bits. An overflowing size returns null instead of reallocating.
+    ulong num = (ulong) nCount * (ulong) nSize;
+    uint cb;
+    if (num <= (ulong) uint.MaxValue)
+      cb = (uint) num;
+    else
+      return (void*) 0;
+    return Module1.CoTaskMemRealloc(pvMemory, cb);
+  }
+
+  internal static unsafe void DestroySmallCharBuffer(ATL.eu* p)
+  {
+    if (*(IntPtr*) p == (IntPtr) p + 4)
+      return;
+    Module1.FreeSmallCharBufferHeap(p);
+  }
+
+  internal static unsafe void FreeSmallCharBufferHeap(ATL.eu* p)
+  {
+    Module1.free((void*) *(int*) p);
+  }
+
+  internal static unsafe sbyte* AllocateSmallCharBuffer(ATL.eu* p, uint nElements)
+  {
+    uint nBytes = 0;
+    ulong num = (ulong) nElements;
+    uint tMaxElements = 4294967295;
+    if (num <= tMaxElements)
+      nBytes = (uint) num;
+    else
+      Module1.ace(-2147024809);
+    // The small buffers hold 256 bytes inline; larger requests use the heap.
+    if (nBytes > 256U)
+      Module1.AllocateSmallCharBufferHeap(p, nBytes);
+    else
+      *(IntPtr*) p = (IntPtr) p + 4;
+    return *(sbyte**) p;
+  }
+
+  internal static unsafe void AllocateSmallCharBufferHeap(ATL.eu* p, uint nBytes)
+  {
+    sbyte* memblock = (sbyte*) Module1.malloc(nBytes);
+    if (memblock == null)
+      Module1.ace(-2147024882);
+    *(IntPtr*) p = (IntPtr) memblock;
+  }
+
+  internal static unsafe void DestroySmallByteBuffer(ATL.ev* p)
+  {
+    if (*(IntPtr*) p == (IntPtr) p + 4)
+      return;
+    Module1.FreeSmallByteBufferHeap(p);
+  }
+
+  internal static unsafe void FreeSmallByteBufferHeap(ATL.ev* p)
+  {
+    Module1.free((void*) *(int*) p);
+  }
+
+  internal static unsafe byte* AllocateSmallByteBuffer(ATL.ev* p, uint nElements)
+  {
+    uint nBytes = 0;
+    ulong num = (ulong) nElements;
+    uint tMaxElements = 4294967295;
+    if (num <= tMaxElements)
+      nBytes = (uint) num;
+    else
+      Module1.ace(-2147024809);
+    // The same 256-byte inline limit applies to byte buffers.
+    if (nBytes > 256U)
+      Module1.AllocateSmallByteBufferHeap(p, nBytes);
+    else
+      *(IntPtr*) p = (IntPtr) p + 4;
+    return *(byte**) p;
+  }
+
+  internal static unsafe void AllocateSmallByteBufferHeap(ATL.ev* p, uint nBytes)
+  {
+    byte* memblock = (byte*) Module1.malloc(nBytes);
+    if (memblock == null)
+      Module1.ace(-2147024882);
+    *(IntPtr*) p = (IntPtr) memblock;
+  }
+
+  internal static byte HexDigitValue(sbyte ch)
+  {
+    // This is the same hex-digit mapping as above, without the machine argument. Non-hex
+    // characters give 0.
+    int num = (int) ch - 48;
+    switch (num)
+    {
+      case 0:
+      case 1:
+      case 2:
+      case 3:
+      case 4:
+      case 5:
+      case 6:
+      case 7:
+      case 8:
+      case 9:
+        return (byte) num;
+      case 17:
+      case 18:
+      case 19:
+      case 20:
+      case 21:
+      case 22:
+        return (byte) ((int) ch - 55);
+      case 49:
+      case 50:
+      case 51:
+      case 52:
+      case 53:
+      case 54:
+        return (byte) ((int) ch - 87);
+      default:
+        return 0;
+    }
+  }
+
+  internal static unsafe void RegisterAtexitCallback()
+  {
+    Module1._atexit_m((delegate*<void>) &Module1.aih);
+  }
+
+  [return: MarshalAs(UnmanagedType.U1)]
+  internal static bool IsProcessShuttingDown()
+  {
+    // A reason of uint.MaxValue counts as shutting down, as does any set vcclrit reason. Only
+    // reasons 0 and 1 count as not shutting down.
+    if (Module1.__native_dllmain_reason == uint.MaxValue)
+      return true;
+    if (Module1.__native_vcclrit_reason != uint.MaxValue)
+      return true;
+    return Module1.__native_dllmain_reason != 1U && Module1.__native_dllmain_reason != 0U;
+  }
+
+  internal static unsafe int KeepAliveExitCallback(void* cookie)
+  {
+    // The dummy object only keeps the call from being optimized away, and it always reports
+    // success.
+    GC.KeepAlive((object) int.MaxValue);
+    return 0;
+  }
+
+  [return: MarshalAs(UnmanagedType.U1)]
+  internal static bool ShouldSkipShutdown()
+  {
+    return Module1.aik() && !Module1.sa || Module1.ail() && !Module1.sc && (int) Module1.__native_startup_state == 0;
+  }
+
+  internal static void ResetAppDomainRegistered()
+  {
+    Module1.appDomainRegistered = 0;
+  }
+
+  internal static void ResetExitHandled()
+  {
+    Module1.exitHandled = 0;
+  }
+
+  internal static void ResetStartupFlag()
+  {
+    Module1.startupFlag = false;
+  }
+
+  internal static void ResetProgressStateC()
+  {
+    Module1.progressStateC = default(b.Progress.State);
+  }
+
+  internal static void ResetProgressStateB()
+  {
+    Module1.progressStateB = default(b.Progress.State);
+  }
+
+  internal static void ResetProgressStateD()
+  {
+    Module1.progressStateD = default(b.Progress.State);
+  }
+
+  internal static void ResetProgressStateA()
+  {
+    Module1.progressStateA = default(b.Progress.State);
+  }
+
+  internal static unsafe void ReportDefaultDomainLoadFailure(b.LanguageSupport* p)
+  {
+    Module1.SetHandleTarget((fa*) p, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+    Module1.ain();
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe void RegisterUnloadEvents(b.LanguageSupport* p)
+  {
+    Module1.SetHandleTarget((fa*) p, "The C++ module failed to load during registration for the unload events.\n");
+    Module1.RegisterUnloadHandler(new EventHandler(Module1.OnAppDomainUnload));
+  }
+
+  internal static void RunAppExitCallback()
+  {
+    Module1._app_exit_callback();
+  }
+
+  internal static unsafe int RunExitCallbacks(void* cookie)
+  {
+    Module1._exit_callback();
+    // Flags are cleared after the callbacks run. The runtime exit and the startup state reset run
+    // only when that flag was set, and they clear it so the work is not repeated.
+    Module1.sa = false;
+    if (Module1.sg)
+    {
+      Module1._cexit();
+      Module1.__native_startup_state = default(__enative_startup_state);
+      Module1.sg = false;
+    }
+    Module1.sc = false;
+    return 0;
+  }
+
+  [PrePrepareMethod]
+  [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+  internal static void OnAppDomainUnload(object source, EventArgs arguments)
+  {
+    // The exchange makes sure the unload work runs at most once, even if the event fires again.
+    if (Module1.appDomainRegistered != 0 && Interlocked.Exchange(ref Module1.exitHandled, 1) == 0)
+    {
+      // The counter is decremented before the callbacks. Only the caller that brings it to zero
+      // runs the final teardown.
+      bool flag = Interlocked.Decrement(ref Module1.sd) == 0;
+      Module1._app_exit_callback();
+      if (flag)
+        Module1.aje();
+    }
+  }
+
+  [DebuggerStepThrough]
+  [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+  internal static unsafe void HandleUnloadFailure(b.LanguageSupport* p, Exception innerException)
+  {
+    try
+    {
+      // This is the same decrement-then-callback order as the unload path. A failure here is
+      // wrapped together with the original exception.
+      bool flag = Interlocked.Decrement(ref Module1.sd) == 0;
+      Module1.RunAppExitCallback();
+      if (flag)
+        Module1.aje();
+    }
+    catch (Exception ex)
+    {
+      Module1.ThrowUnloadException(innerException, ex);
+    }
+  }
+
+  [DebuggerStepThrough]
+  [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+  internal static unsafe void StartLanguageSupport(b.LanguageSupport* p)
+  {
+    bool flag = false;
+    RuntimeHelpers.PrepareConstrainedRegions();
+    try
+    {
+      // The handle target holds the message that is reported if loading fails at this stage. Later
+      // stages overwrite it with their own messages.
+      Module1.SetHandleTarget((fa*) p, "The C++ module failed to load.\n");
+      RuntimeHelpers.PrepareConstrainedRegions();
+      try
+      {
+      }
+      finally
+      {
+        Interlocked.Increment(ref Module1.sd);
+        flag = true;
+      }
+      Module1.ajb(p);
+    }
+    catch (Exception ex)
+    {
+      // The counter is undone only if it was actually raised. The load exception is then thrown
+      // using the last stage message.
+      if (flag)
+        Module1.HandleUnloadFailure(p, ex);
+      Module1.ThrowModuleLoadException(Module1.GetHandleTarget((fa*) p), ex);
+    }
+  }
+
+  internal static unsafe b.LanguageSupport* CreateHandleAndReturn(b.LanguageSupport* p)
+  {
+    Module1.AllocHandle((fa*) p);
+    return p;
+  }
+
+  internal static unsafe void FreeHandleOf(b.LanguageSupport* p)
+  {
+    Module1.FreeHandle((fa*) p);
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe fa* AllocHandle(fa* p)
+  {
+    *(int*) p = ((IntPtr) GCHandle.Alloc((object) null)).ToInt32();
+    return p;
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe void FreeHandle(fa* p)
+  {
+    ((GCHandle) new IntPtr(*(int*) p)).Free();
+    *(int*) p = 0;
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe fa* SetHandleTarget(fa* p, string message)
+  {
+    GCHandle handle = (GCHandle) new IntPtr(*(int*) p);
+    handle.Target = (object) message;
+    return p;
+  }
+
+  internal static unsafe string GetHandleTarget(fa* p)
+  {
+    return (string) ((GCHandle) new IntPtr(*(int*) p)).Target;
+  }
+
+  internal static unsafe void RegisterAppDomainAtexit()
+  {
+    Module1._atexit_m_appdomain((delegate*<void>) &Module1.ajs);
+  }
+
+  [DebuggerStepThrough]
+  [return: MarshalAs(UnmanagedType.U1)]
+  internal static bool EnsureAtexitInitialized()
+  {
+    if (!Module1.ajq())
+      Module1.ajp();
+    return Module1.ajq();
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe int _initatexit_m()
+  {
+    bool flag = true;
+    int num = 0;
+    // The list is set up only if atexit initialization succeeds. Otherwise 0 is returned.
+    if (Module1.EnsureAtexitInitialized() == flag)
+    {
+      // 128 bytes hold 32 four-byte function pointers, so the list size is 32. Begin and end start
+      // equal, meaning the list is empty.
+      IntPtr hglobal = Marshal.AllocHGlobal(128);
+      Module1.so = (delegate*<void>*) hglobal.ToPointer();
+      Module1.sn = Module1.so;
+      Module1.sm = 32U;
+      num = 1;
+    }
+    return num;
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe int _initatexit_app_domain()
+  {
+    if (Module1.EnsureAtexitInitialized())
+    {
+      IntPtr hglobal = Marshal.AllocHGlobal(128);
+      Module1.__onexitbegin_app_domain = (delegate*<void>*) hglobal.ToPointer();
+      Module1.__onexitend_app_domain = Module1.__onexitbegin_app_domain;
+      Module1.__exit_list_size_app_domain = 32U;
+    }
+    // Unlike the process list, this always reports 1, even if initialization did not happen.
+    return 1;
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe ValueType GetHandleValue(b.fe* p)
+  {
+    uint num = (uint) *(int*) p;
+    // A zero value means no handle, and null is returned.
+    if (num != 0U)
+      return (ValueType) GCHandle.FromIntPtr(new IntPtr((long) num));
+    return (ValueType) null;
+  }
+
+  [DebuggerStepThrough]
+  internal static ModuleHandle GetThisModuleHandle()
+  {
+    return typeof (b.ThisModule).Module.ModuleHandle;
+  }
+
+  [DebuggerStepThrough]
+  internal static unsafe delegate*<void*> ResolveFunctionPointer(delegate*<void*> methodToken)
+  {
+    ModuleHandle moduleHandle = Module1.GetThisModuleHandle();
+    // The argument carries a metadata token, not a callable address. It is resolved within this
+    // module to obtain the real function pointer.
+    RuntimeMethodHandle methodHandle = moduleHandle.ResolveMethodHandle((int) (void*) methodToken);
+    return (delegate*<void*>) methodHandle.GetFunctionPointer().ToPointer();
+  }
+}
