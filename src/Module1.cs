@@ -31,178 +31,178 @@ internal partial class Module1
   [FixedAddressValueType]
   internal static unsafe delegate*<void>* __onexitend_app_domain;
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.ai* NarrowStringConstruct(std.ai* param0, std.ai* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.ai* NarrowStringConstruct(std.ai* param0, sbyte* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void NarrowStringDestroy(std.ai* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe sbyte* NarrowStringCStr(std.ai* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.am* WideStringConstruct(std.am* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", EntryPoint = "WideStringCopyConstruct", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.am* WideStringConstruct(std.am* param0, std.am* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void WideStringDestroy(std.am* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.am* WideStringAssign(std.am* param0, std.am* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", EntryPoint = "WideStringAssignChars", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.am* WideStringAssign(std.am* param0, char* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.am* WideStringAppend(std.am* param0, [MarshalAs(UnmanagedType.U2)] char param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe char* WideStringCStr(std.am* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void WideStringSwap(std.am* param0, std.am* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe sbyte* CharNextA(sbyte* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int InterlockedDecrement(int* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int InterlockedIncrement(int* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe uint GetModuleFileNameA(HINSTANCE__* param0, sbyte* param1, uint param2);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int lstrlenA(sbyte* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int MultiByteToWideChar(uint param0, uint param1, sbyte* param2, int param3, char* param4, int param5);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern int _resetstkoflw();
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("libc", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* malloc(uint param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int LoadTypeLib(char* param0, ITypeLib** param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int LoadRegTypeLib(_GUID* param0, ushort param1, ushort param2, uint param3, ITypeLib** param4);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void SysFreeString(char* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe uint SysStringLen(char* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int lstrlenW(char* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* _recalloc(void* param0, uint param1, uint param2);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void RaiseException(uint param0, uint param1, uint param2, uint* param3);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe char* SysAllocString(char* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void DeleteCriticalSection(
     _RTL_CRITICAL_SECTION* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern uint GetLastError();
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("libc", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* calloc(uint param0, uint param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int WideCharToMultiByte(
@@ -215,7 +215,7 @@ internal partial class Module1
     sbyte* param6,
     int* param7);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegOpenKeyExA(
@@ -225,12 +225,12 @@ internal partial class Module1
     uint param3,
     HKEY__** param4);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegCloseKey(HKEY__* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegCreateKeyExA(
@@ -244,7 +244,7 @@ internal partial class Module1
     HKEY__** param7,
     uint* param8);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegEnumKeyExA(
@@ -257,12 +257,12 @@ internal partial class Module1
     uint* param6,
     _FILETIME* param7);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegDeleteKeyA(HKEY__* param0, sbyte* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegSetValueExA(
@@ -273,7 +273,7 @@ internal partial class Module1
     byte* param4,
     uint param5);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern int IsDBCSLeadByte(byte param0);
@@ -282,7 +282,7 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe HINSTANCE__* GetResourceInstanceAt(ATL.CAtlBaseModule* param0, int param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe HRSRC__* FindResourceExA(
@@ -291,24 +291,24 @@ internal partial class Module1
     sbyte* param2,
     ushort param3);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* LoadResource(HINSTANCE__* param0, HRSRC__* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* LockResource(void* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe uint SizeofResource(
     HINSTANCE__* param0,
     HRSRC__* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe HRSRC__* FindResourceA(
@@ -316,42 +316,42 @@ internal partial class Module1
     sbyte* param1,
     sbyte* param2);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int VarUI4FromStr(char* param0, uint param1, uint param2, uint* param3);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int _mbsnbcpy_s(byte* param0, uint param1, byte* param2, uint param3);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int lstrcmpiA(sbyte* param0, sbyte* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int strcpy_s(sbyte* param0, uint param1, sbyte* param2);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe HINSTANCE__* GetModuleHandleA(sbyte* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int StringFromCLSID(_GUID* param0, char** param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void CoTaskMemFree(void* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe uint SHGetFileInfoA(
@@ -366,7 +366,7 @@ internal partial class Module1
   public static extern void SetNativeFlag(
     [MarshalAs(UnmanagedType.U1)] bool param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   public static extern void _invalid_parameter_noinfo();
@@ -375,29 +375,29 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* AllocateNative(uint param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void __CxxUnregisterExceptionObject(
     void* param0,
     int param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern int __CxxQueryExceptionSize();
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int __CxxDetectRethrow(void* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int __CxxRegisterExceptionObject(void* param0, void* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int __CxxExceptionFilter(
@@ -406,34 +406,34 @@ internal partial class Module1
     int param2,
     void* param3);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* @new(uint param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.exception* ExceptionConstruct(
     std.exception* param0,
     std.exception* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void _CxxThrowException(void* param0, _s__ThrowInfo* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("libc", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void free(void* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.exception* ExceptionConstruct(std.exception* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int memcpy_s(
@@ -442,27 +442,27 @@ internal partial class Module1
     void* param2,
     uint param3);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void ReleaseNative(void* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void delete(void* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   public static extern unsafe void ExceptionDestroy(std.exception* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.exception* ExceptionConstruct(std.exception* param0, sbyte** param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int CoCreateInstance(
@@ -472,17 +472,17 @@ internal partial class Module1
     _GUID* param3,
     void** param4);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int StringFromGUID2(_GUID* param0, char* param1, int param2);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int strcat_s(sbyte* param0, uint param1, sbyte* param2);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegQueryInfoKeyA(
@@ -499,7 +499,7 @@ internal partial class Module1
     uint* param10,
     _FILETIME* param11);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int UnRegisterTypeLib(
@@ -509,7 +509,7 @@ internal partial class Module1
     uint param3,
     int param4);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int wcsncpy_s(
@@ -518,22 +518,22 @@ internal partial class Module1
     char* param2,
     uint param3);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegisterTypeLib(ITypeLib* param0, char* param1, char* param2);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   public static extern int SetThreadLocale(uint param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern uint GetThreadLocale();
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   public static extern unsafe HINSTANCE__* LoadLibraryExA(
@@ -541,22 +541,22 @@ internal partial class Module1
     void* param1,
     uint param2);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   public static extern unsafe void* CoTaskMemAlloc(uint param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* CoTaskMemRealloc(void* param0, uint param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegDeleteValueA(HKEY__* param0, sbyte* param1);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int FreeLibrary(HINSTANCE__* param0);
@@ -565,7 +565,7 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* _getFiberPtrId();
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   public static extern void _amsg_exit(int param0);
@@ -574,48 +574,53 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   public static extern void __security_init_cookie();
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern void Sleep(uint param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  public static extern void ThrowModuleLoadException(string param0, Exception param1);
+  public static void ThrowModuleLoadException(string param0, Exception param1)
+  {
+    throw new Exception(param0, param1);
+  }
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern void ThrowModuleLoadException(
-    string param0);
+  public static void ThrowModuleLoadException(
+    string param0)
+  {
+    throw new Exception(param0);
+  }
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern void NativeCleanup();
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  public static extern void ThrowUnloadException(Exception param0, Exception param1);
+  public static void ThrowUnloadException(Exception param0, Exception param1)
+  {
+    throw new AggregateException(param0, param1);
+  }
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern void RegisterUnloadHandler(EventHandler param0);
+  public static void RegisterUnloadHandler(EventHandler param0)
+  {
+    AppDomain.CurrentDomain.DomainUnload += param0;
+    AppDomain.CurrentDomain.ProcessExit += param0;
+  }
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern void _cexit();
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* param0);
 
-  [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+  [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   public static extern void terminate();
