@@ -15,8 +15,8 @@ internal partial class Module1
   internal static bool sg;
   internal static int sd;
   // The process exit list: first entry, next free entry, capacity.
-  internal static unsafe delegate*<void>* so;
-  internal static unsafe delegate*<void>* sn;
+  internal static unsafe void** so;
+  internal static unsafe void** sn;
   internal static uint sm;
   // Guards the exit lists.
   internal static object exitListLock;
@@ -191,7 +191,7 @@ internal partial class Module1
     Module1.RunExitList(ref Module1.__onexitbegin_app_domain, ref Module1.__onexitend_app_domain);
   }
 
-  internal static unsafe void AppendExitEntry(ref delegate*<void>* first, ref delegate*<void>* next, ref uint size, delegate*<void> func)
+  internal static unsafe void AppendExitEntry(ref void** first, ref void** next, ref uint size, delegate*<void> func)
   {
     lock (Module1.exitListLock)
     {
@@ -199,7 +199,7 @@ internal partial class Module1
       uint count = (uint) (next - first);
       if (count == size)
       {
-        first = (delegate*<void>*) Marshal.ReAllocHGlobal((IntPtr) first, (IntPtr) (size * 8U)).ToPointer();
+        first = (void**) Marshal.ReAllocHGlobal((IntPtr) first, (IntPtr) (size * 8U)).ToPointer();
         next = first + count;
         size *= 2U;
       }
@@ -207,15 +207,15 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void RunExitList(ref delegate*<void>* first, ref delegate*<void>* next)
+  internal static unsafe void RunExitList(ref void** first, ref void** next)
   {
-    delegate*<void>* begin = first;
+    void** begin = first;
     if (begin == null)
       return;
     // The list is taken first, so it runs only once.
     first = null;
-    for (delegate*<void>* entry = next; entry != begin;)
-      (*--entry)();
+    for (void** entry = next; entry != begin;)
+      ((delegate*<void>) *--entry)();
     next = null;
     Marshal.FreeHGlobal((IntPtr) begin);
   }

@@ -26,10 +26,12 @@ internal partial class Module1
   internal static uint __exit_list_size_app_domain = 0;
   [FixedAddressValueType]
   internal static b.fe languageHandle;
+  // The exit lists hold their function pointers as void*: Mono's JIT aborts on any method that
+  // names a pointer to a function pointer type.
   [FixedAddressValueType]
-  internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+  internal static unsafe void** __onexitbegin_app_domain;
   [FixedAddressValueType]
-  internal static unsafe delegate*<void>* __onexitend_app_domain;
+  internal static unsafe void** __onexitend_app_domain;
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -3013,7 +3015,7 @@ internal partial class Module1
       // 128 bytes hold 32 four-byte function pointers, so the list size is 32. Begin and end start
       // equal, meaning the list is empty.
       IntPtr hglobal = Marshal.AllocHGlobal(128);
-      Module1.so = (delegate*<void>*) hglobal.ToPointer();
+      Module1.so = (void**) hglobal.ToPointer();
       Module1.sn = Module1.so;
       Module1.sm = 32U;
       num = 1;
@@ -3027,7 +3029,7 @@ internal partial class Module1
     if (Module1.EnsureAtexitInitialized())
     {
       IntPtr hglobal = Marshal.AllocHGlobal(128);
-      Module1.__onexitbegin_app_domain = (delegate*<void>*) hglobal.ToPointer();
+      Module1.__onexitbegin_app_domain = (void**) hglobal.ToPointer();
       Module1.__onexitend_app_domain = Module1.__onexitbegin_app_domain;
       Module1.__exit_list_size_app_domain = 32U;
     }
