@@ -68,8 +68,9 @@ internal partial class Module1
   /// <summary>
   /// Makes an info-file object and hands out the interface riid. The object: +8 the outer object
   /// it is part of (null for one of its own), +12 the reference count, +16 its critical section
-  /// with the section's flag at +40, +100 the locale list, +116 functions, +132 operators, +148
-  /// constants, +164 variables, +180 exceptions, +196 to +336 the six library strings.
+  /// with the section's flag at +40, +44 the info file's name, +100 the locale list, +116
+  /// functions, +132 operators, +148 constants, +164 variables, +180 exceptions, +196 to +336 the
+  /// six library strings.
   /// </summary>
   internal static unsafe int wp(void* pv, _GUID* riid, void** ppv)
   {
@@ -78,6 +79,7 @@ internal partial class Module1
     if (p == null)
       return -2147024882;
     *(IntPtr*) ((IntPtr) p + 8) = (IntPtr) pv;
+    Module1.WideStringConstruct((std.am*) ((IntPtr) p + 44));
     for (int offset = 196; offset < 364; offset += 28)
       Module1.WideStringConstruct((std.am*) ((IntPtr) p + offset));
     Module1.LockModule((ATL.CAtlModule*) Module1.infoFileModule);
@@ -117,6 +119,7 @@ internal partial class Module1
     Module1.DestroyVarInfoVector((std.av*) ((IntPtr) p + 164));
     Module1.DestroyExcepInfoVector((std.aw*) ((IntPtr) p + 180));
     Module1.DestroyWideStringRange((std.aq*) null, (std.am*) ((IntPtr) p + 196), (std.am*) ((IntPtr) p + 364));
+    Module1.WideStringDestroy((std.am*) ((IntPtr) p + 44));
     Module1.DeleteModuleCriticalSection((ATL.ak*) ((IntPtr) p + 12));
     Module1.free((void*) p);
     Module1.UnlockModule((ATL.CAtlModule*) Module1.infoFileModule);

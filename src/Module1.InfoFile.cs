@@ -1,0 +1,151 @@
+using System;
+using System.Xml;
+
+// Reading the info file into the object. The file is XML:
+//   <infoFile>
+//     <library><field>...</field> (up to six)</library>
+//     <locale name="...">
+//       <library>...</library>
+//       <function> five <field>s </function>, <operation> four, <constant>, <variable>, <exception> two
+//     </locale> ...
+//   </infoFile>
+// A library's fields replace the object's library strings in order; missing entry fields are empty.
+internal partial class Module1
+{
+  /// <summary>
+  /// Reads the info file: the locale list, and the library strings it gives for all its locales.
+  /// E_FAIL when it cannot be read or holds no locale.
+  /// </summary>
+  internal static unsafe int LoadInfoFile(CATLMTParserInfoFile* p, char* fileName)
+  {
+    XmlElement file = Module1.ReadInfoFile(new string(fileName));
+    if (file == null || file.SelectSingleNode("locale") == null)
+      return -2147467259;
+    Module1.WideStringAssign((std.am*) ((IntPtr) p + 44), fileName);
+    Module1.AssignEntries(p, 100, Module1.Rows(file.SelectNodes("locale"), "@name", 1));
+    Module1.AssignLibrary(p, file);
+    return 0;
+  }
+
+  /// <summary>
+  /// Replaces the five entry lists and the library strings with those of the locale; E_FAIL for a
+  /// locale the file does not have.
+  /// </summary>
+  internal static unsafe int SetLocale(CATLMTParserInfoFile* p, char* locale)
+  {
+    XmlElement file = Module1.ReadInfoFile(new string(Module1.WideStringCStr((std.am*) ((IntPtr) p + 44))));
+    XmlElement chosen = null;
+    if (file != null)
+    {
+      foreach (XmlElement candidate in file.SelectNodes("locale"))
+      {
+        if (chosen == null && candidate.GetAttribute("name") == new string(locale))
+          chosen = candidate;
+      }
+    }
+    if (chosen == null)
+      return -2147467259;
+    Module1.AssignLibrary(p, file);
+    Module1.AssignLibrary(p, chosen);
+    Module1.AssignEntries(p, 116, Module1.Rows(chosen.SelectNodes("function"), "field", 5));
+    Module1.AssignEntries(p, 132, Module1.Rows(chosen.SelectNodes("operation"), "field", 4));
+    Module1.AssignEntries(p, 148, Module1.Rows(chosen.SelectNodes("constant"), "field", 2));
+    Module1.AssignEntries(p, 164, Module1.Rows(chosen.SelectNodes("variable"), "field", 2));
+    Module1.AssignEntries(p, 180, Module1.Rows(chosen.SelectNodes("exception"), "field", 2));
+    return 0;
+  }
+
+  internal static XmlElement ReadInfoFile(string fileName)
+  {
+    XmlDocument document = new XmlDocument();
+    try
+    {
+      document.Load(fileName);
+    }
+    catch (Exception)
+    {
+      return null;
+    }
+    return document.DocumentElement.Name == "infoFile" ? document.DocumentElement : null;
+  }
+
+  // One row an entry: the text of its first fields, empty where it has fewer.
+  internal static string[][] Rows(XmlNodeList entries, string field, int fields)
+  {
+    string[][] rows = new string[entries.Count][];
+    for (int index = 0; index < rows.Length; ++index)
+    {
+      XmlNodeList given = entries[index].SelectNodes(field);
+      rows[index] = new string[fields];
+      for (int column = 0; column < fields; ++column)
+        rows[index][column] = column < given.Count ? given[column].InnerText : "";
+    }
+    return rows;
+  }
+
+  internal static unsafe void AssignLibrary(CATLMTParserInfoFile* p, XmlElement owner)
+  {
+    XmlNodeList given = owner.SelectNodes("library/field");
+    for (int field = 0; field < given.Count && field < 6; ++field)
+    {
+      fixed (char* text = given[field].InnerText)
+        Module1.WideStringAssign((std.am*) ((IntPtr) p + 196 + field * 28), text);
+    }
+  }
+
+  /// <summary>
+  /// Replaces the vector at the object's offset with one entry a row: the old entries are
+  /// destroyed, and each new one is constructed from a temporary entry in a block of their size.
+  /// </summary>
+  internal static unsafe void AssignEntries(CATLMTParserInfoFile* p, int offset, string[][] rows)
+  {
+    IntPtr vector = (IntPtr) p + offset;
+    int fields = offset == 100 ? 1 : (offset == 116 ? 5 : (offset == 132 ? 4 : 2));
+    switch (offset)
+    {
+      case 100: Module1.TidyWideStringVector((std.aq*) vector); break;
+      case 116: Module1.TidyFuncInfoVector((std.ar*) vector); break;
+      case 132: Module1.TidyOpInfoVector((std.at*) vector); break;
+      case 148: Module1.TidyConstInfoVector((std.au*) vector); break;
+      case 164: Module1.TidyVarInfoVector((std.av*) vector); break;
+      default: Module1.TidyExcepInfoVector((std.aw*) vector); break;
+    }
+    if (rows.Length == 0)
+      return;
+    byte* first = (byte*) Module1.@new((uint) (rows.Length * fields * 28));
+    if (first == null)
+      Module1.ThrowOutOfMemory();
+    *(IntPtr*) (vector + 4) = (IntPtr) first;
+    *(IntPtr*) (vector + 8) = (IntPtr) first;
+    *(IntPtr*) (vector + 12) = (IntPtr) (first + rows.Length * fields * 28);
+    std.am* entry = stackalloc std.am[fields];
+    foreach (string[] row in rows)
+    {
+      for (int field = 0; field < fields; ++field)
+      {
+        fixed (char* text = row[field])
+          Module1.WideStringAssign(Module1.WideStringConstruct(entry + field), text);
+      }
+      byte* last = *(byte**) (vector + 8);
+      switch (offset)
+      {
+        case 100: Module1.ConstructWideString((NativeMoveBuffer*) vector, (std.am*) last, entry); break;
+        case 116: Module1.ConstructFuncInfo((NativeCopyBuffer*) vector, (CATLMTParserInfoFile.sFuncInfo*) last, (CATLMTParserInfoFile.sFuncInfo*) entry); break;
+        case 132: Module1.ConstructOpInfo((NativeSwapBuffer*) vector, (CATLMTParserInfoFile.sOpInfo*) last, (CATLMTParserInfoFile.sOpInfo*) entry); break;
+        default:
+          // An entry of two strings is made of two empty strings, then filled from the temporary one.
+          Module1.WideStringConstruct((std.am*) last);
+          Module1.WideStringConstruct((std.am*) (last + 28));
+          if (offset == 148)
+            Module1.FillConstInfos((CATLMTParserInfoFile.sConstInfo*) last, (CATLMTParserInfoFile.sConstInfo*) (last + 56), (CATLMTParserInfoFile.sConstInfo*) entry);
+          else if (offset == 164)
+            Module1.FillVarInfos((CATLMTParserInfoFile.sVarInfo*) last, (CATLMTParserInfoFile.sVarInfo*) (last + 56), (CATLMTParserInfoFile.sVarInfo*) entry);
+          else
+            Module1.FillExcepInfos((CATLMTParserInfoFile.sExcepInfo*) last, (CATLMTParserInfoFile.sExcepInfo*) (last + 56), (CATLMTParserInfoFile.sExcepInfo*) entry);
+          break;
+      }
+      *(IntPtr*) (vector + 8) = (IntPtr) (last + fields * 28);
+      Module1.DestroyWideStringRange((std.aq*) vector, entry, entry + fields);
+    }
+  }
+}
