@@ -13,5 +13,33 @@ public unsafe class ConversionTests
       Module1.ConvertWideToAnsi(p, text, 65001U);
     Assert.Equal((long) p + 4, (long) *(byte**) p);
     Assert.Equal("héllo", Marshal.PtrToStringAnsi((System.IntPtr) (*(byte**) p)));
+    Module1.FreeConversionBuffer(p);
+  }
+
+  [Fact]
+  public void LongTextTakesAHeapBufferThatGrowsAndGivesWayToTheInlineOne()
+  {
+    ATL.di buffer;
+    ATL.di* p = &buffer;
+    *(byte**) p = (byte*) p + 4;
+    foreach (var (text, inline) in new[] { (new string('é', 32), false), (new string('x', 200), false), ("hi", true), (new string('y', 32), false) })
+    {
+      fixed (char* chars = text)
+        Module1.ConvertWideToAnsi(p, chars, 65001U);
+      Assert.Equal(inline, (long) p + 4 == (long) *(byte**) p);
+      Assert.Equal(text, Marshal.PtrToStringAnsi((System.IntPtr) (*(byte**) p)));
+    }
+    Module1.FreeConversionBuffer(p);
+  }
+
+  [Fact]
+  public void NullTextGivesANullResult()
+  {
+    ATL.di buffer;
+    ATL.di* p = &buffer;
+    *(byte**) p = (byte*) p + 4;
+    Module1.ConvertWideToAnsi(p, null, 65001U);
+    Assert.True(*(byte**) p == null);
+    Module1.FreeConversionBuffer(p);
   }
 }
