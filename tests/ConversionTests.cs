@@ -42,4 +42,20 @@ public unsafe class ConversionTests
     Assert.True(*(byte**) p == null);
     Module1.FreeConversionBuffer(p);
   }
+
+  [Fact]
+  public void ConversionBufferRefusesANullBufferANegativeLengthAndANullFixedBuffer()
+  {
+    sbyte* fixedBuffer = stackalloc sbyte[4];
+    sbyte* current = fixedBuffer;
+    sbyte** p = &current;
+    foreach (var bad in new System.Action[]
+    {
+      () => Module1.ReallocateConversionBuffer(null, 1, fixedBuffer, 4),
+      () => Module1.ReallocateConversionBuffer(p, -1, fixedBuffer, 4),
+      () => Module1.ReallocateConversionBuffer(p, 1, null, 4),
+    })
+      Assert.Equal(-2147024809, Assert.Throws<COMException>(bad).HResult);
+    Assert.True(current == fixedBuffer);
+  }
 }
