@@ -22,7 +22,7 @@ internal partial class Module1
     if (file == null || file.SelectSingleNode("locale") == null)
       return -2147467259;
     Module1.WideStringAssign((std.am*) ((IntPtr) p + 44), fileName);
-    Module1.AssignEntries(p, 100, Module1.Rows(file.SelectNodes("locale"), "@name", 1));
+    Module1.AssignEntries(p, 100, file.SelectNodes("locale"), "@name");
     Module1.AssignLibrary(p, file);
     return 0;
   }
@@ -39,19 +39,22 @@ internal partial class Module1
     {
       foreach (XmlElement candidate in file.SelectNodes("locale"))
       {
-        if (chosen == null && candidate.GetAttribute("name") == new string(locale))
+        if (candidate.GetAttribute("name") == new string(locale))
+        {
           chosen = candidate;
+          break;
+        }
       }
     }
     if (chosen == null)
       return -2147467259;
     Module1.AssignLibrary(p, file);
     Module1.AssignLibrary(p, chosen);
-    Module1.AssignEntries(p, 116, Module1.Rows(chosen.SelectNodes("function"), "field", 5));
-    Module1.AssignEntries(p, 132, Module1.Rows(chosen.SelectNodes("operation"), "field", 4));
-    Module1.AssignEntries(p, 148, Module1.Rows(chosen.SelectNodes("constant"), "field", 2));
-    Module1.AssignEntries(p, 164, Module1.Rows(chosen.SelectNodes("variable"), "field", 2));
-    Module1.AssignEntries(p, 180, Module1.Rows(chosen.SelectNodes("exception"), "field", 2));
+    Module1.AssignEntries(p, 116, chosen.SelectNodes("function"), "field");
+    Module1.AssignEntries(p, 132, chosen.SelectNodes("operation"), "field");
+    Module1.AssignEntries(p, 148, chosen.SelectNodes("constant"), "field");
+    Module1.AssignEntries(p, 164, chosen.SelectNodes("variable"), "field");
+    Module1.AssignEntries(p, 180, chosen.SelectNodes("exception"), "field");
     return 0;
   }
 
@@ -69,20 +72,6 @@ internal partial class Module1
     return document.DocumentElement.Name == "infoFile" ? document.DocumentElement : null;
   }
 
-  // One row an entry: the text of its first fields, empty where it has fewer.
-  internal static string[][] Rows(XmlNodeList entries, string field, int fields)
-  {
-    string[][] rows = new string[entries.Count][];
-    for (int index = 0; index < rows.Length; ++index)
-    {
-      XmlNodeList given = entries[index].SelectNodes(field);
-      rows[index] = new string[fields];
-      for (int column = 0; column < fields; ++column)
-        rows[index][column] = column < given.Count ? given[column].InnerText : "";
-    }
-    return rows;
-  }
-
   internal static unsafe void AssignLibrary(CATLMTParserInfoFile* p, XmlElement owner)
   {
     XmlNodeList given = owner.SelectNodes("library/field");
@@ -94,10 +83,11 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// Replaces the vector at the object's offset with one entry a row: the old entries are
-  /// destroyed, and each new one is constructed from a temporary entry in a block of their size.
+  /// Replaces the vector at the object's offset with one entry for each element of entries, its
+  /// strings the text of the element's first fields (empty where it has fewer): the old entries
+  /// are destroyed, and each new one is constructed from a temporary entry in a block of their size.
   /// </summary>
-  internal static unsafe void AssignEntries(CATLMTParserInfoFile* p, int offset, string[][] rows)
+  internal static unsafe void AssignEntries(CATLMTParserInfoFile* p, int offset, XmlNodeList entries, string field)
   {
     IntPtr vector = (IntPtr) p + offset;
     int fields = offset == 100 ? 1 : (offset == 116 ? 5 : (offset == 132 ? 4 : 2));
@@ -110,21 +100,22 @@ internal partial class Module1
       case 164: Module1.TidyVarInfoVector((std.av*) vector); break;
       default: Module1.TidyExcepInfoVector((std.aw*) vector); break;
     }
-    if (rows.Length == 0)
+    if (entries.Count == 0)
       return;
-    byte* first = (byte*) Module1.@new((uint) (rows.Length * fields * 28));
+    byte* first = (byte*) Module1.@new((uint) (entries.Count * fields * 28));
     if (first == null)
       Module1.ThrowOutOfMemory();
     *(IntPtr*) (vector + 4) = (IntPtr) first;
     *(IntPtr*) (vector + 8) = (IntPtr) first;
-    *(IntPtr*) (vector + 12) = (IntPtr) (first + rows.Length * fields * 28);
+    *(IntPtr*) (vector + 12) = (IntPtr) (first + entries.Count * fields * 28);
     std.am* entry = stackalloc std.am[fields];
-    foreach (string[] row in rows)
+    foreach (XmlNode source in entries)
     {
-      for (int field = 0; field < fields; ++field)
+      XmlNodeList given = source.SelectNodes(field);
+      for (int column = 0; column < fields; ++column)
       {
-        fixed (char* text = row[field])
-          Module1.WideStringAssign(Module1.WideStringConstruct(entry + field), text);
+        fixed (char* text = column < given.Count ? given[column].InnerText : "")
+          Module1.WideStringAssign(Module1.WideStringConstruct(entry + column), text);
       }
       byte* last = *(byte**) (vector + 8);
       switch (offset)
