@@ -9,12 +9,14 @@ using System.Xml;
 //       <function> five <field>s </function>, <operation> four, <constant>, <variable>, <exception> two
 //     </locale> ...
 //   </infoFile>
-// A library's fields replace the object's library strings in order; missing entry fields are empty.
+// The file's library sets the six library strings in order, empty where it has fewer; a locale's
+// replaces those it gives. Missing entry fields are empty.
 internal partial class Module1
 {
   /// <summary>
-  /// Reads the info file: the locale list, and the library strings it gives for all its locales.
-  /// E_FAIL when it cannot be read or holds no locale.
+  /// Reads the info file: the locale list, and the library strings it gives for all its locales;
+  /// no locale is chosen yet, so the entry lists are empty. E_FAIL when it cannot be read or holds
+  /// no locale.
   /// </summary>
   internal static unsafe int LoadInfoFile(CATLMTParserInfoFile* p, char* fileName)
   {
@@ -23,6 +25,11 @@ internal partial class Module1
       return -2147467259;
     Module1.WideStringAssign((std.am*) ((IntPtr) p + 44), fileName);
     Module1.AssignEntries(p, 100, file.SelectNodes("locale"), "@name");
+    Module1.TidyFuncInfoVector((std.ar*) ((IntPtr) p + 116));
+    Module1.TidyOpInfoVector((std.at*) ((IntPtr) p + 132));
+    Module1.TidyConstInfoVector((std.au*) ((IntPtr) p + 148));
+    Module1.TidyVarInfoVector((std.av*) ((IntPtr) p + 164));
+    Module1.TidyExcepInfoVector((std.aw*) ((IntPtr) p + 180));
     Module1.AssignLibrary(p, file);
     return 0;
   }
@@ -75,9 +82,9 @@ internal partial class Module1
   internal static unsafe void AssignLibrary(CATLMTParserInfoFile* p, XmlElement owner)
   {
     XmlNodeList given = owner.SelectNodes("library/field");
-    for (int field = 0; field < given.Count && field < 6; ++field)
+    for (int field = 0; field < (owner == owner.OwnerDocument.DocumentElement ? 6 : given.Count) && field < 6; ++field)
     {
-      fixed (char* text = given[field].InnerText)
+      fixed (char* text = field < given.Count ? given[field].InnerText : "")
         Module1.WideStringAssign((std.am*) ((IntPtr) p + 196 + field * 28), text);
     }
   }

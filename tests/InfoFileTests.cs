@@ -94,11 +94,14 @@ public unsafe class InfoFileTests : IDisposable
       for (uint id = 0; id < 2; ++id)
         Assert.Equal(Enumerable.Range(0, Widths[kind]).Select(i => $"{locale} {Kinds[kind]} {id} {i}"), Entry(kind, id));
     }
+    Assert.Equal(new[] { firstLibrary, "library 1", "library 2", "library 3", "library 4", "library 5" }, Library());
+  }
+
+  string[] Library()
+  {
     IntPtr* library = stackalloc IntPtr[6];
     Module1.GetLibraryInfo(p, (SATLLibInfo*) library);
-    string[] expected = { firstLibrary, "library 1", "library 2", "library 3", "library 4", "library 5" };
-    for (int field = 0; field < 6; ++field)
-      Assert.Equal(expected[field], Take(library[field]));
+    return Enumerable.Range(0, 6).Select(field => Take(library[field])).ToArray();
   }
 
   [Fact]
@@ -136,5 +139,23 @@ public unsafe class InfoFileTests : IDisposable
     Assert.Equal(2U, count);
     AssertLocale("en", "library 0");
     Assert.Equal(0, SetLocale("fr"));
+  }
+
+  [Fact]
+  public void ANewFileOrLocaleKeepsNothingOfTheLastOne()
+  {
+    Assert.Equal(0, Load(file));
+    Assert.Equal(0, SetLocale("fr"));
+    string other = file + ".other";
+    File.WriteAllText(other, "<infoFile><library><field>other 0</field></library><locale name='en'/>"
+      + "<locale name='fr'><library><field>fr 0</field><field>fr 1</field></library></locale></infoFile>");
+    Assert.Equal(0, Load(other));
+    Assert.Equal(new uint[5], Enumerable.Range(0, 5).Select(Count).ToArray());
+    Assert.Equal(new[] { "other 0", "", "", "", "", "" }, Library());
+    Assert.Equal(0, SetLocale("fr"));
+    Assert.Equal(new[] { "fr 0", "fr 1", "", "", "", "" }, Library());
+    Assert.Equal(0, SetLocale("en"));
+    Assert.Equal(new[] { "other 0", "", "", "", "", "" }, Library());
+    File.Delete(other);
   }
 }
