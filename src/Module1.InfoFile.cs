@@ -23,7 +23,10 @@ internal partial class Module1
     XmlElement file = Module1.ReadInfoFile(new string(fileName));
     if (file == null || file.SelectSingleNode("locale") == null)
       return -2147467259;
-    Module1.WideStringAssign((std.am*) ((IntPtr) p + 44), fileName);
+    // The absolute name the file was read under, so that SetLocale reads the same file after the
+    // working directory changes.
+    fixed (char* fullName = file.BaseURI)
+      Module1.WideStringAssign((std.am*) ((IntPtr) p + 44), fullName);
     Module1.AssignEntries(p, 100, file.SelectNodes("locale"), "@name");
     Module1.TidyFuncInfoVector((std.ar*) ((IntPtr) p + 116));
     Module1.TidyOpInfoVector((std.at*) ((IntPtr) p + 132));

@@ -158,4 +158,21 @@ public unsafe class InfoFileTests : IDisposable
     Assert.Equal(new[] { "other 0", "", "", "", "", "" }, Library());
     File.Delete(other);
   }
+
+  [Fact]
+  public void ARelativeNameStillServesAfterTheDirectoryChanges()
+  {
+    string directory = Environment.CurrentDirectory;
+    try
+    {
+      Environment.CurrentDirectory = Path.GetDirectoryName(file);
+      Assert.Equal(0, Load(Path.GetFileName(file)));
+      Environment.CurrentDirectory = directory;
+      Assert.Equal(0, SetLocale("en"));
+    }
+    finally
+    {
+      Environment.CurrentDirectory = directory;
+    }
+  }
 }
