@@ -7,6 +7,11 @@ internal static unsafe class Host
 {
   static int Main(string[] args)
   {
+    if (args.Length != 2)
+    {
+      Console.WriteLine("usage: Example.exe <info file> <locale>");
+      return 1;
+    }
     Guid clsid = Module1.CLSID_ATLMTParserInfoFile;
     Guid iid = Module1.IID_IATLMTParserInfoFile;
     void* factory;
