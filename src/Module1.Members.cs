@@ -9,15 +9,15 @@ internal partial class Module1
   internal static uint __native_vcclrit_reason = uint.MaxValue;
   internal static __enative_startup_state __native_startup_state;
   // Whether the per-process part, the native part, and the native part from this module's own start
-  // are initialised; sd counts the initialised domains.
-  internal static bool sa;
-  internal static bool sc;
-  internal static bool sg;
-  internal static int sd;
+  // are initialised, and how many domains are.
+  internal static bool initializedPerProcess;
+  internal static bool initializedNative;
+  internal static bool initializedNativeFromStart;
+  internal static int initializedDomainCount;
   // The process exit list: first entry, next free entry, capacity.
-  internal static unsafe void** so;
-  internal static unsafe void** sn;
-  internal static uint sm;
+  internal static unsafe void** __onexitbegin_m;
+  internal static unsafe void** __onexitend_m;
+  internal static uint __exit_list_size;
   // Guards the exit lists.
   internal static object exitListLock;
   // The module object, made by the native initialiser.
@@ -26,41 +26,41 @@ internal partial class Module1
   internal static readonly Guid IID_IATLMTParserInfoFile = new Guid("7382A90A-BF02-4E4D-8453-633333AF004A");
   internal static readonly Guid IID_IDispatch = new Guid("00020400-0000-0000-C000-000000000046");
 
-  internal static unsafe void tm(CATLMTParserInfoFile.sFuncInfo* _Dest, CATLMTParserInfoFile.sFuncInfo* _Src)
+  internal static unsafe void CopyConstructFuncInfo(CATLMTParserInfoFile.sFuncInfo* _Dest, CATLMTParserInfoFile.sFuncInfo* _Src)
   {
     for (int field = 0; field < 5; ++field)
       Module1.WideStringConstruct((std.am*) ((IntPtr) _Dest + field * 28), (std.am*) ((IntPtr) _Src + field * 28));
   }
 
-  internal static unsafe void to(CATLMTParserInfoFile.sOpInfo* _Dest, CATLMTParserInfoFile.sOpInfo* _Src)
+  internal static unsafe void CopyConstructOpInfo(CATLMTParserInfoFile.sOpInfo* _Dest, CATLMTParserInfoFile.sOpInfo* _Src)
   {
     for (int field = 0; field < 4; ++field)
       Module1.WideStringConstruct((std.am*) ((IntPtr) _Dest + field * 28), (std.am*) ((IntPtr) _Src + field * 28));
   }
 
   // An entry is its strings side by side, so destroying it destroys that range of strings.
-  internal static unsafe void tn(CATLMTParserInfoFile.sFuncInfo* p)
+  internal static unsafe void DestroyFuncInfo(CATLMTParserInfoFile.sFuncInfo* p)
   {
     Module1.DestroyWideStringRange((std.aq*) null, (std.am*) p, (std.am*) ((IntPtr) p + 140));
   }
 
-  internal static unsafe void aaa(NativeRefBuffer* p, CATLMTParserInfoFile.sConstInfo* _Ptr)
+  internal static unsafe void DestroyConstInfo(NativeRefBuffer* p, CATLMTParserInfoFile.sConstInfo* _Ptr)
   {
     Module1.DestroyWideStringRange((std.aq*) null, (std.am*) _Ptr, (std.am*) ((IntPtr) _Ptr + 56));
   }
 
-  internal static unsafe void aac(NativeSlotBuffer* p, CATLMTParserInfoFile.sVarInfo* _Ptr)
+  internal static unsafe void DestroyVarInfo(NativeSlotBuffer* p, CATLMTParserInfoFile.sVarInfo* _Ptr)
   {
     Module1.DestroyWideStringRange((std.aq*) null, (std.am*) _Ptr, (std.am*) ((IntPtr) _Ptr + 56));
   }
 
-  internal static unsafe void aae(NativeAssignBuffer* p, CATLMTParserInfoFile.sExcepInfo* _Ptr)
+  internal static unsafe void DestroyExcepInfo(NativeAssignBuffer* p, CATLMTParserInfoFile.sExcepInfo* _Ptr)
   {
     Module1.DestroyWideStringRange((std.aq*) null, (std.am*) _Ptr, (std.am*) ((IntPtr) _Ptr + 56));
   }
 
   // Its callers pass the end as int and as uint, so it is taken as long.
-  internal static unsafe void zu(uint _First, long _Last, NativeSwapBuffer* p, std._Nonscalar_ptr_iterator_tag tag)
+  internal static unsafe void DestroyOpInfos(uint _First, long _Last, NativeSwapBuffer* p, std._Nonscalar_ptr_iterator_tag tag)
   {
     Module1.DestroyWideStringRange((std.aq*) null, (std.am*) _First, (std.am*) (uint) _Last);
   }
@@ -72,7 +72,7 @@ internal partial class Module1
   /// functions, +132 operators, +148 constants, +164 variables, +180 exceptions, +196 to +336 the
   /// six library strings.
   /// </summary>
-  internal static unsafe int wp(void* pv, _GUID* riid, void** ppv)
+  internal static unsafe int CreateInfoFileObject(void* pv, _GUID* riid, void** ppv)
   {
     *ppv = null;
     CATLMTParserInfoFile* p = (CATLMTParserInfoFile*) Module1.calloc(1U, 364U);
@@ -92,7 +92,7 @@ internal partial class Module1
     }
     if (hr != 0)
     {
-      Module1.yk(p);
+      Module1.DestroyInfoFileObject(p);
       return hr;
     }
     *ppv = (void*) p;
@@ -100,9 +100,9 @@ internal partial class Module1
     return 0;
   }
 
-  internal static unsafe int wq(void* pv, _GUID* riid, void** ppv)
+  internal static unsafe int CreateAggregatedInfoFileObject(void* pv, _GUID* riid, void** ppv)
   {
-    return Module1.wp(pv, riid, ppv);
+    return Module1.CreateInfoFileObject(pv, riid, ppv);
   }
 
   internal static unsafe bool IsGuid(_GUID* riid, Guid id)
@@ -110,7 +110,7 @@ internal partial class Module1
     return Module1.InlineIsEqualGUID(riid, (_GUID*) &id) != 0;
   }
 
-  internal static unsafe void yk(CATLMTParserInfoFile* p)
+  internal static unsafe void DestroyInfoFileObject(CATLMTParserInfoFile* p)
   {
     Module1.DestroyWideStringVector((std.aq*) ((IntPtr) p + 100));
     Module1.DestroyFuncInfoVector((std.ar*) ((IntPtr) p + 116));
@@ -125,13 +125,13 @@ internal partial class Module1
     Module1.UnlockModule((ATL.CAtlModule*) Module1.infoFileModule);
   }
 
-  internal static void ace(int hr)
+  internal static void AtlThrow(int hr)
   {
     throw new COMException(null, hr);
   }
 
   // A string's block is its CStringData header, then its characters and a terminating null.
-  internal static unsafe void adr(ATL.dp* p, int nLength)
+  internal static unsafe void ForkString(ATL.dp* p, int nLength)
   {
     ATL.CStringData* shared = (ATL.CStringData*) (*(int*) p - 16);
     ATL.CStringData* own = (ATL.CStringData*) Module1.malloc((uint) (16 + (nLength + 1) * 2));
@@ -147,7 +147,7 @@ internal partial class Module1
     *(IntPtr*) p = (IntPtr) own + 16;
   }
 
-  internal static unsafe void adt(ATL.dp* p, int nLength)
+  internal static unsafe void ReallocateString(ATL.dp* p, int nLength)
   {
     ATL.CStringData* data = (ATL.CStringData*) Module1._recalloc((void*) (*(int*) p - 16), (uint) (16 + (nLength + 1) * 2), 1U);
     if (data == null)
@@ -158,12 +158,12 @@ internal partial class Module1
 
   // What the module object holds is its critical section; DeleteModuleCriticalSection's flag makes
   // a second end do nothing.
-  internal static unsafe void afk(ATL.ec* p)
+  internal static unsafe void DestroyDllModule(ATL.ec* p)
   {
     Module1.DeleteModuleCriticalSection((ATL.ak*) ((IntPtr) p + 12));
   }
 
-  internal static unsafe int ago(ATL.CExpansionVector* p)
+  internal static unsafe int ClearExpansionVector(ATL.CExpansionVector* p)
   {
     for (int index = 0; index < *(int*) ((IntPtr) p + 8); ++index)
     {
@@ -176,7 +176,7 @@ internal partial class Module1
 
   internal static unsafe void _atexit_m(delegate*<void> func)
   {
-    Module1.AppendExitEntry(ref Module1.so, ref Module1.sn, ref Module1.sm, func);
+    Module1.AppendExitEntry(ref Module1.__onexitbegin_m, ref Module1.__onexitend_m, ref Module1.__exit_list_size, func);
   }
 
   internal static unsafe void _atexit_m_appdomain(delegate*<void> func)
@@ -186,7 +186,7 @@ internal partial class Module1
 
   internal static unsafe void _exit_callback()
   {
-    Module1.RunExitList(ref Module1.so, ref Module1.sn);
+    Module1.RunExitList(ref Module1.__onexitbegin_m, ref Module1.__onexitend_m);
   }
 
   internal static unsafe void _app_exit_callback()
@@ -223,32 +223,32 @@ internal partial class Module1
     Marshal.FreeHGlobal((IntPtr) begin);
   }
 
-  internal static bool ajq()
+  internal static bool ExitListLockExists()
   {
     return Module1.exitListLock != null;
   }
 
-  internal static void ajp()
+  internal static void CreateExitListLock()
   {
     Interlocked.CompareExchange(ref Module1.exitListLock, new object(), null);
   }
 
   // This module has both per-process and native initialisers.
-  internal static bool aik()
+  internal static bool HasPerProcessInitializers()
   {
     return true;
   }
 
-  internal static bool ail()
+  internal static bool HasNativeInitializers()
   {
     return true;
   }
 
-  internal static unsafe void ain()
+  internal static unsafe void InitializeDefaultDomain()
   {
-    if (!Module1.ShouldSkipShutdown())
+    if (!Module1.DefaultDomainNeedsInitialization())
       return;
-    if (Module1.ail() && !Module1.sc && Module1.__native_startup_state == __enative_startup_state.uninitialized)
+    if (Module1.HasNativeInitializers() && !Module1.initializedNative && Module1.__native_startup_state == __enative_startup_state.uninitialized)
     {
       Module1.__native_startup_state = __enative_startup_state.initializing;
       // The native initialiser makes the module object: no locks, and its critical section.
@@ -256,18 +256,18 @@ internal partial class Module1
       if (Module1.InitializeCriticalSectionSafe((ATL.CComCriticalSection*) ((IntPtr) Module1.infoFileModule + 16)) == 0)
         *((byte*) Module1.infoFileModule + 40) = 1;
       Module1.__native_startup_state = __enative_startup_state.initialized;
-      Module1.sc = true;
-      Module1.sg = true;
+      Module1.initializedNative = true;
+      Module1.initializedNativeFromStart = true;
     }
-    if (Module1.aik() && !Module1.sa)
+    if (Module1.HasPerProcessInitializers() && !Module1.initializedPerProcess)
     {
       Module1._initatexit_m();
       Module1.RegisterAtexitCallback();
-      Module1.sa = true;
+      Module1.initializedPerProcess = true;
     }
   }
 
-  internal static unsafe void ajb(b.LanguageSupport* p)
+  internal static unsafe void InitializeLanguageSupport(b.LanguageSupport* p)
   {
     Module1.SetHandleTarget((fa*) p, "The C++ module failed to load during vtable initialization.\n");
     // The domain's own data takes its first values, the four states starting from NotStarted.
@@ -281,7 +281,7 @@ internal partial class Module1
     Module1.ResetProgressStateD();
     Module1.progressStateA = b.Progress.State.Finished;
     Module1.progressStateB = b.Progress.State.Started;
-    Module1.ReportDefaultDomainLoadFailure(p);
+    Module1.InitializeDefaultAppDomain(p);
     Module1.progressStateB = b.Progress.State.Finished;
     Module1.SetHandleTarget((fa*) p, "The C++ module failed to load during appdomain initialization.\n");
     Module1.progressStateC = b.Progress.State.Started;
@@ -294,17 +294,17 @@ internal partial class Module1
     Module1.appDomainRegistered = 1;
   }
 
-  internal static unsafe void aje()
+  internal static unsafe void UninitializeDefaultDomain()
   {
     Module1.RunExitCallbacks((void*) null);
   }
 
-  internal static unsafe void aih()
+  internal static unsafe void TermInfoFileModuleAtExit()
   {
     Module1.TermInfoFileModule(Module1.infoFileModule);
   }
 
-  internal static unsafe void ajs()
+  internal static unsafe void FreeLanguageHandle()
   {
     fixed (b.fe* handle = &Module1.languageHandle)
     {

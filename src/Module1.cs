@@ -871,7 +871,7 @@ internal partial class Module1
     if (begin != 0U)
     {
       // Operator entries are destroyed over the whole range, then the block is freed.
-      Module1.zu(begin, *(int*) ((IntPtr) p + 8), (NativeSwapBuffer*) p, new std._Nonscalar_ptr_iterator_tag());
+      Module1.DestroyOpInfos(begin, *(int*) ((IntPtr) p + 8), (NativeSwapBuffer*) p, new std._Nonscalar_ptr_iterator_tag());
       Module1.delete(*(void**) ((IntPtr) p + 4));
     }
     *(int*) ((IntPtr) p + 4) = 0;
@@ -942,9 +942,9 @@ internal partial class Module1
   {
     int num;
     if (pv == null)
-      num = Module1.wp((void*) null, riid, ppv);
+      num = Module1.CreateInfoFileObject((void*) null, riid, ppv);
     else
-      num = Module1.wq(pv, riid, ppv);
+      num = Module1.CreateAggregatedInfoFileObject(pv, riid, ppv);
     return num;
   }
 
@@ -978,7 +978,7 @@ internal partial class Module1
       CATLMTParserInfoFile.sFuncInfo* funcInfoPtr = *(CATLMTParserInfoFile.sFuncInfo**) ((IntPtr) p + 8);
       while ((IntPtr) sFuncInfoPtr != (IntPtr) funcInfoPtr)
       {
-        Module1.tn(sFuncInfoPtr);
+        Module1.DestroyFuncInfo(sFuncInfoPtr);
         sFuncInfoPtr = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) sFuncInfoPtr + 140);
       }
       Module1.delete(*(void**) ((IntPtr) p + 4));
@@ -996,7 +996,7 @@ internal partial class Module1
       CATLMTParserInfoFile.sConstInfo* sConstInfoPtr1 = *(CATLMTParserInfoFile.sConstInfo**) ((IntPtr) p + 8);
       while ((IntPtr) sConstInfoPtr != (IntPtr) sConstInfoPtr1)
       {
-        Module1.aaa((NativeRefBuffer*) p, sConstInfoPtr);
+        Module1.DestroyConstInfo((NativeRefBuffer*) p, sConstInfoPtr);
         sConstInfoPtr = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) sConstInfoPtr + 56);
       }
       Module1.delete(*(void**) ((IntPtr) p + 4));
@@ -1014,7 +1014,7 @@ internal partial class Module1
       CATLMTParserInfoFile.sVarInfo* sVarInfoPtr1 = *(CATLMTParserInfoFile.sVarInfo**) ((IntPtr) p + 8);
       while ((IntPtr) sVarInfoPtr != (IntPtr) sVarInfoPtr1)
       {
-        Module1.aac((NativeSlotBuffer*) p, sVarInfoPtr);
+        Module1.DestroyVarInfo((NativeSlotBuffer*) p, sVarInfoPtr);
         sVarInfoPtr = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) sVarInfoPtr + 56);
       }
       Module1.delete(*(void**) ((IntPtr) p + 4));
@@ -1032,7 +1032,7 @@ internal partial class Module1
       CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr1 = *(CATLMTParserInfoFile.sExcepInfo**) ((IntPtr) p + 8);
       while ((IntPtr) sExcepInfoPtr != (IntPtr) sExcepInfoPtr1)
       {
-        Module1.aae((NativeAssignBuffer*) p, sExcepInfoPtr);
+        Module1.DestroyExcepInfo((NativeAssignBuffer*) p, sExcepInfoPtr);
         sExcepInfoPtr = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) sExcepInfoPtr + 56);
       }
       Module1.delete(*(void**) ((IntPtr) p + 4));
@@ -1069,7 +1069,7 @@ internal partial class Module1
   {
     while ((IntPtr) _First != (IntPtr) _Last)
     {
-      Module1.tn(_First);
+      Module1.DestroyFuncInfo(_First);
       _First = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _First + 140);
     }
   }
@@ -1087,7 +1087,7 @@ internal partial class Module1
     CATLMTParserInfoFile.sOpInfo* _First,
     CATLMTParserInfoFile.sOpInfo* _Last)
   {
-    Module1.zu((uint) _First, (uint) _Last, (NativeSwapBuffer*) p, new std._Nonscalar_ptr_iterator_tag());
+    Module1.DestroyOpInfos((uint) _First, (uint) _Last, (NativeSwapBuffer*) p, new std._Nonscalar_ptr_iterator_tag());
   }
 
   internal static unsafe void DeallocateOpInfos(NativeSwapBuffer* p, CATLMTParserInfoFile.sOpInfo* _Ptr, uint __unnamed001)
@@ -1102,7 +1102,7 @@ internal partial class Module1
   {
     while ((IntPtr) _First != (IntPtr) _Last)
     {
-      Module1.aaa((NativeRefBuffer*) p, _First);
+      Module1.DestroyConstInfo((NativeRefBuffer*) p, _First);
       _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
     }
   }
@@ -1119,7 +1119,7 @@ internal partial class Module1
   {
     while ((IntPtr) _First != (IntPtr) _Last)
     {
-      Module1.aac((NativeSlotBuffer*) p, _First);
+      Module1.DestroyVarInfo((NativeSlotBuffer*) p, _First);
       _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
     }
   }
@@ -1136,7 +1136,7 @@ internal partial class Module1
   {
     while ((IntPtr) _First != (IntPtr) _Last)
     {
-      Module1.aae((NativeAssignBuffer*) p, _First);
+      Module1.DestroyExcepInfo((NativeAssignBuffer*) p, _First);
       _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
     }
   }
@@ -1163,7 +1163,7 @@ internal partial class Module1
 
   internal static unsafe void ReleaseInfoFileObject(ATL.bg* p)
   {
-    Module1.yk((CATLMTParserInfoFile*) p);
+    Module1.DestroyInfoFileObject((CATLMTParserInfoFile*) p);
   }
 
   internal static unsafe std.am* MoveWideStringsBackward(std.am* _First, std.am* _Last, std.am* _Dest)
@@ -1403,7 +1403,7 @@ internal partial class Module1
     try
     {
       if (_Ptr != null)
-        Module1.tm(_Ptr, _Val);
+        Module1.CopyConstructFuncInfo(_Ptr, _Val);
       constructed = true;
     }
     finally
@@ -1423,7 +1423,7 @@ internal partial class Module1
     try
     {
       if (_Ptr != null)
-        Module1.to(_Ptr, _Val);
+        Module1.CopyConstructOpInfo(_Ptr, _Val);
       constructed = true;
     }
     finally
@@ -1682,7 +1682,7 @@ internal partial class Module1
     if (uint.MaxValue - nRequestedSize >= 8U)
       tMaxBytes = nRequestedSize + 8U;
     else
-      Module1.ace(-2147024809);
+      Module1.AtlThrow(-2147024809);
     ATL._ATL_SAFE_ALLOCA_IMPL.cz.CAtlSafeAllocBufferNode* memblock = (ATL._ATL_SAFE_ALLOCA_IMPL.cz.CAtlSafeAllocBufferNode*) Module1.malloc(tMaxBytes);
     // An allocation failure returns null instead of throwing.
     if (memblock == null)
@@ -1784,11 +1784,11 @@ internal partial class Module1
   internal static unsafe void ReallocateConversionBuffer(sbyte** ppBuff, int nLength, sbyte* pszFixedBuffer, int nFixedBufferLength)
   {
     if (ppBuff == null)
-      Module1.ace(-2147024809);
+      Module1.AtlThrow(-2147024809);
     if (nLength < 0)
-      Module1.ace(-2147024809);
+      Module1.AtlThrow(-2147024809);
     if (pszFixedBuffer == null)
-      Module1.ace(-2147024809);
+      Module1.AtlThrow(-2147024809);
     // The buffer in use is either the inline fixed buffer or a heap block. The branches keep heap
     // memory only when the request exceeds the fixed length.
     uint num = (uint) *(int*) ppBuff;
@@ -1800,7 +1800,7 @@ internal partial class Module1
         // raised, and the old block is not overwritten before the check.
         sbyte* memblock = (sbyte*) Module1._recalloc((void*) num, (uint) nLength, 1U);
         if (memblock == null)
-          Module1.ace(-2147024882);
+          Module1.AtlThrow(-2147024882);
         *(IntPtr*) ppBuff = (IntPtr) memblock;
       }
       else
@@ -1818,7 +1818,7 @@ internal partial class Module1
     // A null result from any branch is reported as out of memory.
     if (*(int*) ppBuff != 0)
       return;
-    Module1.ace(-2147024882);
+    Module1.AtlThrow(-2147024882);
   }
 
   internal static void ThrowLastError()
@@ -1832,7 +1832,7 @@ internal partial class Module1
       hr = lastError;
     else
       hr = (uint) (int) lastError & (uint) ushort.MaxValue | 2147942400U;
-    Module1.ace((int) hr);
+    Module1.AtlThrow((int) hr);
   }
 
   internal static unsafe void FreeConversionBuffer(ATL.di* p)
@@ -1868,7 +1868,7 @@ internal partial class Module1
   {
     // A null string raises E_FAIL instead of reaching the registry call.
     if (pszValue == null)
-      Module1.ace(-2147467259);
+      Module1.AtlThrow(-2147467259);
     // The byte count includes the terminating null.
     return Module1.RegSetValueExA(*(HKEY__**) p, pszValueName, 0U, dwType, (byte*) pszValue, (uint) (Module1.lstrlenA(pszValue) + 1));
   }
@@ -1902,7 +1902,7 @@ internal partial class Module1
     if (num <= tMaxElements)
       nBytes = (uint) num;
     else
-      Module1.ace(-2147024809);
+      Module1.AtlThrow(-2147024809);
     // Requests over 1024 bytes go to the heap, and smaller ones use the inline storage at +4.
     if (nBytes > 1024U)
       Module1.AllocateTempCharBufferHeap(p, nBytes);
@@ -1915,14 +1915,14 @@ internal partial class Module1
   {
     sbyte* memblock = (sbyte*) Module1.malloc(nBytes);
     if (memblock == null)
-      Module1.ace(-2147024882);
+      Module1.AtlThrow(-2147024882);
     *(IntPtr*) p = (IntPtr) memblock;
   }
 
   internal static unsafe int SetRegMultiStringValue(ATL.CRegKey* p, sbyte* pszValueName, sbyte* pszValue)
   {
     if (pszValue == null)
-      Module1.ace(-2147467259);
+      Module1.AtlThrow(-2147467259);
     sbyte* pszValue1 = pszValue;
     uint num1;
     uint num2 = 0U;
@@ -1966,7 +1966,7 @@ internal partial class Module1
     // A shared buffer, with a reference count above 1, must be separated before writing.
     if (*(int*) ((IntPtr) cstringDataPtr + 12) > 1)
     {
-      Module1.adr(p, nLength);
+      Module1.ForkString(p, nLength);
     }
     else
     {
@@ -1983,13 +1983,13 @@ internal partial class Module1
         val2 <<= 1;
       if (val2 >= nLength)
         nLength = val2;
-      Module1.adt(p, nLength);
+      Module1.ReallocateString(p, nLength);
     }
   }
 
   internal static void ThrowOutOfMemory()
   {
-    Module1.ace(-2147024882);
+    Module1.AtlThrow(-2147024882);
   }
 
   internal static unsafe void CopyWideChars(char* pszDest, int nDestLength, char* pszSrc, int nSrcLength)
@@ -2017,14 +2017,14 @@ internal partial class Module1
       case 80:
         break;
       case 12:
-        Module1.ace(-2147024882);
+        Module1.AtlThrow(-2147024882);
         break;
       case 22:
       case 34:
-        Module1.ace(-2147024809);
+        Module1.AtlThrow(-2147024809);
         break;
       default:
-        Module1.ace(-2147467259);
+        Module1.AtlThrow(-2147467259);
         break;
     }
   }
@@ -2095,7 +2095,7 @@ internal partial class Module1
     if (num <= tMaxElements)
       nBytes = (uint) num;
     else
-      Module1.ace(-2147024809);
+      Module1.AtlThrow(-2147024809);
     // Byte buffers follow the same rule: more than 1024 bytes uses the heap, otherwise the inline
     // storage at +4.
     if (nBytes > 1024U)
@@ -2109,7 +2109,7 @@ internal partial class Module1
   {
     byte* memblock = (byte*) Module1.malloc(nBytes);
     if (memblock == null)
-      Module1.ace(-2147024882);
+      Module1.AtlThrow(-2147024882);
     *(IntPtr*) p = (IntPtr) memblock;
   }
 
@@ -2167,14 +2167,14 @@ internal partial class Module1
       case 80:
         break;
       case 12:
-        Module1.ace(-2147024882);
+        Module1.AtlThrow(-2147024882);
         break;
       case 22:
       case 34:
-        Module1.ace(-2147024809);
+        Module1.AtlThrow(-2147024809);
         break;
       default:
-        Module1.ace(-2147467259);
+        Module1.AtlThrow(-2147467259);
         return 0;
     }
     return num;
@@ -2275,14 +2275,14 @@ internal partial class Module1
       case 80:
         break;
       case 12:
-        Module1.ace(-2147024882);
+        Module1.AtlThrow(-2147024882);
         break;
       case 22:
       case 34:
-        Module1.ace(-2147024809);
+        Module1.AtlThrow(-2147024809);
         break;
       default:
-        Module1.ace(-2147467259);
+        Module1.AtlThrow(-2147467259);
         break;
     }
   }
@@ -2375,7 +2375,7 @@ internal partial class Module1
 
   internal static unsafe void TermInfoFileModule(CMTParserInfoFileModule* p)
   {
-    Module1.afk((ATL.ec*) p);
+    Module1.DestroyDllModule((ATL.ec*) p);
   }
 
   internal static unsafe int GetModuleLockCount(ATL.CAtlModule* p)
@@ -2403,14 +2403,14 @@ internal partial class Module1
       case 80:
         break;
       case 12:
-        Module1.ace(-2147024882);
+        Module1.AtlThrow(-2147024882);
         break;
       case 22:
       case 34:
-        Module1.ace(-2147024809);
+        Module1.AtlThrow(-2147024809);
         break;
       default:
-        Module1.ace(-2147467259);
+        Module1.AtlThrow(-2147467259);
         break;
     }
   }
@@ -2423,14 +2423,14 @@ internal partial class Module1
       case 80:
         break;
       case 12:
-        Module1.ace(-2147024882);
+        Module1.AtlThrow(-2147024882);
         break;
       case 22:
       case 34:
-        Module1.ace(-2147024809);
+        Module1.AtlThrow(-2147024809);
         break;
       default:
-        Module1.ace(-2147467259);
+        Module1.AtlThrow(-2147467259);
         break;
     }
   }
@@ -2500,7 +2500,7 @@ internal partial class Module1
 
   internal static unsafe int RegObjectClearReplacements(ATL.CRegObject* p)
   {
-    return Module1.ago((ATL.CExpansionVector*) ((IntPtr) p + 4));
+    return Module1.ClearExpansionVector((ATL.CExpansionVector*) ((IntPtr) p + 4));
   }
 
   internal static unsafe void ClearReplacementMap(ATL.eo* p)
@@ -2542,14 +2542,14 @@ internal partial class Module1
       case 80:
         break;
       case 12:
-        Module1.ace(-2147024882);
+        Module1.AtlThrow(-2147024882);
         break;
       case 22:
       case 34:
-        Module1.ace(-2147024809);
+        Module1.AtlThrow(-2147024809);
         break;
       default:
-        Module1.ace(-2147467259);
+        Module1.AtlThrow(-2147467259);
         break;
     }
   }
@@ -2694,7 +2694,7 @@ internal partial class Module1
     if (num <= tMaxElements)
       nBytes = (uint) num;
     else
-      Module1.ace(-2147024809);
+      Module1.AtlThrow(-2147024809);
     // The small buffers hold 256 bytes inline; larger requests use the heap.
     if (nBytes > 256U)
       Module1.AllocateSmallCharBufferHeap(p, nBytes);
@@ -2707,7 +2707,7 @@ internal partial class Module1
   {
     sbyte* memblock = (sbyte*) Module1.malloc(nBytes);
     if (memblock == null)
-      Module1.ace(-2147024882);
+      Module1.AtlThrow(-2147024882);
     *(IntPtr*) p = (IntPtr) memblock;
   }
 
@@ -2731,7 +2731,7 @@ internal partial class Module1
     if (num <= tMaxElements)
       nBytes = (uint) num;
     else
-      Module1.ace(-2147024809);
+      Module1.AtlThrow(-2147024809);
     // The same 256-byte inline limit applies to byte buffers.
     if (nBytes > 256U)
       Module1.AllocateSmallByteBufferHeap(p, nBytes);
@@ -2744,7 +2744,7 @@ internal partial class Module1
   {
     byte* memblock = (byte*) Module1.malloc(nBytes);
     if (memblock == null)
-      Module1.ace(-2147024882);
+      Module1.AtlThrow(-2147024882);
     *(IntPtr*) p = (IntPtr) memblock;
   }
 
@@ -2787,7 +2787,7 @@ internal partial class Module1
 
   internal static unsafe void RegisterAtexitCallback()
   {
-    Module1._atexit_m((delegate*<void>) &Module1.aih);
+    Module1._atexit_m((delegate*<void>) &Module1.TermInfoFileModuleAtExit);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -2811,9 +2811,9 @@ internal partial class Module1
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static bool ShouldSkipShutdown()
+  internal static bool DefaultDomainNeedsInitialization()
   {
-    return Module1.aik() && !Module1.sa || Module1.ail() && !Module1.sc && (int) Module1.__native_startup_state == 0;
+    return Module1.HasPerProcessInitializers() && !Module1.initializedPerProcess || Module1.HasNativeInitializers() && !Module1.initializedNative && (int) Module1.__native_startup_state == 0;
   }
 
   internal static void ResetAppDomainRegistered()
@@ -2851,10 +2851,10 @@ internal partial class Module1
     Module1.progressStateA = default(b.Progress.State);
   }
 
-  internal static unsafe void ReportDefaultDomainLoadFailure(b.LanguageSupport* p)
+  internal static unsafe void InitializeDefaultAppDomain(b.LanguageSupport* p)
   {
     Module1.SetHandleTarget((fa*) p, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-    Module1.ain();
+    Module1.InitializeDefaultDomain();
   }
 
   [DebuggerStepThrough]
@@ -2874,14 +2874,14 @@ internal partial class Module1
     Module1._exit_callback();
     // Flags are cleared after the callbacks run. The runtime exit and the startup state reset run
     // only when that flag was set, and they clear it so the work is not repeated.
-    Module1.sa = false;
-    if (Module1.sg)
+    Module1.initializedPerProcess = false;
+    if (Module1.initializedNativeFromStart)
     {
       Module1._cexit();
       Module1.__native_startup_state = default(__enative_startup_state);
-      Module1.sg = false;
+      Module1.initializedNativeFromStart = false;
     }
-    Module1.sc = false;
+    Module1.initializedNative = false;
     return 0;
   }
 
@@ -2894,10 +2894,10 @@ internal partial class Module1
     {
       // The counter is decremented before the callbacks. Only the caller that brings it to zero
       // runs the final teardown.
-      bool flag = Interlocked.Decrement(ref Module1.sd) == 0;
+      bool flag = Interlocked.Decrement(ref Module1.initializedDomainCount) == 0;
       Module1._app_exit_callback();
       if (flag)
-        Module1.aje();
+        Module1.UninitializeDefaultDomain();
     }
   }
 
@@ -2909,10 +2909,10 @@ internal partial class Module1
     {
       // This is the same decrement-then-callback order as the unload path. A failure here is
       // wrapped together with the original exception.
-      bool flag = Interlocked.Decrement(ref Module1.sd) == 0;
+      bool flag = Interlocked.Decrement(ref Module1.initializedDomainCount) == 0;
       Module1.RunAppExitCallback();
       if (flag)
-        Module1.aje();
+        Module1.UninitializeDefaultDomain();
     }
     catch (Exception ex)
     {
@@ -2937,10 +2937,10 @@ internal partial class Module1
       }
       finally
       {
-        Interlocked.Increment(ref Module1.sd);
+        Interlocked.Increment(ref Module1.initializedDomainCount);
         flag = true;
       }
-      Module1.ajb(p);
+      Module1.InitializeLanguageSupport(p);
     }
     catch (Exception ex)
     {
@@ -2992,16 +2992,16 @@ internal partial class Module1
 
   internal static unsafe void RegisterAppDomainAtexit()
   {
-    Module1._atexit_m_appdomain((delegate*<void>) &Module1.ajs);
+    Module1._atexit_m_appdomain((delegate*<void>) &Module1.FreeLanguageHandle);
   }
 
   [DebuggerStepThrough]
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool EnsureAtexitInitialized()
   {
-    if (!Module1.ajq())
-      Module1.ajp();
-    return Module1.ajq();
+    if (!Module1.ExitListLockExists())
+      Module1.CreateExitListLock();
+    return Module1.ExitListLockExists();
   }
 
   [DebuggerStepThrough]
@@ -3015,9 +3015,9 @@ internal partial class Module1
       // 128 bytes hold 32 four-byte function pointers, so the list size is 32. Begin and end start
       // equal, meaning the list is empty.
       IntPtr hglobal = Marshal.AllocHGlobal(128);
-      Module1.so = (void**) hglobal.ToPointer();
-      Module1.sn = Module1.so;
-      Module1.sm = 32U;
+      Module1.__onexitbegin_m = (void**) hglobal.ToPointer();
+      Module1.__onexitend_m = Module1.__onexitbegin_m;
+      Module1.__exit_list_size = 32U;
       num = 1;
     }
     return num;

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 // The native types that Module1 reaches through pointers. Sizes are those of the 32-bit module;
 // where the code reads a field, the comment gives its offset.
 
-/// <summary>The info-file object. See Module1.wp for its layout.</summary>
+/// <summary>The info-file object. See Module1.CreateInfoFileObject for its layout.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 364)]
 internal struct CATLMTParserInfoFile
 {

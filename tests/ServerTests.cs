@@ -27,8 +27,8 @@ public unsafe class ServerTests
     Assert.Equal(new[] { finished, finished, finished, finished },
       new[] { Module1.progressStateA, Module1.progressStateB, Module1.progressStateC, Module1.progressStateD });
     Assert.Equal(1, Module1.appDomainRegistered);
-    Assert.Equal(1, Module1.sd);
-    Assert.Equal(1L, Module1.sn - Module1.so);
+    Assert.Equal(1, Module1.initializedDomainCount);
+    Assert.Equal(1L, Module1.__onexitend_m - Module1.__onexitbegin_m);
     Assert.Equal(1L, Module1.__onexitend_app_domain - Module1.__onexitbegin_app_domain);
     byte* module = (byte*) Module1.infoFileModule;
     Assert.Equal(1, module[40]);
@@ -39,11 +39,11 @@ public unsafe class ServerTests
       Assert.Equal(0, *(int*) handle);
     }
     Assert.Equal(0, module[40]);
-    Assert.True(Module1.so == null && Module1.__onexitbegin_app_domain == null);
-    Assert.False(Module1.sa || Module1.sc);
-    Assert.Equal(0, Module1.sd);
+    Assert.True(Module1.__onexitbegin_m == null && Module1.__onexitbegin_app_domain == null);
+    Assert.False(Module1.initializedPerProcess || Module1.initializedNative);
+    Assert.Equal(0, Module1.initializedDomainCount);
     Module1.OnAppDomainUnload(null, EventArgs.Empty);
-    Assert.Equal(0, Module1.sd);
+    Assert.Equal(0, Module1.initializedDomainCount);
   }
 
   [Fact]
