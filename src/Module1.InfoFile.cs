@@ -26,13 +26,13 @@ internal partial class Module1
     // The absolute name the file was read under, so that SetLocale reads the same file after the
     // working directory changes.
     fixed (char* fullName = file.BaseURI)
-      Module1.WideStringAssign((std.am*) ((IntPtr) p + 44), fullName);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) p + 44), fullName);
     Module1.AssignEntries(p, 100, file.SelectNodes("locale"), "@name");
-    Module1.TidyFuncInfoVector((std.ar*) ((IntPtr) p + 116));
-    Module1.TidyOpInfoVector((std.at*) ((IntPtr) p + 132));
-    Module1.TidyConstInfoVector((std.au*) ((IntPtr) p + 148));
-    Module1.TidyVarInfoVector((std.av*) ((IntPtr) p + 164));
-    Module1.TidyExcepInfoVector((std.aw*) ((IntPtr) p + 180));
+    Module1.TidyFuncInfoVector((std.vector<CATLMTParserInfoFile.sFuncInfo>*) ((IntPtr) p + 116));
+    Module1.TidyOpInfoVector((std.vector<CATLMTParserInfoFile.sOpInfo>*) ((IntPtr) p + 132));
+    Module1.TidyConstInfoVector((std.vector<CATLMTParserInfoFile.sConstInfo>*) ((IntPtr) p + 148));
+    Module1.TidyVarInfoVector((std.vector<CATLMTParserInfoFile.sVarInfo>*) ((IntPtr) p + 164));
+    Module1.TidyExcepInfoVector((std.vector<CATLMTParserInfoFile.sExcepInfo>*) ((IntPtr) p + 180));
     Module1.AssignLibrary(p, file);
     return 0;
   }
@@ -43,7 +43,7 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int SetLocale(CATLMTParserInfoFile* p, char* locale)
   {
-    XmlElement file = Module1.ReadInfoFile(new string(Module1.WideStringCStr((std.am*) ((IntPtr) p + 44))));
+    XmlElement file = Module1.ReadInfoFile(new string(Module1.WideStringCStr((std.wstring*) ((IntPtr) p + 44))));
     XmlElement chosen = null;
     if (file != null)
     {
@@ -88,7 +88,7 @@ internal partial class Module1
     for (int field = 0; field < (owner == owner.OwnerDocument.DocumentElement ? 6 : given.Count) && field < 6; ++field)
     {
       fixed (char* text = field < given.Count ? given[field].InnerText : "")
-        Module1.WideStringAssign((std.am*) ((IntPtr) p + 196 + field * 28), text);
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) p + 196 + field * 28), text);
     }
   }
 
@@ -103,12 +103,12 @@ internal partial class Module1
     int fields = offset == 100 ? 1 : (offset == 116 ? 5 : (offset == 132 ? 4 : 2));
     switch (offset)
     {
-      case 100: Module1.TidyWideStringVector((std.aq*) vector); break;
-      case 116: Module1.TidyFuncInfoVector((std.ar*) vector); break;
-      case 132: Module1.TidyOpInfoVector((std.at*) vector); break;
-      case 148: Module1.TidyConstInfoVector((std.au*) vector); break;
-      case 164: Module1.TidyVarInfoVector((std.av*) vector); break;
-      default: Module1.TidyExcepInfoVector((std.aw*) vector); break;
+      case 100: Module1.TidyWideStringVector((std.vector<std.wstring>*) vector); break;
+      case 116: Module1.TidyFuncInfoVector((std.vector<CATLMTParserInfoFile.sFuncInfo>*) vector); break;
+      case 132: Module1.TidyOpInfoVector((std.vector<CATLMTParserInfoFile.sOpInfo>*) vector); break;
+      case 148: Module1.TidyConstInfoVector((std.vector<CATLMTParserInfoFile.sConstInfo>*) vector); break;
+      case 164: Module1.TidyVarInfoVector((std.vector<CATLMTParserInfoFile.sVarInfo>*) vector); break;
+      default: Module1.TidyExcepInfoVector((std.vector<CATLMTParserInfoFile.sExcepInfo>*) vector); break;
     }
     if (entries.Count == 0)
       return;
@@ -118,7 +118,7 @@ internal partial class Module1
     *(IntPtr*) (vector + 4) = (IntPtr) first;
     *(IntPtr*) (vector + 8) = (IntPtr) first;
     *(IntPtr*) (vector + 12) = (IntPtr) (first + entries.Count * fields * 28);
-    std.am* entry = stackalloc std.am[fields];
+    std.wstring* entry = stackalloc std.wstring[fields];
     foreach (XmlNode source in entries)
     {
       XmlNodeList given = source.SelectNodes(field);
@@ -130,13 +130,13 @@ internal partial class Module1
       byte* last = *(byte**) (vector + 8);
       switch (offset)
       {
-        case 100: Module1.ConstructWideString((NativeMoveBuffer*) vector, (std.am*) last, entry); break;
-        case 116: Module1.ConstructFuncInfo((NativeCopyBuffer*) vector, (CATLMTParserInfoFile.sFuncInfo*) last, (CATLMTParserInfoFile.sFuncInfo*) entry); break;
-        case 132: Module1.ConstructOpInfo((NativeSwapBuffer*) vector, (CATLMTParserInfoFile.sOpInfo*) last, (CATLMTParserInfoFile.sOpInfo*) entry); break;
+        case 100: Module1.ConstructWideString((std.allocator<std.wstring>*) vector, (std.wstring*) last, entry); break;
+        case 116: Module1.ConstructFuncInfo((std.allocator<CATLMTParserInfoFile.sFuncInfo>*) vector, (CATLMTParserInfoFile.sFuncInfo*) last, (CATLMTParserInfoFile.sFuncInfo*) entry); break;
+        case 132: Module1.ConstructOpInfo((std.allocator<CATLMTParserInfoFile.sOpInfo>*) vector, (CATLMTParserInfoFile.sOpInfo*) last, (CATLMTParserInfoFile.sOpInfo*) entry); break;
         default:
           // An entry of two strings is made of two empty strings, then filled from the temporary one.
-          Module1.WideStringConstruct((std.am*) last);
-          Module1.WideStringConstruct((std.am*) (last + 28));
+          Module1.WideStringConstruct((std.wstring*) last);
+          Module1.WideStringConstruct((std.wstring*) (last + 28));
           if (offset == 148)
             Module1.FillConstInfos((CATLMTParserInfoFile.sConstInfo*) last, (CATLMTParserInfoFile.sConstInfo*) (last + 56), (CATLMTParserInfoFile.sConstInfo*) entry);
           else if (offset == 164)
@@ -146,7 +146,7 @@ internal partial class Module1
           break;
       }
       *(IntPtr*) (vector + 8) = (IntPtr) (last + fields * 28);
-      Module1.DestroyWideStringRange((std.aq*) vector, entry, entry + fields);
+      Module1.DestroyWideStringRange((std.vector<std.wstring>*) vector, entry, entry + fields);
     }
   }
 }

@@ -29,40 +29,40 @@ internal partial class Module1
   internal static unsafe void CopyConstructFuncInfo(CATLMTParserInfoFile.sFuncInfo* _Dest, CATLMTParserInfoFile.sFuncInfo* _Src)
   {
     for (int field = 0; field < 5; ++field)
-      Module1.WideStringConstruct((std.am*) ((IntPtr) _Dest + field * 28), (std.am*) ((IntPtr) _Src + field * 28));
+      Module1.WideStringConstruct((std.wstring*) ((IntPtr) _Dest + field * 28), (std.wstring*) ((IntPtr) _Src + field * 28));
   }
 
   internal static unsafe void CopyConstructOpInfo(CATLMTParserInfoFile.sOpInfo* _Dest, CATLMTParserInfoFile.sOpInfo* _Src)
   {
     for (int field = 0; field < 4; ++field)
-      Module1.WideStringConstruct((std.am*) ((IntPtr) _Dest + field * 28), (std.am*) ((IntPtr) _Src + field * 28));
+      Module1.WideStringConstruct((std.wstring*) ((IntPtr) _Dest + field * 28), (std.wstring*) ((IntPtr) _Src + field * 28));
   }
 
   // An entry is its strings side by side, so destroying it destroys that range of strings.
   internal static unsafe void DestroyFuncInfo(CATLMTParserInfoFile.sFuncInfo* p)
   {
-    Module1.DestroyWideStringRange((std.aq*) null, (std.am*) p, (std.am*) ((IntPtr) p + 140));
+    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) p, (std.wstring*) ((IntPtr) p + 140));
   }
 
-  internal static unsafe void DestroyConstInfo(NativeRefBuffer* p, CATLMTParserInfoFile.sConstInfo* _Ptr)
+  internal static unsafe void DestroyConstInfo(std.allocator<CATLMTParserInfoFile.sConstInfo>* p, CATLMTParserInfoFile.sConstInfo* _Ptr)
   {
-    Module1.DestroyWideStringRange((std.aq*) null, (std.am*) _Ptr, (std.am*) ((IntPtr) _Ptr + 56));
+    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) _Ptr, (std.wstring*) ((IntPtr) _Ptr + 56));
   }
 
-  internal static unsafe void DestroyVarInfo(NativeSlotBuffer* p, CATLMTParserInfoFile.sVarInfo* _Ptr)
+  internal static unsafe void DestroyVarInfo(std.allocator<CATLMTParserInfoFile.sVarInfo>* p, CATLMTParserInfoFile.sVarInfo* _Ptr)
   {
-    Module1.DestroyWideStringRange((std.aq*) null, (std.am*) _Ptr, (std.am*) ((IntPtr) _Ptr + 56));
+    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) _Ptr, (std.wstring*) ((IntPtr) _Ptr + 56));
   }
 
-  internal static unsafe void DestroyExcepInfo(NativeAssignBuffer* p, CATLMTParserInfoFile.sExcepInfo* _Ptr)
+  internal static unsafe void DestroyExcepInfo(std.allocator<CATLMTParserInfoFile.sExcepInfo>* p, CATLMTParserInfoFile.sExcepInfo* _Ptr)
   {
-    Module1.DestroyWideStringRange((std.aq*) null, (std.am*) _Ptr, (std.am*) ((IntPtr) _Ptr + 56));
+    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) _Ptr, (std.wstring*) ((IntPtr) _Ptr + 56));
   }
 
   // Its callers pass the end as int and as uint, so it is taken as long.
-  internal static unsafe void DestroyOpInfos(uint _First, long _Last, NativeSwapBuffer* p, std._Nonscalar_ptr_iterator_tag tag)
+  internal static unsafe void DestroyOpInfos(uint _First, long _Last, std.allocator<CATLMTParserInfoFile.sOpInfo>* p, std._Nonscalar_ptr_iterator_tag tag)
   {
-    Module1.DestroyWideStringRange((std.aq*) null, (std.am*) _First, (std.am*) (uint) _Last);
+    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) _First, (std.wstring*) (uint) _Last);
   }
 
   /// <summary>
@@ -79,9 +79,9 @@ internal partial class Module1
     if (p == null)
       return -2147024882;
     *(IntPtr*) ((IntPtr) p + 8) = (IntPtr) pv;
-    Module1.WideStringConstruct((std.am*) ((IntPtr) p + 44));
+    Module1.WideStringConstruct((std.wstring*) ((IntPtr) p + 44));
     for (int offset = 196; offset < 364; offset += 28)
-      Module1.WideStringConstruct((std.am*) ((IntPtr) p + offset));
+      Module1.WideStringConstruct((std.wstring*) ((IntPtr) p + offset));
     Module1.LockModule((ATL.CAtlModule*) Module1.infoFileModule);
     int hr = Module1.InitializeCriticalSectionSafe((ATL.CComCriticalSection*) ((IntPtr) p + 16));
     if (hr == 0)
@@ -112,14 +112,14 @@ internal partial class Module1
 
   internal static unsafe void DestroyInfoFileObject(CATLMTParserInfoFile* p)
   {
-    Module1.DestroyWideStringVector((std.aq*) ((IntPtr) p + 100));
-    Module1.DestroyFuncInfoVector((std.ar*) ((IntPtr) p + 116));
-    Module1.TidyOpInfoVector((std.at*) ((IntPtr) p + 132));
-    Module1.DestroyConstInfoVector((std.au*) ((IntPtr) p + 148));
-    Module1.DestroyVarInfoVector((std.av*) ((IntPtr) p + 164));
-    Module1.DestroyExcepInfoVector((std.aw*) ((IntPtr) p + 180));
-    Module1.DestroyWideStringRange((std.aq*) null, (std.am*) ((IntPtr) p + 196), (std.am*) ((IntPtr) p + 364));
-    Module1.WideStringDestroy((std.am*) ((IntPtr) p + 44));
+    Module1.DestroyWideStringVector((std.vector<std.wstring>*) ((IntPtr) p + 100));
+    Module1.DestroyFuncInfoVector((std.vector<CATLMTParserInfoFile.sFuncInfo>*) ((IntPtr) p + 116));
+    Module1.TidyOpInfoVector((std.vector<CATLMTParserInfoFile.sOpInfo>*) ((IntPtr) p + 132));
+    Module1.DestroyConstInfoVector((std.vector<CATLMTParserInfoFile.sConstInfo>*) ((IntPtr) p + 148));
+    Module1.DestroyVarInfoVector((std.vector<CATLMTParserInfoFile.sVarInfo>*) ((IntPtr) p + 164));
+    Module1.DestroyExcepInfoVector((std.vector<CATLMTParserInfoFile.sExcepInfo>*) ((IntPtr) p + 180));
+    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) ((IntPtr) p + 196), (std.wstring*) ((IntPtr) p + 364));
+    Module1.WideStringDestroy((std.wstring*) ((IntPtr) p + 44));
     Module1.DeleteModuleCriticalSection((ATL.ak*) ((IntPtr) p + 12));
     Module1.free((void*) p);
     Module1.UnlockModule((ATL.CAtlModule*) Module1.infoFileModule);

@@ -36,62 +36,62 @@ internal partial class Module1
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.ai* NarrowStringConstruct(std.ai* param0, std.ai* param1);
+  public static extern unsafe std.@string* NarrowStringConstruct(std.@string* param0, std.@string* param1);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.ai* NarrowStringConstruct(std.ai* param0, sbyte* param1);
+  public static extern unsafe std.@string* NarrowStringConstruct(std.@string* param0, sbyte* param1);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void NarrowStringDestroy(std.ai* param0);
+  public static extern unsafe void NarrowStringDestroy(std.@string* param0);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe sbyte* NarrowStringCStr(std.ai* param0);
+  public static extern unsafe sbyte* NarrowStringCStr(std.@string* param0);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.am* WideStringConstruct(std.am* param0);
+  public static extern unsafe std.wstring* WideStringConstruct(std.wstring* param0);
 
   [DllImport("winstub", EntryPoint = "WideStringCopyConstruct", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.am* WideStringConstruct(std.am* param0, std.am* param1);
+  public static extern unsafe std.wstring* WideStringConstruct(std.wstring* param0, std.wstring* param1);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void WideStringDestroy(std.am* param0);
+  public static extern unsafe void WideStringDestroy(std.wstring* param0);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.am* WideStringAssign(std.am* param0, std.am* param1);
+  public static extern unsafe std.wstring* WideStringAssign(std.wstring* param0, std.wstring* param1);
 
   [DllImport("winstub", EntryPoint = "WideStringAssignChars", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.am* WideStringAssign(std.am* param0, char* param1);
+  public static extern unsafe std.wstring* WideStringAssign(std.wstring* param0, char* param1);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.am* WideStringAppend(std.am* param0, [MarshalAs(UnmanagedType.U2)] char param1);
+  public static extern unsafe std.wstring* WideStringAppend(std.wstring* param0, [MarshalAs(UnmanagedType.U2)] char param1);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe char* WideStringCStr(std.am* param0);
+  public static extern unsafe char* WideStringCStr(std.wstring* param0);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void WideStringSwap(std.am* param0, std.am* param1);
+  public static extern unsafe void WideStringSwap(std.wstring* param0, std.wstring* param1);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -630,7 +630,7 @@ internal partial class Module1
   internal static unsafe sbyte* GetLogicErrorMessage(std.logic_error* p)
   {
     // The message text lives in a narrow string 12 bytes into the exception object.
-    return Module1.NarrowStringCStr((std.ai*) ((IntPtr) p + 12));
+    return Module1.NarrowStringCStr((std.@string*) ((IntPtr) p + 12));
   }
 
   internal static unsafe int GetLocaleCount(CATLMTParserInfoFile* p, uint* pNbLocales)
@@ -655,7 +655,7 @@ internal partial class Module1
     if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 100 + 8) - (int) begin) / 28))
       Module1._invalid_parameter_noinfo();
     // The element address is begin plus id times 28. For example, id 2 lies 56 bytes past begin.
-    std.am* locale = (std.am*) ((int) (id * 28U) + *(int*) ((IntPtr) p + 100 + 4));
+    std.wstring* locale = (std.wstring*) ((int) (id * 28U) + *(int*) ((IntPtr) p + 100 + 4));
     *pLocale = Module1.SysAllocString(Module1.WideStringCStr(locale));
     return 0;
   }
@@ -733,7 +733,7 @@ internal partial class Module1
         Module1._invalid_parameter_noinfo();
       // The string address is begin plus id times 140, plus field times 28. For example, id 1 and
       // field 2 give begin + 196.
-      std.am* text = (std.am*) (*(int*) ((IntPtr) p + 116 + 4) + (int) id * 140 + field * 28);
+      std.wstring* text = (std.wstring*) (*(int*) ((IntPtr) p + 116 + 4) + (int) id * 140 + field * 28);
       *(IntPtr*) ((IntPtr) pFunc + field * 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr(text));
     }
     return 0;
@@ -748,7 +748,7 @@ internal partial class Module1
       if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 132 + 8) - (int) begin) / 112))
         Module1._invalid_parameter_noinfo();
       // The string address is begin plus id times 112, plus field times 28.
-      std.am* text = (std.am*) (*(int*) ((IntPtr) p + 132 + 4) + (int) id * 112 + field * 28);
+      std.wstring* text = (std.wstring*) (*(int*) ((IntPtr) p + 132 + 4) + (int) id * 112 + field * 28);
       *(IntPtr*) ((IntPtr) pOp + field * 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr(text));
     }
     return 0;
@@ -764,7 +764,7 @@ internal partial class Module1
         Module1._invalid_parameter_noinfo();
       // The string address is begin plus id times 56, plus field times 28. For example, id 3 and
       // field 1 give begin + 196.
-      std.am* text = (std.am*) (*(int*) ((IntPtr) p + 148 + 4) + (int) id * 56 + field * 28);
+      std.wstring* text = (std.wstring*) (*(int*) ((IntPtr) p + 148 + 4) + (int) id * 56 + field * 28);
       *(IntPtr*) ((IntPtr) pConst + field * 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr(text));
     }
     return 0;
@@ -779,7 +779,7 @@ internal partial class Module1
         Module1._invalid_parameter_noinfo();
       // This uses the same 56-byte layout as constants, reading from the vector at object offset
       // 164.
-      std.am* text = (std.am*) (*(int*) ((IntPtr) p + 164 + 4) + (int) id * 56 + field * 28);
+      std.wstring* text = (std.wstring*) (*(int*) ((IntPtr) p + 164 + 4) + (int) id * 56 + field * 28);
       *(IntPtr*) ((IntPtr) pVar + field * 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr(text));
     }
     return 0;
@@ -793,7 +793,7 @@ internal partial class Module1
       if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 180 + 8) - (int) begin) / 56))
         Module1._invalid_parameter_noinfo();
       // This uses the same 56-byte layout, reading from the vector at object offset 180.
-      std.am* text = (std.am*) (*(int*) ((IntPtr) p + 180 + 4) + (int) id * 56 + field * 28);
+      std.wstring* text = (std.wstring*) (*(int*) ((IntPtr) p + 180 + 4) + (int) id * 56 + field * 28);
       *(IntPtr*) ((IntPtr) pVar + field * 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr(text));
     }
     return 0;
@@ -806,12 +806,12 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int GetLibraryInfo(CATLMTParserInfoFile* p, SATLLibInfo* pLib)
   {
-    *(IntPtr*) pLib = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 196)));
-    *(IntPtr*) ((IntPtr) pLib + 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 224)));
-    *(IntPtr*) ((IntPtr) pLib + 12) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 280)));
-    *(IntPtr*) ((IntPtr) pLib + 16) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 308)));
-    *(IntPtr*) ((IntPtr) pLib + 20) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 336)));
-    *(IntPtr*) ((IntPtr) pLib + 8) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.am*) ((IntPtr) p + 252)));
+    *(IntPtr*) pLib = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.wstring*) ((IntPtr) p + 196)));
+    *(IntPtr*) ((IntPtr) pLib + 4) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.wstring*) ((IntPtr) p + 224)));
+    *(IntPtr*) ((IntPtr) pLib + 12) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.wstring*) ((IntPtr) p + 280)));
+    *(IntPtr*) ((IntPtr) pLib + 16) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.wstring*) ((IntPtr) p + 308)));
+    *(IntPtr*) ((IntPtr) pLib + 20) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.wstring*) ((IntPtr) p + 336)));
+    *(IntPtr*) ((IntPtr) pLib + 8) = (IntPtr) Module1.SysAllocString(Module1.WideStringCStr((std.wstring*) ((IntPtr) p + 252)));
     return 0;
   }
 
@@ -832,12 +832,12 @@ internal partial class Module1
     return 0;
   }
 
-  internal static unsafe void DestroyWideStringVector(std.aq* p)
+  internal static unsafe void DestroyWideStringVector(std.vector<std.wstring>* p)
   {
     Module1.TidyWideStringVector(p);
   }
 
-  internal static unsafe uint WideStringVectorSize(std.aq* p)
+  internal static unsafe uint WideStringVectorSize(std.vector<std.wstring>* p)
   {
     // A null begin means an empty vector, so the count is zero.
     uint num = (uint) *(int*) ((IntPtr) p + 4);
@@ -849,12 +849,12 @@ internal partial class Module1
     return (uint) num1;
   }
 
-  internal static unsafe void DestroyFuncInfoVector(std.ar* p)
+  internal static unsafe void DestroyFuncInfoVector(std.vector<CATLMTParserInfoFile.sFuncInfo>* p)
   {
     Module1.TidyFuncInfoVector(p);
   }
 
-  internal static unsafe uint FuncInfoVectorSize(std.ar* p)
+  internal static unsafe uint FuncInfoVectorSize(std.vector<CATLMTParserInfoFile.sFuncInfo>* p)
   {
     uint num = (uint) *(int*) ((IntPtr) p + 4);
     int num1;
@@ -865,13 +865,13 @@ internal partial class Module1
     return (uint) num1;
   }
 
-  internal static unsafe void TidyOpInfoVector(std.at* p)
+  internal static unsafe void TidyOpInfoVector(std.vector<CATLMTParserInfoFile.sOpInfo>* p)
   {
     uint begin = (uint) *(int*) ((IntPtr) p + 4);
     if (begin != 0U)
     {
       // Operator entries are destroyed over the whole range, then the block is freed.
-      Module1.DestroyOpInfos(begin, *(int*) ((IntPtr) p + 8), (NativeSwapBuffer*) p, new std._Nonscalar_ptr_iterator_tag());
+      Module1.DestroyOpInfos(begin, *(int*) ((IntPtr) p + 8), (std.allocator<CATLMTParserInfoFile.sOpInfo>*) p, new std._Nonscalar_ptr_iterator_tag());
       Module1.delete(*(void**) ((IntPtr) p + 4));
     }
     *(int*) ((IntPtr) p + 4) = 0;
@@ -879,7 +879,7 @@ internal partial class Module1
     *(int*) ((IntPtr) p + 12) = 0;
   }
 
-  internal static unsafe uint OpInfoVectorSize(std.at* p)
+  internal static unsafe uint OpInfoVectorSize(std.vector<CATLMTParserInfoFile.sOpInfo>* p)
   {
     uint num = (uint) *(int*) ((IntPtr) p + 4);
     int num1;
@@ -890,12 +890,12 @@ internal partial class Module1
     return (uint) num1;
   }
 
-  internal static unsafe void DestroyConstInfoVector(std.au* p)
+  internal static unsafe void DestroyConstInfoVector(std.vector<CATLMTParserInfoFile.sConstInfo>* p)
   {
     Module1.TidyConstInfoVector(p);
   }
 
-  internal static unsafe uint ConstInfoVectorSize(std.au* p)
+  internal static unsafe uint ConstInfoVectorSize(std.vector<CATLMTParserInfoFile.sConstInfo>* p)
   {
     uint num = (uint) *(int*) ((IntPtr) p + 4);
     int num1;
@@ -906,12 +906,12 @@ internal partial class Module1
     return (uint) num1;
   }
 
-  internal static unsafe void DestroyVarInfoVector(std.av* p)
+  internal static unsafe void DestroyVarInfoVector(std.vector<CATLMTParserInfoFile.sVarInfo>* p)
   {
     Module1.TidyVarInfoVector(p);
   }
 
-  internal static unsafe uint VarInfoVectorSize(std.av* p)
+  internal static unsafe uint VarInfoVectorSize(std.vector<CATLMTParserInfoFile.sVarInfo>* p)
   {
     uint num = (uint) *(int*) ((IntPtr) p + 4);
     int num1;
@@ -922,12 +922,12 @@ internal partial class Module1
     return (uint) num1;
   }
 
-  internal static unsafe void DestroyExcepInfoVector(std.aw* p)
+  internal static unsafe void DestroyExcepInfoVector(std.vector<CATLMTParserInfoFile.sExcepInfo>* p)
   {
     Module1.TidyExcepInfoVector(p);
   }
 
-  internal static unsafe uint ExcepInfoVectorSize(std.aw* p)
+  internal static unsafe uint ExcepInfoVectorSize(std.vector<CATLMTParserInfoFile.sExcepInfo>* p)
   {
     uint num = (uint) *(int*) ((IntPtr) p + 4);
     int num1;
@@ -948,18 +948,18 @@ internal partial class Module1
     return num;
   }
 
-  internal static unsafe void TidyWideStringVector(std.aq* p)
+  internal static unsafe void TidyWideStringVector(std.vector<std.wstring>* p)
   {
     // The offset +4 holds begin and +8 holds end. Each 28-byte string is destroyed before the
     // block is released.
-    std.am* amPtr = (std.am*) *(int*) ((IntPtr) p + 4);
+    std.wstring* amPtr = (std.wstring*) *(int*) ((IntPtr) p + 4);
     if (amPtr != null)
     {
-      std.am* pam = *(std.am**) ((IntPtr) p + 8);
+      std.wstring* pam = *(std.wstring**) ((IntPtr) p + 8);
       while ((IntPtr) amPtr != (IntPtr) pam)
       {
         Module1.WideStringDestroy(amPtr);
-        amPtr = (std.am*) ((IntPtr) amPtr + 28);
+        amPtr = (std.wstring*) ((IntPtr) amPtr + 28);
       }
       // The storage is freed only after every element is destroyed, because the destructors read
       // that memory.
@@ -970,7 +970,7 @@ internal partial class Module1
     *(int*) ((IntPtr) p + 12) = 0;
   }
 
-  internal static unsafe void TidyFuncInfoVector(std.ar* p)
+  internal static unsafe void TidyFuncInfoVector(std.vector<CATLMTParserInfoFile.sFuncInfo>* p)
   {
     CATLMTParserInfoFile.sFuncInfo* sFuncInfoPtr = *(CATLMTParserInfoFile.sFuncInfo**) ((IntPtr) p + 4);
     if (sFuncInfoPtr != (CATLMTParserInfoFile.sFuncInfo*) null)
@@ -988,7 +988,7 @@ internal partial class Module1
     *(int*) ((IntPtr) p + 12) = 0;
   }
 
-  internal static unsafe void TidyConstInfoVector(std.au* p)
+  internal static unsafe void TidyConstInfoVector(std.vector<CATLMTParserInfoFile.sConstInfo>* p)
   {
     CATLMTParserInfoFile.sConstInfo* sConstInfoPtr = *(CATLMTParserInfoFile.sConstInfo**) ((IntPtr) p + 4);
     if (sConstInfoPtr != (CATLMTParserInfoFile.sConstInfo*) null)
@@ -996,7 +996,7 @@ internal partial class Module1
       CATLMTParserInfoFile.sConstInfo* sConstInfoPtr1 = *(CATLMTParserInfoFile.sConstInfo**) ((IntPtr) p + 8);
       while ((IntPtr) sConstInfoPtr != (IntPtr) sConstInfoPtr1)
       {
-        Module1.DestroyConstInfo((NativeRefBuffer*) p, sConstInfoPtr);
+        Module1.DestroyConstInfo((std.allocator<CATLMTParserInfoFile.sConstInfo>*) p, sConstInfoPtr);
         sConstInfoPtr = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) sConstInfoPtr + 56);
       }
       Module1.delete(*(void**) ((IntPtr) p + 4));
@@ -1006,7 +1006,7 @@ internal partial class Module1
     *(int*) ((IntPtr) p + 12) = 0;
   }
 
-  internal static unsafe void TidyVarInfoVector(std.av* p)
+  internal static unsafe void TidyVarInfoVector(std.vector<CATLMTParserInfoFile.sVarInfo>* p)
   {
     CATLMTParserInfoFile.sVarInfo* sVarInfoPtr = *(CATLMTParserInfoFile.sVarInfo**) ((IntPtr) p + 4);
     if (sVarInfoPtr != (CATLMTParserInfoFile.sVarInfo*) null)
@@ -1014,7 +1014,7 @@ internal partial class Module1
       CATLMTParserInfoFile.sVarInfo* sVarInfoPtr1 = *(CATLMTParserInfoFile.sVarInfo**) ((IntPtr) p + 8);
       while ((IntPtr) sVarInfoPtr != (IntPtr) sVarInfoPtr1)
       {
-        Module1.DestroyVarInfo((NativeSlotBuffer*) p, sVarInfoPtr);
+        Module1.DestroyVarInfo((std.allocator<CATLMTParserInfoFile.sVarInfo>*) p, sVarInfoPtr);
         sVarInfoPtr = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) sVarInfoPtr + 56);
       }
       Module1.delete(*(void**) ((IntPtr) p + 4));
@@ -1024,7 +1024,7 @@ internal partial class Module1
     *(int*) ((IntPtr) p + 12) = 0;
   }
 
-  internal static unsafe void TidyExcepInfoVector(std.aw* p)
+  internal static unsafe void TidyExcepInfoVector(std.vector<CATLMTParserInfoFile.sExcepInfo>* p)
   {
     CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr = *(CATLMTParserInfoFile.sExcepInfo**) ((IntPtr) p + 4);
     if (sExcepInfoPtr != (CATLMTParserInfoFile.sExcepInfo*) null)
@@ -1032,7 +1032,7 @@ internal partial class Module1
       CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr1 = *(CATLMTParserInfoFile.sExcepInfo**) ((IntPtr) p + 8);
       while ((IntPtr) sExcepInfoPtr != (IntPtr) sExcepInfoPtr1)
       {
-        Module1.DestroyExcepInfo((NativeAssignBuffer*) p, sExcepInfoPtr);
+        Module1.DestroyExcepInfo((std.allocator<CATLMTParserInfoFile.sExcepInfo>*) p, sExcepInfoPtr);
         sExcepInfoPtr = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) sExcepInfoPtr + 56);
       }
       Module1.delete(*(void**) ((IntPtr) p + 4));
@@ -1042,14 +1042,14 @@ internal partial class Module1
     *(int*) ((IntPtr) p + 12) = 0;
   }
 
-  internal static unsafe void DestroyWideStringRange(std.aq* p, std.am* _First, std.am* _Last)
+  internal static unsafe void DestroyWideStringRange(std.vector<std.wstring>* p, std.wstring* _First, std.wstring* _Last)
   {
     // Elements in [_First, _Last) are destroyed one at a time, and the storage itself is not
     // freed.
     while ((IntPtr) _First != (IntPtr) _Last)
     {
       Module1.WideStringDestroy(_First);
-      _First = (std.am*) ((IntPtr) _First + 28);
+      _First = (std.wstring*) ((IntPtr) _First + 28);
     }
   }
 
@@ -1057,13 +1057,13 @@ internal partial class Module1
   /// This only releases storage. The element count argument is ignored, and the elements must
   /// already be destroyed.
   /// </summary>
-  internal static unsafe void DeallocateWideStrings(NativeMoveBuffer* p, std.am* _Ptr, uint __unnamed001)
+  internal static unsafe void DeallocateWideStrings(std.allocator<std.wstring>* p, std.wstring* _Ptr, uint __unnamed001)
   {
     Module1.delete((void*) _Ptr);
   }
 
   internal static unsafe void DestroyFuncInfoRange(
-    std.ar* p,
+    std.vector<CATLMTParserInfoFile.sFuncInfo>* p,
     CATLMTParserInfoFile.sFuncInfo* _First,
     CATLMTParserInfoFile.sFuncInfo* _Last)
   {
@@ -1075,7 +1075,7 @@ internal partial class Module1
   }
 
   internal static unsafe void DeallocateFuncInfos(
-    NativeCopyBuffer* p,
+    std.allocator<CATLMTParserInfoFile.sFuncInfo>* p,
     CATLMTParserInfoFile.sFuncInfo* _Ptr,
     uint __unnamed001)
   {
@@ -1083,66 +1083,66 @@ internal partial class Module1
   }
 
   internal static unsafe void DestroyOpInfoRange(
-    std.at* p,
+    std.vector<CATLMTParserInfoFile.sOpInfo>* p,
     CATLMTParserInfoFile.sOpInfo* _First,
     CATLMTParserInfoFile.sOpInfo* _Last)
   {
-    Module1.DestroyOpInfos((uint) _First, (uint) _Last, (NativeSwapBuffer*) p, new std._Nonscalar_ptr_iterator_tag());
+    Module1.DestroyOpInfos((uint) _First, (uint) _Last, (std.allocator<CATLMTParserInfoFile.sOpInfo>*) p, new std._Nonscalar_ptr_iterator_tag());
   }
 
-  internal static unsafe void DeallocateOpInfos(NativeSwapBuffer* p, CATLMTParserInfoFile.sOpInfo* _Ptr, uint __unnamed001)
+  internal static unsafe void DeallocateOpInfos(std.allocator<CATLMTParserInfoFile.sOpInfo>* p, CATLMTParserInfoFile.sOpInfo* _Ptr, uint __unnamed001)
   {
     Module1.delete((void*) _Ptr);
   }
 
   internal static unsafe void DestroyConstInfoRange(
-    std.au* p,
+    std.vector<CATLMTParserInfoFile.sConstInfo>* p,
     CATLMTParserInfoFile.sConstInfo* _First,
     CATLMTParserInfoFile.sConstInfo* _Last)
   {
     while ((IntPtr) _First != (IntPtr) _Last)
     {
-      Module1.DestroyConstInfo((NativeRefBuffer*) p, _First);
+      Module1.DestroyConstInfo((std.allocator<CATLMTParserInfoFile.sConstInfo>*) p, _First);
       _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
     }
   }
 
   internal static unsafe void DeallocateConstInfos(
-    NativeRefBuffer* p,
+    std.allocator<CATLMTParserInfoFile.sConstInfo>* p,
     CATLMTParserInfoFile.sConstInfo* _Ptr,
     uint __unnamed001)
   {
     Module1.delete((void*) _Ptr);
   }
 
-  internal static unsafe void DestroyVarInfoRange(std.av* p, CATLMTParserInfoFile.sVarInfo* _First, CATLMTParserInfoFile.sVarInfo* _Last)
+  internal static unsafe void DestroyVarInfoRange(std.vector<CATLMTParserInfoFile.sVarInfo>* p, CATLMTParserInfoFile.sVarInfo* _First, CATLMTParserInfoFile.sVarInfo* _Last)
   {
     while ((IntPtr) _First != (IntPtr) _Last)
     {
-      Module1.DestroyVarInfo((NativeSlotBuffer*) p, _First);
+      Module1.DestroyVarInfo((std.allocator<CATLMTParserInfoFile.sVarInfo>*) p, _First);
       _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
     }
   }
 
-  internal static unsafe void DeallocateVarInfos(NativeSlotBuffer* p, CATLMTParserInfoFile.sVarInfo* _Ptr, uint __unnamed001)
+  internal static unsafe void DeallocateVarInfos(std.allocator<CATLMTParserInfoFile.sVarInfo>* p, CATLMTParserInfoFile.sVarInfo* _Ptr, uint __unnamed001)
   {
     Module1.delete((void*) _Ptr);
   }
 
   internal static unsafe void DestroyExcepInfoRange(
-    std.aw* p,
+    std.vector<CATLMTParserInfoFile.sExcepInfo>* p,
     CATLMTParserInfoFile.sExcepInfo* _First,
     CATLMTParserInfoFile.sExcepInfo* _Last)
   {
     while ((IntPtr) _First != (IntPtr) _Last)
     {
-      Module1.DestroyExcepInfo((NativeAssignBuffer*) p, _First);
+      Module1.DestroyExcepInfo((std.allocator<CATLMTParserInfoFile.sExcepInfo>*) p, _First);
       _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
     }
   }
 
   internal static unsafe void DeallocateExcepInfos(
-    NativeAssignBuffer* p,
+    std.allocator<CATLMTParserInfoFile.sExcepInfo>* p,
     CATLMTParserInfoFile.sExcepInfo* _Ptr,
     uint __unnamed001)
   {
@@ -1166,13 +1166,13 @@ internal partial class Module1
     Module1.DestroyInfoFileObject((CATLMTParserInfoFile*) p);
   }
 
-  internal static unsafe std.am* MoveWideStringsBackward(std.am* _First, std.am* _Last, std.am* _Dest)
+  internal static unsafe std.wstring* MoveWideStringsBackward(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest)
   {
     // The result is computed before the loop: the destination start is _Dest minus the whole
     // element span, rounded down to whole 28-byte strings. For example, three strings (84 bytes)
     // ending at _Dest give _Dest - 84.
-    std.am* akPtr = (std.am*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 28 * 28);
-    std.am* akPtr2 = _Last;
+    std.wstring* akPtr = (std.wstring*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 28 * 28);
+    std.wstring* akPtr2 = _Last;
     if ((IntPtr) _First != (IntPtr) _Last)
     {
       // This is the fixed byte distance between each source element and its target. It is applied
@@ -1180,11 +1180,11 @@ internal partial class Module1
       int num = (int) ((byte*) _Dest - (byte*) _Last);
       do
       {
-        akPtr2 = (std.am*) ((IntPtr) akPtr2 - 28);
+        akPtr2 = (std.wstring*) ((IntPtr) akPtr2 - 28);
         // The loop swaps rather than assigns, so each target takes over the source's contents and
         // the source keeps the target's old value. It walks from the back so that ranges
         // overlapping toward higher addresses are not overwritten before they are read.
-        Module1.WideStringSwap((std.am*) ((byte*) akPtr2 + num), akPtr2);
+        Module1.WideStringSwap((std.wstring*) ((byte*) akPtr2 + num), akPtr2);
       }
       while ((IntPtr) akPtr2 != (IntPtr) _First);
     }
@@ -1203,8 +1203,8 @@ internal partial class Module1
     CATLMTParserInfoFile.sConstInfo* sConstInfoPtr1 = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _Val + 28);
     do
     {
-      Module1.WideStringAssign((std.am*) _First, (std.am*) _Val);
-      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 28), (std.am*) sConstInfoPtr1);
+      Module1.WideStringAssign((std.wstring*) _First, (std.wstring*) _Val);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) sConstInfoPtr1);
       _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
     }
     while ((IntPtr) _First != (IntPtr) _Last);
@@ -1220,8 +1220,8 @@ internal partial class Module1
     CATLMTParserInfoFile.sVarInfo* sVarInfoPtr1 = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _Val + 28);
     do
     {
-      Module1.WideStringAssign((std.am*) _First, (std.am*) _Val);
-      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 28), (std.am*) sVarInfoPtr1);
+      Module1.WideStringAssign((std.wstring*) _First, (std.wstring*) _Val);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) sVarInfoPtr1);
       _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
     }
     while ((IntPtr) _First != (IntPtr) _Last);
@@ -1237,8 +1237,8 @@ internal partial class Module1
     CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr1 = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _Val + 28);
     do
     {
-      Module1.WideStringAssign((std.am*) _First, (std.am*) _Val);
-      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 28), (std.am*) sExcepInfoPtr1);
+      Module1.WideStringAssign((std.wstring*) _First, (std.wstring*) _Val);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) sExcepInfoPtr1);
       _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
     }
     while ((IntPtr) _First != (IntPtr) _Last);
@@ -1264,9 +1264,9 @@ internal partial class Module1
       {
         // Copying runs front to back, so it is suited to non-overlapping ranges or to destinations
         // below the source.
-        Module1.WideStringAssign((std.am*) ((byte*) _First + num), (std.am*) _First);
+        Module1.WideStringAssign((std.wstring*) ((byte*) _First + num), (std.wstring*) _First);
         CATLMTParserInfoFile.sConstInfo* melt = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 28);
-        Module1.WideStringAssign((std.am*) ((byte*) melt + num), (std.am*) melt);
+        Module1.WideStringAssign((std.wstring*) ((byte*) melt + num), (std.wstring*) melt);
         _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
       }
       while ((IntPtr) _First != (IntPtr) _Last);
@@ -1288,9 +1288,9 @@ internal partial class Module1
       int num = (int) ((byte*) _Dest - (byte*) _First);
       do
       {
-        Module1.WideStringAssign((std.am*) ((byte*) _First + num), (std.am*) _First);
+        Module1.WideStringAssign((std.wstring*) ((byte*) _First + num), (std.wstring*) _First);
         CATLMTParserInfoFile.sVarInfo* sVarInfoPtr2 = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 28);
-        Module1.WideStringAssign((std.am*) ((byte*) sVarInfoPtr2 + num), (std.am*) sVarInfoPtr2);
+        Module1.WideStringAssign((std.wstring*) ((byte*) sVarInfoPtr2 + num), (std.wstring*) sVarInfoPtr2);
         _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
       }
       while ((IntPtr) _First != (IntPtr) _Last);
@@ -1312,9 +1312,9 @@ internal partial class Module1
       int num = (int) ((byte*) _Dest - (byte*) _First);
       do
       {
-        Module1.WideStringAssign((std.am*) ((byte*) _First + num), (std.am*) _First);
+        Module1.WideStringAssign((std.wstring*) ((byte*) _First + num), (std.wstring*) _First);
         CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr2 = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 28);
-        Module1.WideStringAssign((std.am*) ((byte*) sExcepInfoPtr2 + num), (std.am*) sExcepInfoPtr2);
+        Module1.WideStringAssign((std.wstring*) ((byte*) sExcepInfoPtr2 + num), (std.wstring*) sExcepInfoPtr2);
         _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
       }
       while ((IntPtr) _First != (IntPtr) _Last);
@@ -1337,11 +1337,11 @@ internal partial class Module1
     CATLMTParserInfoFile.sFuncInfo* funcInfoPtr4 = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 112);
     do
     {
-      Module1.WideStringAssign((std.am*) _First, (std.am*) _Val);
-      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 28), (std.am*) funcInfoPtr1);
-      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 56), (std.am*) funcInfoPtr2);
-      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 84), (std.am*) funcInfoPtr3);
-      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 112), (std.am*) funcInfoPtr4);
+      Module1.WideStringAssign((std.wstring*) _First, (std.wstring*) _Val);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) funcInfoPtr1);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 56), (std.wstring*) funcInfoPtr2);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 84), (std.wstring*) funcInfoPtr3);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 112), (std.wstring*) funcInfoPtr4);
       _First = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _First + 140);
     }
     while ((IntPtr) _First != (IntPtr) _Last);
@@ -1360,19 +1360,19 @@ internal partial class Module1
     CATLMTParserInfoFile.sOpInfo* sOpInfoPtr3 = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Val + 84);
     do
     {
-      Module1.WideStringAssign((std.am*) _First, (std.am*) _Val);
-      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 28), (std.am*) sOpInfoPtr1);
-      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 56), (std.am*) sOpInfoPtr2);
-      Module1.WideStringAssign((std.am*) ((IntPtr) _First + 84), (std.am*) sOpInfoPtr3);
+      Module1.WideStringAssign((std.wstring*) _First, (std.wstring*) _Val);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) sOpInfoPtr1);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 56), (std.wstring*) sOpInfoPtr2);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 84), (std.wstring*) sOpInfoPtr3);
       _First = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _First + 112);
     }
     while ((IntPtr) _First != (IntPtr) _Last);
   }
 
   internal static unsafe void ConstructWideString(
-    NativeMoveBuffer* p,
-    std.am* _Ptr,
-    std.am* _Val)
+    std.allocator<std.wstring>* p,
+    std.wstring* _Ptr,
+    std.wstring* _Val)
   {
     // The flag records whether construction completed. If construction throws, the finally block
     // sees the flag still false and calls the placement-delete counterpart, which does nothing
@@ -1393,7 +1393,7 @@ internal partial class Module1
   }
 
   internal static unsafe void ConstructFuncInfo(
-    NativeCopyBuffer* p,
+    std.allocator<CATLMTParserInfoFile.sFuncInfo>* p,
     CATLMTParserInfoFile.sFuncInfo* _Ptr,
     CATLMTParserInfoFile.sFuncInfo* _Val)
   {
@@ -1414,7 +1414,7 @@ internal partial class Module1
   }
 
   internal static unsafe void ConstructOpInfo(
-    NativeSwapBuffer* p,
+    std.allocator<CATLMTParserInfoFile.sOpInfo>* p,
     CATLMTParserInfoFile.sOpInfo* _Ptr,
     CATLMTParserInfoFile.sOpInfo* _Val)
   {
@@ -1447,11 +1447,11 @@ internal partial class Module1
     {
       do
       {
-        Module1.WideStringAssign((std.am*) _Dest, (std.am*) _First);
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 28), (std.am*) ((IntPtr) _First + 28));
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 56), (std.am*) ((IntPtr) _First + 56));
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 84), (std.am*) ((IntPtr) _First + 84));
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 112), (std.am*) ((IntPtr) _First + 112));
+        Module1.WideStringAssign((std.wstring*) _Dest, (std.wstring*) _First);
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 28), (std.wstring*) ((IntPtr) _First + 28));
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 56), (std.wstring*) ((IntPtr) _First + 56));
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 84), (std.wstring*) ((IntPtr) _First + 84));
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 112), (std.wstring*) ((IntPtr) _First + 112));
         _Dest = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Dest + 140);
         _First = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _First + 140);
       }
@@ -1472,10 +1472,10 @@ internal partial class Module1
     {
       do
       {
-        Module1.WideStringAssign((std.am*) _Dest, (std.am*) _First);
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 28), (std.am*) ((IntPtr) _First + 28));
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 56), (std.am*) ((IntPtr) _First + 56));
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 84), (std.am*) ((IntPtr) _First + 84));
+        Module1.WideStringAssign((std.wstring*) _Dest, (std.wstring*) _First);
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 28), (std.wstring*) ((IntPtr) _First + 28));
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 56), (std.wstring*) ((IntPtr) _First + 56));
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 84), (std.wstring*) ((IntPtr) _First + 84));
         _Dest = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Dest + 112);
         _First = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _First + 112);
       }
@@ -1503,9 +1503,9 @@ internal partial class Module1
         // Stepping backward from _Last lets a destination that overlaps above the source be
         // written without clobbering unread entries.
         sConstInfoPtr2 = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) sConstInfoPtr2 - 56);
-        Module1.WideStringAssign((std.am*) ((byte*) sConstInfoPtr2 + num), (std.am*) sConstInfoPtr2);
+        Module1.WideStringAssign((std.wstring*) ((byte*) sConstInfoPtr2 + num), (std.wstring*) sConstInfoPtr2);
         CATLMTParserInfoFile.sConstInfo* melt = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) sConstInfoPtr2 + 28);
-        Module1.WideStringAssign((std.am*) ((byte*) melt + num), (std.am*) melt);
+        Module1.WideStringAssign((std.wstring*) ((byte*) melt + num), (std.wstring*) melt);
       }
       while ((IntPtr) sConstInfoPtr2 != (IntPtr) _First);
     }
@@ -1528,9 +1528,9 @@ internal partial class Module1
       do
       {
         sVarInfoPtr2 = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) sVarInfoPtr2 - 56);
-        Module1.WideStringAssign((std.am*) ((byte*) sVarInfoPtr2 + num), (std.am*) sVarInfoPtr2);
+        Module1.WideStringAssign((std.wstring*) ((byte*) sVarInfoPtr2 + num), (std.wstring*) sVarInfoPtr2);
         CATLMTParserInfoFile.sVarInfo* melt = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) sVarInfoPtr2 + 28);
-        Module1.WideStringAssign((std.am*) ((byte*) melt + num), (std.am*) melt);
+        Module1.WideStringAssign((std.wstring*) ((byte*) melt + num), (std.wstring*) melt);
       }
       while ((IntPtr) sVarInfoPtr2 != (IntPtr) _First);
     }
@@ -1553,9 +1553,9 @@ internal partial class Module1
       do
       {
         sExcepInfoPtr2 = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) sExcepInfoPtr2 - 56);
-        Module1.WideStringAssign((std.am*) ((byte*) sExcepInfoPtr2 + num), (std.am*) sExcepInfoPtr2);
+        Module1.WideStringAssign((std.wstring*) ((byte*) sExcepInfoPtr2 + num), (std.wstring*) sExcepInfoPtr2);
         CATLMTParserInfoFile.sExcepInfo* melt = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) sExcepInfoPtr2 + 28);
-        Module1.WideStringAssign((std.am*) ((byte*) melt + num), (std.am*) melt);
+        Module1.WideStringAssign((std.wstring*) ((byte*) melt + num), (std.wstring*) melt);
       }
       while ((IntPtr) sExcepInfoPtr2 != (IntPtr) _First);
     }
@@ -1578,11 +1578,11 @@ internal partial class Module1
         // written entry and is returned as such.
         _Last = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Last - 140);
         _Dest = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Dest - 140);
-        Module1.WideStringAssign((std.am*) _Dest, (std.am*) _Last);
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 28), (std.am*) ((IntPtr) _Last + 28));
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 56), (std.am*) ((IntPtr) _Last + 56));
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 84), (std.am*) ((IntPtr) _Last + 84));
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 112), (std.am*) ((IntPtr) _Last + 112));
+        Module1.WideStringAssign((std.wstring*) _Dest, (std.wstring*) _Last);
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 28), (std.wstring*) ((IntPtr) _Last + 28));
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 56), (std.wstring*) ((IntPtr) _Last + 56));
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 84), (std.wstring*) ((IntPtr) _Last + 84));
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 112), (std.wstring*) ((IntPtr) _Last + 112));
       }
       while ((IntPtr) _Last != (IntPtr) _First);
     }
@@ -1603,10 +1603,10 @@ internal partial class Module1
       {
         _Last = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Last - 112);
         _Dest = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Dest - 112);
-        Module1.WideStringAssign((std.am*) _Dest, (std.am*) _Last);
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 28), (std.am*) ((IntPtr) _Last + 28));
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 56), (std.am*) ((IntPtr) _Last + 56));
-        Module1.WideStringAssign((std.am*) ((IntPtr) _Dest + 84), (std.am*) ((IntPtr) _Last + 84));
+        Module1.WideStringAssign((std.wstring*) _Dest, (std.wstring*) _Last);
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 28), (std.wstring*) ((IntPtr) _Last + 28));
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 56), (std.wstring*) ((IntPtr) _Last + 56));
+        Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 84), (std.wstring*) ((IntPtr) _Last + 84));
       }
       while ((IntPtr) _Last != (IntPtr) _First);
     }

@@ -26,14 +26,6 @@ internal struct CMTParserInfoFileModule { }
 [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct SATLExcepInfo { }
 [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct SATLLibInfo { }
 
-// The allocators of the object's vectors, passed as the vector itself.
-internal struct NativeMoveBuffer { }
-internal struct NativeCopyBuffer { }
-internal struct NativeSwapBuffer { }
-internal struct NativeRefBuffer { }
-internal struct NativeSlotBuffer { }
-internal struct NativeAssignBuffer { }
-
 [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct _GUID { }
 [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct _RTL_CRITICAL_SECTION { }
 internal struct HKEY__ { }
@@ -60,14 +52,11 @@ internal enum __enative_startup_state
 namespace std
 {
   // Strings: 28 bytes. Vectors: 16 bytes, first at +4, last at +8, end of storage at +12.
-  [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct ai { }
-  [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct am { }
-  [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct aq { }
-  [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct ar { }
-  [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct at { }
-  [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct au { }
-  [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct av { }
-  [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct aw { }
+  [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct @string { }
+  [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct wstring { }
+  [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct vector<T> { }
+  /// <summary>The allocator of a vector, passed as the vector itself.</summary>
+  internal struct allocator<T> { }
   [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct exception { }
   /// <summary>Its message string lies at +12.</summary>
   [StructLayout(LayoutKind.Sequential, Size = 40)] internal struct logic_error { }

@@ -15,10 +15,10 @@ public unsafe class VectorTests
     byte* b = (byte*) Module1.@new((uint) (28 * text.Length));
     for (int i = 0; i < text.Length; i++)
     {
-      Module1.WideStringConstruct((std.am*) (b + 28 * i));
+      Module1.WideStringConstruct((std.wstring*) (b + 28 * i));
       if (text[i] != '.')
         fixed (char* c = text.Substring(i, 1))
-          Module1.WideStringAssign((std.am*) (b + 28 * i), c);
+          Module1.WideStringAssign((std.wstring*) (b + 28 * i), c);
     }
     if (vector != null)
     {
@@ -33,7 +33,7 @@ public unsafe class VectorTests
     var text = "";
     for (int i = 0; i < count; i++)
     {
-      var s = new string(Module1.WideStringCStr((std.am*) (b + 28 * i)));
+      var s = new string(Module1.WideStringCStr((std.wstring*) (b + 28 * i)));
       text += s == "" ? "." : s;
     }
     return text;
@@ -41,7 +41,7 @@ public unsafe class VectorTests
 
   static void Free(byte* b, int count)
   {
-    Module1.DestroyWideStringRange(null, (std.am*) b, (std.am*) (b + 28 * count));
+    Module1.DestroyWideStringRange(null, (std.wstring*) b, (std.wstring*) (b + 28 * count));
     Module1.delete(b);
   }
 
@@ -50,16 +50,16 @@ public unsafe class VectorTests
   {
     byte* source = Strings("ABCDE");
     byte* target = Strings(".....");
-    Module1.WideStringDestroy((std.am*) target);
-    Module1.ConstructWideString(null, (std.am*) target, (std.am*) source);
+    Module1.WideStringDestroy((std.wstring*) target);
+    Module1.ConstructWideString(null, (std.wstring*) target, (std.wstring*) source);
     Assert.Equal("A....", Read(target, 5));
-    Module1.DestroyWideStringRange(null, (std.am*) target, (std.am*) (target + 140));
+    Module1.DestroyWideStringRange(null, (std.wstring*) target, (std.wstring*) (target + 140));
     Module1.ConstructFuncInfo(null, (F.sFuncInfo*) target, (F.sFuncInfo*) source);
     Assert.Equal("ABCDE", Read(target, 5));
-    Module1.DestroyWideStringRange(null, (std.am*) target, (std.am*) (target + 140));
+    Module1.DestroyWideStringRange(null, (std.wstring*) target, (std.wstring*) (target + 140));
     Module1.ConstructOpInfo(null, (F.sOpInfo*) target, (F.sOpInfo*) source);
     Assert.Equal("ABCD.", Read(target, 5));
-    Module1.ConstructWideString(null, null, (std.am*) source);
+    Module1.ConstructWideString(null, null, (std.wstring*) source);
     Module1.ConstructFuncInfo(null, null, (F.sFuncInfo*) source);
     Module1.ConstructOpInfo(null, null, (F.sOpInfo*) source);
     Free(target, 5);
@@ -107,7 +107,7 @@ public unsafe class VectorTests
       Free(b, 3 * k);
     }
     byte* s = Strings("ABC");
-    Assert.True(Module1.MoveWideStringsBackward((std.am*) s, (std.am*) (s + 56), (std.am*) (s + 84)) == s + 28);
+    Assert.True(Module1.MoveWideStringsBackward((std.wstring*) s, (std.wstring*) (s + 56), (std.wstring*) (s + 84)) == s + 28);
     Assert.Equal("CAB", Read(s, 3));
     Free(s, 3);
   }
@@ -138,7 +138,7 @@ public unsafe class VectorTests
   {
     foreach (var (k, destroy) in new (int, Range)[]
     {
-      (1, (f, l) => Module1.DestroyWideStringRange(null, (std.am*) f, (std.am*) l)),
+      (1, (f, l) => Module1.DestroyWideStringRange(null, (std.wstring*) f, (std.wstring*) l)),
       (5, (f, l) => Module1.DestroyFuncInfoRange(null, (F.sFuncInfo*) f, (F.sFuncInfo*) l)),
       (4, (f, l) => Module1.DestroyOpInfoRange(null, (F.sOpInfo*) f, (F.sOpInfo*) l)),
       (2, (f, l) => Module1.DestroyConstInfoRange(null, (F.sConstInfo*) f, (F.sConstInfo*) l)),
@@ -160,12 +160,12 @@ public unsafe class VectorTests
     int* vector = stackalloc int[4];
     foreach (var (k, tidy) in new (int, Tidy)[]
     {
-      (1, v => Module1.TidyWideStringVector((std.aq*) v)),
-      (5, v => Module1.TidyFuncInfoVector((std.ar*) v)),
-      (4, v => Module1.TidyOpInfoVector((std.at*) v)),
-      (2, v => Module1.TidyConstInfoVector((std.au*) v)),
-      (2, v => Module1.TidyVarInfoVector((std.av*) v)),
-      (2, v => Module1.TidyExcepInfoVector((std.aw*) v)),
+      (1, v => Module1.TidyWideStringVector((std.vector<std.wstring>*) v)),
+      (5, v => Module1.TidyFuncInfoVector((std.vector<CATLMTParserInfoFile.sFuncInfo>*) v)),
+      (4, v => Module1.TidyOpInfoVector((std.vector<CATLMTParserInfoFile.sOpInfo>*) v)),
+      (2, v => Module1.TidyConstInfoVector((std.vector<CATLMTParserInfoFile.sConstInfo>*) v)),
+      (2, v => Module1.TidyVarInfoVector((std.vector<CATLMTParserInfoFile.sVarInfo>*) v)),
+      (2, v => Module1.TidyExcepInfoVector((std.vector<CATLMTParserInfoFile.sExcepInfo>*) v)),
     })
     {
       Strings(Letters.Substring(0, 2 * k), vector);
