@@ -18,8 +18,8 @@ internal static unsafe class Host
     void* obj;
     if (Check("DllGetClassObject", Module1.DllGetClassObject((_GUID*) &clsid, (_GUID*) &iid, &factory)))
       return 1;
-    bool failed = Check("CreateInstance", Module1.CreateInstance((ATL.bf*) factory, null, (_GUID*) &iid, &obj));
-    Module1.ReleaseClassFactory((ATL.bf*) factory);
+    bool failed = Check("CreateInstance", Module1.CreateInstance((ATL.CComClassFactory*) factory, null, (_GUID*) &iid, &obj));
+    Module1.ReleaseClassFactory((ATL.CComClassFactory*) factory);
     if (failed)
       return 1;
     CATLMTParserInfoFile* p = (CATLMTParserInfoFile*) obj;
@@ -61,7 +61,7 @@ internal static unsafe class Host
     }
     Module1.SysFreeString(file);
     Module1.SysFreeString(locale);
-    Module1.ReleaseObject((ATL.be*) obj);
+    Module1.ReleaseObject((ATL.CComObject*) obj);
     Console.WriteLine("DllCanUnloadNow: " + (Module1.DllCanUnloadNow() == 0 ? "S_OK" : "S_FALSE"));
     return failed ? 1 : 0;
   }

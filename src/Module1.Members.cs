@@ -96,7 +96,7 @@ internal partial class Module1
       return hr;
     }
     *ppv = (void*) p;
-    Module1.AddRefObject((ATL.be*) p);
+    Module1.AddRefObject((ATL.CComObject*) p);
     return 0;
   }
 
@@ -120,7 +120,7 @@ internal partial class Module1
     Module1.DestroyExcepInfoVector((std.vector<CATLMTParserInfoFile.sExcepInfo>*) ((IntPtr) p + 180));
     Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) ((IntPtr) p + 196), (std.wstring*) ((IntPtr) p + 364));
     Module1.WideStringDestroy((std.wstring*) ((IntPtr) p + 44));
-    Module1.DeleteModuleCriticalSection((ATL.ak*) ((IntPtr) p + 12));
+    Module1.DeleteModuleCriticalSection((ATL.CComObjectRootEx*) ((IntPtr) p + 12));
     Module1.free((void*) p);
     Module1.UnlockModule((ATL.CAtlModule*) Module1.infoFileModule);
   }
@@ -131,7 +131,7 @@ internal partial class Module1
   }
 
   // A string's block is its CStringData header, then its characters and a terminating null.
-  internal static unsafe void ForkString(ATL.dp* p, int nLength)
+  internal static unsafe void ForkString(ATL.CSimpleStringT* p, int nLength)
   {
     ATL.CStringData* shared = (ATL.CStringData*) (*(int*) p - 16);
     ATL.CStringData* own = (ATL.CStringData*) Module1.malloc((uint) (16 + (nLength + 1) * 2));
@@ -147,7 +147,7 @@ internal partial class Module1
     *(IntPtr*) p = (IntPtr) own + 16;
   }
 
-  internal static unsafe void ReallocateString(ATL.dp* p, int nLength)
+  internal static unsafe void ReallocateString(ATL.CSimpleStringT* p, int nLength)
   {
     ATL.CStringData* data = (ATL.CStringData*) Module1._recalloc((void*) (*(int*) p - 16), (uint) (16 + (nLength + 1) * 2), 1U);
     if (data == null)
@@ -158,9 +158,9 @@ internal partial class Module1
 
   // What the module object holds is its critical section; DeleteModuleCriticalSection's flag makes
   // a second end do nothing.
-  internal static unsafe void DestroyDllModule(ATL.ec* p)
+  internal static unsafe void DestroyDllModule(ATL.CAtlDllModuleT* p)
   {
-    Module1.DeleteModuleCriticalSection((ATL.ak*) ((IntPtr) p + 12));
+    Module1.DeleteModuleCriticalSection((ATL.CComObjectRootEx*) ((IntPtr) p + 12));
   }
 
   internal static unsafe int ClearExpansionVector(ATL.CExpansionVector* p)
@@ -170,7 +170,7 @@ internal partial class Module1
       Module1.delete(*(void**) (*(int*) p + index * 4));
       Module1.delete(*(void**) (*(int*) ((IntPtr) p + 4) + index * 4));
     }
-    Module1.ClearReplacementMap((ATL.eo*) p);
+    Module1.ClearReplacementMap((ATL.ReplacementMap*) p);
     return 0;
   }
 

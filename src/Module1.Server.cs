@@ -27,7 +27,7 @@ internal partial class Module1
     Guid clsid = Module1.CLSID_ATLMTParserInfoFile;
     if (Module1.IsEqualGUID(rclsid, (_GUID*) &clsid) == 0)
       return -2147221231;
-    ATL.bf* factory = (ATL.bf*) Module1.calloc(1U, 8U);
+    ATL.CComClassFactory* factory = (ATL.CComClassFactory*) Module1.calloc(1U, 8U);
     if (factory == null)
       return -2147024882;
     Module1.AddRefClassFactory(factory);
@@ -39,7 +39,7 @@ internal partial class Module1
   /// The factory's CreateInstance: an object that is part of an outer one may only be asked for
   /// IUnknown.
   /// </summary>
-  internal static unsafe int CreateInstance(ATL.bf* p, void* pUnkOuter, _GUID* riid, void** ppv)
+  internal static unsafe int CreateInstance(ATL.CComClassFactory* p, void* pUnkOuter, _GUID* riid, void** ppv)
   {
     *ppv = null;
     if (pUnkOuter != null && Module1.IsIUnknownGuid(riid) == 0)
@@ -47,7 +47,7 @@ internal partial class Module1
     return Module1.CreateInstanceDispatch(pUnkOuter, riid, ppv);
   }
 
-  internal static unsafe uint ReleaseClassFactory(ATL.bf* p)
+  internal static unsafe uint ReleaseClassFactory(ATL.CComClassFactory* p)
   {
     uint count = (uint) Module1.InterlockedDecrement((int*) ((IntPtr) p + 4));
     if (count == 0U)
@@ -55,7 +55,7 @@ internal partial class Module1
     return count;
   }
 
-  internal static unsafe uint ReleaseObject(ATL.be* p)
+  internal static unsafe uint ReleaseObject(ATL.CComObject* p)
   {
     uint count = (uint) Module1.InterlockedDecrement((int*) ((IntPtr) p + 12));
     if (count == 0U)

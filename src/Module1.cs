@@ -824,7 +824,7 @@ internal partial class Module1
   /// <summary>
   /// A null output pointer yields E_POINTER. Otherwise exactly one type description is reported.
   /// </summary>
-  internal static unsafe int GetTypeInfoCount(ATL.aj* p, uint* pctinfo)
+  internal static unsafe int GetTypeInfoCount(ATL.IDispatchImpl* p, uint* pctinfo)
   {
     if (pctinfo == null)
       return -2147467261;
@@ -1149,14 +1149,14 @@ internal partial class Module1
     Module1.delete((void*) _Ptr);
   }
 
-  internal static unsafe uint AddRefObject(ATL.be* p)
+  internal static unsafe uint AddRefObject(ATL.CComObject* p)
   {
     // The reference count is at +12, and is incremented atomically so concurrent AddRef calls are
     // counted.
     return (uint) Module1.InterlockedIncrement((int*) ((IntPtr) p + 12));
   }
 
-  internal static unsafe uint AddRefClassFactory(ATL.bf* p)
+  internal static unsafe uint AddRefClassFactory(ATL.CComClassFactory* p)
   {
     return (uint) Module1.InterlockedIncrement((int*) ((IntPtr) p + 4));
   }
@@ -1640,7 +1640,7 @@ internal partial class Module1
     return num1;
   }
 
-  internal static unsafe void LeaveCriticalSectionIfOwned(ATL.bh* p)
+  internal static unsafe void LeaveCriticalSectionIfOwned(ATL.CComCritSecLock* p)
   {
     // The byte at +4 records whether the lock is held, so leaving is skipped when it is not owned.
     if ((int) *((byte*) p + 4) == 0)
@@ -1674,7 +1674,7 @@ internal partial class Module1
     return 0;
   }
 
-  internal static unsafe void* AllocateSafeBuffer(ATL._ATL_SAFE_ALLOCA_IMPL.cz* p, uint nRequestedSize)
+  internal static unsafe void* AllocateSafeBuffer(ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager* p, uint nRequestedSize)
   {
     uint tMaxBytes = 0;
     // Eight extra bytes hold the list-link header in front of the user block. The check makes sure
@@ -1683,7 +1683,7 @@ internal partial class Module1
       tMaxBytes = nRequestedSize + 8U;
     else
       Module1.AtlThrow(-2147024809);
-    ATL._ATL_SAFE_ALLOCA_IMPL.cz.CAtlSafeAllocBufferNode* memblock = (ATL._ATL_SAFE_ALLOCA_IMPL.cz.CAtlSafeAllocBufferNode*) Module1.malloc(tMaxBytes);
+    ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode* memblock = (ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode*) Module1.malloc(tMaxBytes);
     // An allocation failure returns null instead of throwing.
     if (memblock == null)
       return (void*) 0;
@@ -1749,7 +1749,7 @@ internal partial class Module1
     return 1;
   }
 
-  internal static unsafe void ConvertWideToAnsi(ATL.di* p, char* psz, uint nConvertCodePage)
+  internal static unsafe void ConvertWideToAnsi(ATL.CW2A* p, char* psz, uint nConvertCodePage)
   {
     // A null input leaves a null result instead of an empty string.
     if (psz == null)
@@ -1835,7 +1835,7 @@ internal partial class Module1
     Module1.AtlThrow((int) hr);
   }
 
-  internal static unsafe void FreeConversionBuffer(ATL.di* p)
+  internal static unsafe void FreeConversionBuffer(ATL.CW2A* p)
   {
     sbyte* memblock = *(sbyte**) p;
     // The inline buffer at +4 is never freed; only a heap block is.
@@ -1873,13 +1873,13 @@ internal partial class Module1
     return Module1.RegSetValueExA(*(HKEY__**) p, pszValueName, 0U, dwType, (byte*) pszValue, (uint) (Module1.lstrlenA(pszValue) + 1));
   }
 
-  internal static unsafe ATL.dm* InitTempCharBuffer(ATL.dm* p)
+  internal static unsafe ATL.CTempBuffer1024<sbyte>* InitTempCharBuffer(ATL.CTempBuffer1024<sbyte>* p)
   {
     *(int*) p = 0;
     return p;
   }
 
-  internal static unsafe void DestroyTempCharBuffer(ATL.dm* p)
+  internal static unsafe void DestroyTempCharBuffer(ATL.CTempBuffer1024<sbyte>* p)
   {
     // The buffer is freed only when it points away from its inline storage at +4.
     if (*(IntPtr*) p == (IntPtr) p + 4)
@@ -1887,12 +1887,12 @@ internal partial class Module1
     Module1.FreeTempCharBufferHeap(p);
   }
 
-  internal static unsafe void FreeTempCharBufferHeap(ATL.dm* p)
+  internal static unsafe void FreeTempCharBufferHeap(ATL.CTempBuffer1024<sbyte>* p)
   {
     Module1.free((void*) *(int*) p);
   }
 
-  internal static unsafe sbyte* AllocateTempCharBuffer(ATL.dm* p, uint nElements)
+  internal static unsafe sbyte* AllocateTempCharBuffer(ATL.CTempBuffer1024<sbyte>* p, uint nElements)
   {
     uint nBytes = 0;
     ulong num = (ulong) nElements;
@@ -1911,7 +1911,7 @@ internal partial class Module1
     return *(sbyte**) p;
   }
 
-  internal static unsafe void AllocateTempCharBufferHeap(ATL.dm* p, uint nBytes)
+  internal static unsafe void AllocateTempCharBufferHeap(ATL.CTempBuffer1024<sbyte>* p, uint nBytes)
   {
     sbyte* memblock = (sbyte*) Module1.malloc(nBytes);
     if (memblock == null)
@@ -1940,7 +1940,7 @@ internal partial class Module1
     return Module1.RegSetValueExA(*(HKEY__**) p, pszValueName, 0U, 7U, (byte*) pszValue, num2);
   }
 
-  internal static unsafe sbyte* GetTempCharBuffer(ATL.dm* p)
+  internal static unsafe sbyte* GetTempCharBuffer(ATL.CTempBuffer1024<sbyte>* p)
   {
     return *(sbyte**) p;
   }
@@ -1954,7 +1954,7 @@ internal partial class Module1
     return (int) *(entry + 4) == 1 ? 1 : 0;
   }
 
-  internal static unsafe void PrepareStringWrite(ATL.dp* p, int nLength)
+  internal static unsafe void PrepareStringWrite(ATL.CSimpleStringT* p, int nLength)
   {
     // The string header sits 16 bytes before the character data. It holds the length at +4, the
     // allocation size at +8 and the reference count at +12.
@@ -2029,12 +2029,12 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe char* GetStringBuffer(ATL.dp* p)
+  internal static unsafe char* GetStringBuffer(ATL.CSimpleStringT* p)
   {
     return *(char**) p;
   }
 
-  internal static unsafe ATL.dq* InitCharArray(ATL.dq* p)
+  internal static unsafe ATL.CSimpleArray* InitCharArray(ATL.CSimpleArray* p)
   {
     *(int*) p = 0;
     *(int*) ((IntPtr) p + 4) = 0;
@@ -2042,7 +2042,7 @@ internal partial class Module1
     return p;
   }
 
-  internal static unsafe void ClearCharArray(ATL.dq* p)
+  internal static unsafe void ClearCharArray(ATL.CSimpleArray* p)
   {
     uint num = (uint) *(int*) p;
     if ((int) num != 0)
@@ -2054,20 +2054,20 @@ internal partial class Module1
     *(int*) ((IntPtr) p + 8) = 0;
   }
 
-  internal static unsafe ATL.dr* InitTempByteBuffer(ATL.dr* p)
+  internal static unsafe ATL.CTempBuffer1024<byte>* InitTempByteBuffer(ATL.CTempBuffer1024<byte>* p)
   {
     *(int*) p = 0;
     return p;
   }
 
-  internal static unsafe void DestroyTempByteBuffer(ATL.dr* p)
+  internal static unsafe void DestroyTempByteBuffer(ATL.CTempBuffer1024<byte>* p)
   {
     if (*(IntPtr*) p == (IntPtr) p + 4)
       return;
     Module1.FreeTempByteBufferHeap(p);
   }
 
-  internal static unsafe void FreeTempByteBufferHeap(ATL.dr* p)
+  internal static unsafe void FreeTempByteBufferHeap(ATL.CTempBuffer1024<byte>* p)
   {
     Module1.free((void*) *(int*) p);
   }
@@ -2087,7 +2087,7 @@ internal partial class Module1
     return (int) *((byte*) rgsBinaryPtr + 8) == 1 ? 1 : 0;
   }
 
-  internal static unsafe byte* AllocateTempByteBuffer(ATL.dr* p, uint nElements)
+  internal static unsafe byte* AllocateTempByteBuffer(ATL.CTempBuffer1024<byte>* p, uint nElements)
   {
     uint nBytes = 0;
     ulong num = (ulong) nElements;
@@ -2105,7 +2105,7 @@ internal partial class Module1
     return *(byte**) p;
   }
 
-  internal static unsafe void AllocateTempByteBufferHeap(ATL.dr* p, uint nBytes)
+  internal static unsafe void AllocateTempByteBufferHeap(ATL.CTempBuffer1024<byte>* p, uint nBytes)
   {
     byte* memblock = (byte*) Module1.malloc(nBytes);
     if (memblock == null)
@@ -2113,7 +2113,7 @@ internal partial class Module1
     *(IntPtr*) p = (IntPtr) memblock;
   }
 
-  internal static unsafe byte* GetTempByteBuffer(ATL.dr* p)
+  internal static unsafe byte* GetTempByteBuffer(ATL.CTempBuffer1024<byte>* p)
   {
     return *(byte**) p;
   }
@@ -2180,7 +2180,7 @@ internal partial class Module1
     return num;
   }
 
-  internal static unsafe int AddToCharArray(ATL.dq* p, sbyte* t)
+  internal static unsafe int AddToCharArray(ATL.CSimpleArray* p, sbyte* t)
   {
     int* sizePtr = (int*) ((IntPtr) p + 4);
     int* allocatedPtr = (int*) ((IntPtr) p + 8);
@@ -2261,7 +2261,7 @@ internal partial class Module1
     return (int) nHr;
   }
 
-  internal static unsafe void ReleaseHeldBuffer(ATL.ds* p)
+  internal static unsafe void ReleaseHeldBuffer(ATL.HeldBuffer* p)
   {
     Module1.ReleaseNative(*(void**) p);
     *(int*) p = 0;
@@ -2287,7 +2287,7 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe int AddAnsiMapEntry(ATL.an* p, sbyte** key, sbyte** val)
+  internal static unsafe int AddAnsiMapEntry(ATL.AnsiMap* p, sbyte** key, sbyte** val)
   {
     // The key and value arrays each grow by one pointer slot. If the second grow fails, the first
     // array has already been enlarged but the count is unchanged, so both arrays stay consistent
@@ -2306,11 +2306,11 @@ internal partial class Module1
     return 1;
   }
 
-  internal static unsafe void SetAnsiMapEntry(ATL.an* p, int nIndex, sbyte** key, sbyte** val)
+  internal static unsafe void SetAnsiMapEntry(ATL.AnsiMap* p, int nIndex, sbyte** key, sbyte** val)
   {
     // The slot offset is nIndex times 4 bytes, applied to both the key and value arrays.
     int num1 = nIndex * 4;
-    ATL.an.ao* amount1 = (ATL.an.ao*) (*(int*) p + num1);
+    ATL.AnsiMap.Wrapper* amount1 = (ATL.AnsiMap.Wrapper*) (*(int*) p + num1);
     bool keyStored = false;
     try
     {
@@ -2323,7 +2323,7 @@ internal partial class Module1
       if (!keyStored)
         Module1.PlacementDeleteAnsiPointer((void*) amount1, (sbyte**) (*(int*) p + nIndex * 4));
     }
-    ATL.an.ao* amount2 = (ATL.an.ao*) (*(int*) ((IntPtr) p + 4) + num1);
+    ATL.AnsiMap.Wrapper* amount2 = (ATL.AnsiMap.Wrapper*) (*(int*) ((IntPtr) p + 4) + num1);
     bool valueStored = false;
     try
     {
@@ -2353,7 +2353,7 @@ internal partial class Module1
     return (int) num;
   }
 
-  internal static unsafe void DeleteModuleCriticalSection(ATL.ak* p)
+  internal static unsafe void DeleteModuleCriticalSection(ATL.CComObjectRootEx* p)
   {
     // The critical section starts 4 bytes into the object, and its initialized flag is 24 bytes
     // past that.
@@ -2375,7 +2375,7 @@ internal partial class Module1
 
   internal static unsafe void TermInfoFileModule(CMTParserInfoFileModule* p)
   {
-    Module1.DestroyDllModule((ATL.ec*) p);
+    Module1.DestroyDllModule((ATL.CAtlDllModuleT*) p);
   }
 
   internal static unsafe int GetModuleLockCount(ATL.CAtlModule* p)
@@ -2503,7 +2503,7 @@ internal partial class Module1
     return Module1.ClearExpansionVector((ATL.CExpansionVector*) ((IntPtr) p + 4));
   }
 
-  internal static unsafe void ClearReplacementMap(ATL.eo* p)
+  internal static unsafe void ClearReplacementMap(ATL.ReplacementMap* p)
   {
     uint num1 = (uint) *(int*) p;
     if ((int) num1 != 0)
@@ -2528,7 +2528,7 @@ internal partial class Module1
     return (int) (byte) (0 == Module1.memcpy_s((void*) dest, maxSize << 1, (void*) src, (uint) (Module1.lstrlenW(src) * 2 + 2)) ? 1 : 0) != 0;
   }
 
-  internal static unsafe void ReleaseHeldWideBuffer(ATL.er* p)
+  internal static unsafe void ReleaseHeldWideBuffer(ATL.HeldWideBuffer* p)
   {
     Module1.ReleaseNative(*(void**) p);
     *(int*) p = 0;
@@ -2554,7 +2554,7 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe int AddReplacement(ATL.eo* p, sbyte** key, char** val)
+  internal static unsafe int AddReplacement(ATL.ReplacementMap* p, sbyte** key, char** val)
   {
     // Replacements grow by one slot per add, in the same way as the ANSI map.
     sbyte** memblock1 = (sbyte**) Module1._recalloc(*(void**) p, (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
@@ -2570,10 +2570,10 @@ internal partial class Module1
     return 1;
   }
 
-  internal static unsafe void SetReplacementEntry(ATL.eo* p, int nIndex, sbyte** key, char** val)
+  internal static unsafe void SetReplacementEntry(ATL.ReplacementMap* p, int nIndex, sbyte** key, char** val)
   {
     int num1 = nIndex * 4;
-    ATL.eo.ep* amount1 = (ATL.eo.ep*) (*(int*) p + num1);
+    ATL.ReplacementMap.KeyWrapper* amount1 = (ATL.ReplacementMap.KeyWrapper*) (*(int*) p + num1);
     bool keyStored = false;
     try
     {
@@ -2586,7 +2586,7 @@ internal partial class Module1
       if (!keyStored)
         Module1.PlacementDeleteKeyPointer((void*) amount1, (sbyte**) (*(int*) p + nIndex * 4));
     }
-    ATL.eo.eq* amount2 = (ATL.eo.eq*) (*(int*) ((IntPtr) p + 4) + num1);
+    ATL.ReplacementMap.ValueWrapper* amount2 = (ATL.ReplacementMap.ValueWrapper*) (*(int*) ((IntPtr) p + 4) + num1);
     bool valueStored = false;
     try
     {
@@ -2674,19 +2674,19 @@ internal partial class Module1
     return Module1.CoTaskMemRealloc(pvMemory, cb);
   }
 
-  internal static unsafe void DestroySmallCharBuffer(ATL.eu* p)
+  internal static unsafe void DestroySmallCharBuffer(ATL.CTempBuffer256<sbyte>* p)
   {
     if (*(IntPtr*) p == (IntPtr) p + 4)
       return;
     Module1.FreeSmallCharBufferHeap(p);
   }
 
-  internal static unsafe void FreeSmallCharBufferHeap(ATL.eu* p)
+  internal static unsafe void FreeSmallCharBufferHeap(ATL.CTempBuffer256<sbyte>* p)
   {
     Module1.free((void*) *(int*) p);
   }
 
-  internal static unsafe sbyte* AllocateSmallCharBuffer(ATL.eu* p, uint nElements)
+  internal static unsafe sbyte* AllocateSmallCharBuffer(ATL.CTempBuffer256<sbyte>* p, uint nElements)
   {
     uint nBytes = 0;
     ulong num = (ulong) nElements;
@@ -2703,7 +2703,7 @@ internal partial class Module1
     return *(sbyte**) p;
   }
 
-  internal static unsafe void AllocateSmallCharBufferHeap(ATL.eu* p, uint nBytes)
+  internal static unsafe void AllocateSmallCharBufferHeap(ATL.CTempBuffer256<sbyte>* p, uint nBytes)
   {
     sbyte* memblock = (sbyte*) Module1.malloc(nBytes);
     if (memblock == null)
@@ -2711,19 +2711,19 @@ internal partial class Module1
     *(IntPtr*) p = (IntPtr) memblock;
   }
 
-  internal static unsafe void DestroySmallByteBuffer(ATL.ev* p)
+  internal static unsafe void DestroySmallByteBuffer(ATL.CTempBuffer256<byte>* p)
   {
     if (*(IntPtr*) p == (IntPtr) p + 4)
       return;
     Module1.FreeSmallByteBufferHeap(p);
   }
 
-  internal static unsafe void FreeSmallByteBufferHeap(ATL.ev* p)
+  internal static unsafe void FreeSmallByteBufferHeap(ATL.CTempBuffer256<byte>* p)
   {
     Module1.free((void*) *(int*) p);
   }
 
-  internal static unsafe byte* AllocateSmallByteBuffer(ATL.ev* p, uint nElements)
+  internal static unsafe byte* AllocateSmallByteBuffer(ATL.CTempBuffer256<byte>* p, uint nElements)
   {
     uint nBytes = 0;
     ulong num = (ulong) nElements;
@@ -2740,7 +2740,7 @@ internal partial class Module1
     return *(byte**) p;
   }
 
-  internal static unsafe void AllocateSmallByteBufferHeap(ATL.ev* p, uint nBytes)
+  internal static unsafe void AllocateSmallByteBufferHeap(ATL.CTempBuffer256<byte>* p, uint nBytes)
   {
     byte* memblock = (byte*) Module1.malloc(nBytes);
     if (memblock == null)

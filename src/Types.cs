@@ -70,20 +70,19 @@ namespace ATL
 {
   [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CRegKey { }
   /// <summary>A conversion buffer: pointer, then 128 inline bytes.</summary>
-  [StructLayout(LayoutKind.Sequential, Size = 132)] internal struct di { }
-  [StructLayout(LayoutKind.Sequential, Size = 1028)] internal struct dm { }
-  [StructLayout(LayoutKind.Sequential, Size = 1028)] internal struct dr { }
-  [StructLayout(LayoutKind.Sequential, Size = 260)] internal struct eu { }
-  [StructLayout(LayoutKind.Sequential, Size = 260)] internal struct ev { }
+  [StructLayout(LayoutKind.Sequential, Size = 132)] internal struct CW2A { }
+  /// <summary>Temporary buffers of T: pointer, then 1024 or 256 inline bytes.</summary>
+  [StructLayout(LayoutKind.Sequential, Size = 1028)] internal struct CTempBuffer1024<T> { }
+  [StructLayout(LayoutKind.Sequential, Size = 260)] internal struct CTempBuffer256<T> { }
   /// <summary>A string: a pointer to characters that follow a CStringData header.</summary>
-  [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct dp { }
+  [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CSimpleStringT { }
   /// <summary>Length at +4, allocated characters at +8, references at +12.</summary>
   [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CStringData { }
   /// <summary>An array: data, size, allocated.</summary>
-  [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct dq { }
+  [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CSimpleArray { }
   /// <summary>Maps: key array, value array, count.</summary>
-  [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct an { internal struct ao { } }
-  [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct eo { internal struct ep { } internal struct eq { } }
+  [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct AnsiMap { internal struct Wrapper { } }
+  [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct ReplacementMap { internal struct KeyWrapper { } internal struct ValueWrapper { } }
   [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CExpansionVector { }
   [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CVMExpansionVector { }
   [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct RGSDWORD { }
@@ -91,31 +90,31 @@ namespace ATL
   internal struct CRegParser { [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct CParseBuffer { } }
   internal struct CComTypeInfoHolder { internal struct stringdispid { } }
   internal struct CComBSTR { }
-  internal struct ds { }
-  internal struct er { }
+  internal struct HeldBuffer { }
+  internal struct HeldWideBuffer { }
   [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CComCriticalSection { }
   /// <summary>A critical section pointer, then the owned flag at +4.</summary>
-  [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct bh { }
-  internal struct ak { }
+  [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CComCritSecLock { }
+  internal struct CComObjectRootEx { }
   internal struct CComAutoDeleteCriticalSection { }
   internal struct CAtlModule { }
-  internal struct ec { }
+  internal struct CAtlDllModuleT { }
   /// <summary>The replacement map lies at +4.</summary>
   [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CRegObject { }
   internal struct CRegistryVirtualMachine { }
   internal struct CAtlBaseModule { }
   internal struct _ATL_CATMAP_ENTRY { }
-  internal struct aj { }
-  internal struct be { }
+  internal struct IDispatchImpl { }
+  internal struct CComObject { }
   /// <summary>The class factory: reference count at +4.</summary>
-  [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct bf { }
+  [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CComClassFactory { }
   internal struct bg { }
 
   namespace _ATL_SAFE_ALLOCA_IMPL
   {
     /// <summary>The head of a list of 8-byte-headed blocks.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct cz { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CAtlSafeAllocBufferNode { } }
+    internal struct CAtlSafeAllocBufferManager { [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CAtlSafeAllocBufferNode { } }
   }
 }
 

@@ -6,8 +6,8 @@ public unsafe class ConversionTests
   [Fact]
   public void WideTextBecomesAnsiInTheInlineBuffer()
   {
-    ATL.di buffer;
-    ATL.di* p = &buffer;
+    ATL.CW2A buffer;
+    ATL.CW2A* p = &buffer;
     *(byte**) p = (byte*) p + 4;
     fixed (char* text = "héllo")
       Module1.ConvertWideToAnsi(p, text, 65001U);
@@ -19,8 +19,8 @@ public unsafe class ConversionTests
   [Fact]
   public void LongTextTakesAHeapBufferThatGrowsAndGivesWayToTheInlineOne()
   {
-    ATL.di buffer;
-    ATL.di* p = &buffer;
+    ATL.CW2A buffer;
+    ATL.CW2A* p = &buffer;
     *(byte**) p = (byte*) p + 4;
     foreach (var (text, inline) in new[] { (new string('é', 32), false), (new string('x', 200), false), ("hi", true), (new string('y', 32), false) })
     {
@@ -35,8 +35,8 @@ public unsafe class ConversionTests
   [Fact]
   public void NullTextGivesANullResult()
   {
-    ATL.di buffer;
-    ATL.di* p = &buffer;
+    ATL.CW2A buffer;
+    ATL.CW2A* p = &buffer;
     *(byte**) p = (byte*) p + 4;
     Module1.ConvertWideToAnsi(p, null, 65001U);
     Assert.True(*(byte**) p == null);

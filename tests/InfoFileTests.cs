@@ -30,7 +30,7 @@ public unsafe class InfoFileTests : IDisposable
 
   public void Dispose()
   {
-    Module1.ReleaseObject((ATL.be*) p);
+    Module1.ReleaseObject((ATL.CComObject*) p);
     File.Delete(file);
   }
 

@@ -87,7 +87,7 @@ public unsafe class RegistrarTests
     {
       sbyte* key = (sbyte*) keys[i];
       char* value = (char*) values[i];
-      Assert.Equal(1, Module1.AddReplacement((ATL.eo*) map, &key, &value));
+      Assert.Equal(1, Module1.AddReplacement((ATL.ReplacementMap*) map, &key, &value));
     }
     Assert.Equal(2, map[2]);
     Assert.Equal(keys, new[] { ((IntPtr*) map[0])[0], ((IntPtr*) map[0])[1] });

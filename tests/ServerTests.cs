@@ -14,8 +14,8 @@ public unsafe class ServerTests
     void* factory;
     void* created;
     Assert.Equal(0, Module1.DllGetClassObject((_GUID*) &clsid, (_GUID*) &riid, &factory));
-    int hr = Module1.CreateInstance((ATL.bf*) factory, outer, (_GUID*) &riid, &created);
-    Assert.Equal(0U, Module1.ReleaseClassFactory((ATL.bf*) factory));
+    int hr = Module1.CreateInstance((ATL.CComClassFactory*) factory, outer, (_GUID*) &riid, &created);
+    Assert.Equal(0U, Module1.ReleaseClassFactory((ATL.CComClassFactory*) factory));
     obj = created;
     return hr;
   }
@@ -53,10 +53,10 @@ public unsafe class ServerTests
     {
       Assert.Equal(0, Create(riid, null, out void* obj));
       Assert.Equal(1, Module1.DllCanUnloadNow());
-      Assert.Equal(2U, Module1.AddRefObject((ATL.be*) obj));
-      Assert.Equal(1U, Module1.ReleaseObject((ATL.be*) obj));
+      Assert.Equal(2U, Module1.AddRefObject((ATL.CComObject*) obj));
+      Assert.Equal(1U, Module1.ReleaseObject((ATL.CComObject*) obj));
       Assert.Equal(1, Module1.DllCanUnloadNow());
-      Assert.Equal(0U, Module1.ReleaseObject((ATL.be*) obj));
+      Assert.Equal(0U, Module1.ReleaseObject((ATL.CComObject*) obj));
       Assert.Equal(0, Module1.DllCanUnloadNow());
     }
   }
@@ -70,7 +70,7 @@ public unsafe class ServerTests
     int outer;
     Assert.Equal(-2147221232, Create(Module1.IID_IATLMTParserInfoFile, &outer, out obj));
     Assert.Equal(0, Create(IID_IUnknown, &outer, out obj));
-    Assert.Equal(0U, Module1.ReleaseObject((ATL.be*) obj));
+    Assert.Equal(0U, Module1.ReleaseObject((ATL.CComObject*) obj));
     Guid other = Guid.NewGuid();
     void* factory;
     Assert.Equal(-2147221231, Module1.DllGetClassObject((_GUID*) &other, (_GUID*) &other, &factory));

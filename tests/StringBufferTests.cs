@@ -4,7 +4,7 @@ using Xunit;
 
 public unsafe class StringBufferTests
 {
-  static ATL.dp Text(string text, int allocated, int references)
+  static ATL.CSimpleStringT Text(string text, int allocated, int references)
   {
     int* block = (int*) Module1.malloc((uint) (16 + (allocated + 1) * 2));
     block[0] = 0;
@@ -14,12 +14,12 @@ public unsafe class StringBufferTests
     char* chars = (char*) (block + 4);
     for (int i = 0; i <= text.Length; i++)
       chars[i] = i < text.Length ? text[i] : '\0';
-    ATL.dp p;
+    ATL.CSimpleStringT p;
     *(char**) &p = chars;
     return p;
   }
 
-  static int* Header(ATL.dp* p) => (int*) (*(byte**) p - 16);
+  static int* Header(ATL.CSimpleStringT* p) => (int*) (*(byte**) p - 16);
 
   static int Fails(Action action) => Assert.Throws<COMException>(action).HResult;
 
@@ -28,7 +28,7 @@ public unsafe class StringBufferTests
   {
     foreach (var (request, allocated) in new[] { (2, 3), (10, 10) })
     {
-      ATL.dp p = Text("abc", 3, 2);
+      ATL.CSimpleStringT p = Text("abc", 3, 2);
       int* shared = Header(&p);
       Module1.PrepareStringWrite(&p, request);
       Assert.True(Header(&p) != shared);
@@ -45,7 +45,7 @@ public unsafe class StringBufferTests
   {
     foreach (var (before, request, after) in new[] { (8, 8, 8), (600, 601, 1200), (8, 40, 40), (1025, 1026, 2049) })
     {
-      ATL.dp p = Text("abc", before, 1);
+      ATL.CSimpleStringT p = Text("abc", before, 1);
       Module1.PrepareStringWrite(&p, request);
       Assert.Equal(new[] { 3, after, 1 }, new[] { Header(&p)[1], Header(&p)[2], Header(&p)[3] });
       Assert.Equal("abc", new string(*(char**) &p));
@@ -56,10 +56,10 @@ public unsafe class StringBufferTests
   [Fact]
   public void TemporaryBuffersUseTheirInlineStorageUpToItsSizeAndTheHeapBeyond()
   {
-    ATL.dm dm;
-    ATL.dr dr;
-    ATL.eu eu;
-    ATL.ev ev;
+    ATL.CTempBuffer1024<sbyte> dm;
+    ATL.CTempBuffer1024<byte> dr;
+    ATL.CTempBuffer256<sbyte> eu;
+    ATL.CTempBuffer256<byte> ev;
     byte* p;
     foreach (uint n in new[] { 1024U, 1025U })
     {
@@ -89,7 +89,7 @@ public unsafe class StringBufferTests
   public void SafeBuffersAreLinkedBehindAnEightByteHeader()
   {
     byte* list = null;
-    var head = (ATL._ATL_SAFE_ALLOCA_IMPL.cz*) &list;
+    var head = (ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager*) &list;
     byte* first = (byte*) Module1.AllocateSafeBuffer(head, 10);
     byte* second = (byte*) Module1.AllocateSafeBuffer(head, 20);
     Assert.True(list == second - 8 && *(byte**) list == first - 8 && *(byte**) (first - 8) == null);
@@ -103,7 +103,7 @@ public unsafe class StringBufferTests
   [Fact]
   public void CharArrayStartsWithOneSlotAndDoublesWhenFull()
   {
-    ATL.dq array;
+    ATL.CSimpleArray array;
     int* fields = (int*) Module1.InitCharArray(&array);
     var allocated = new int[5];
     for (int i = 0; i < 5; i++)
