@@ -267,30 +267,30 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void InitializeLanguageSupport(b.LanguageSupport* p)
+  internal static unsafe void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* p)
   {
-    Module1.SetHandleTarget((fa*) p, "The C++ module failed to load during vtable initialization.\n");
+    Module1.SetHandleTarget((gcroot*) p, "The C++ module failed to load during vtable initialization.\n");
     // The domain's own data takes its first values, the four states starting from NotStarted.
     Module1.ResetProgressStateA();
-    Module1.progressStateA = b.Progress.State.Started;
+    Module1.progressStateA = CrtImplementationDetails.Progress.State.Started;
     Module1.ResetAppDomainRegistered();
     Module1.ResetExitHandled();
     Module1.ResetStartupFlag();
     Module1.ResetProgressStateC();
     Module1.ResetProgressStateB();
     Module1.ResetProgressStateD();
-    Module1.progressStateA = b.Progress.State.Finished;
-    Module1.progressStateB = b.Progress.State.Started;
+    Module1.progressStateA = CrtImplementationDetails.Progress.State.Finished;
+    Module1.progressStateB = CrtImplementationDetails.Progress.State.Started;
     Module1.InitializeDefaultAppDomain(p);
-    Module1.progressStateB = b.Progress.State.Finished;
-    Module1.SetHandleTarget((fa*) p, "The C++ module failed to load during appdomain initialization.\n");
-    Module1.progressStateC = b.Progress.State.Started;
+    Module1.progressStateB = CrtImplementationDetails.Progress.State.Finished;
+    Module1.SetHandleTarget((gcroot*) p, "The C++ module failed to load during appdomain initialization.\n");
+    Module1.progressStateC = CrtImplementationDetails.Progress.State.Started;
     Module1._initatexit_app_domain();
     Module1.RegisterAppDomainAtexit();
-    Module1.progressStateC = b.Progress.State.Finished;
-    Module1.progressStateD = b.Progress.State.Started;
+    Module1.progressStateC = CrtImplementationDetails.Progress.State.Finished;
+    Module1.progressStateD = CrtImplementationDetails.Progress.State.Started;
     Module1.RegisterUnloadEvents(p);
-    Module1.progressStateD = b.Progress.State.Finished;
+    Module1.progressStateD = CrtImplementationDetails.Progress.State.Finished;
     Module1.appDomainRegistered = 1;
   }
 
@@ -306,10 +306,10 @@ internal partial class Module1
 
   internal static unsafe void FreeLanguageHandle()
   {
-    fixed (b.fe* handle = &Module1.languageHandle)
+    fixed (CrtImplementationDetails.GCHandleSlot* handle = &Module1.languageHandle)
     {
       if (Module1.GetHandleValue(handle) != null)
-        Module1.FreeHandle((fa*) handle);
+        Module1.FreeHandle((gcroot*) handle);
     }
   }
 }

@@ -8,7 +8,7 @@ internal partial class Module1
   // What C++/CLI runs when the module is loaded: the start-up under a handle for its messages.
   static unsafe Module1()
   {
-    b.LanguageSupport languageSupport;
+    CrtImplementationDetails.LanguageSupport languageSupport;
     Module1.CreateHandleAndReturn(&languageSupport);
     try
     {

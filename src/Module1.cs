@@ -11,21 +11,21 @@ internal partial class Module1
   [FixedAddressValueType]
   internal static int exitHandled = 0;
   [FixedAddressValueType]
-  internal static b.Progress.State progressStateA;
+  internal static CrtImplementationDetails.Progress.State progressStateA;
   [FixedAddressValueType]
   internal static bool startupFlag = false;
   [FixedAddressValueType]
-  internal static b.Progress.State progressStateB;
+  internal static CrtImplementationDetails.Progress.State progressStateB;
   [FixedAddressValueType]
   internal static int appDomainRegistered = 0;
   [FixedAddressValueType]
-  internal static b.Progress.State progressStateC;
+  internal static CrtImplementationDetails.Progress.State progressStateC;
   [FixedAddressValueType]
-  internal static b.Progress.State progressStateD;
+  internal static CrtImplementationDetails.Progress.State progressStateD;
   [FixedAddressValueType]
   internal static uint __exit_list_size_app_domain = 0;
   [FixedAddressValueType]
-  internal static b.fe languageHandle;
+  internal static CrtImplementationDetails.GCHandleSlot languageHandle;
   // The exit lists hold their function pointers as void*: Mono's JIT aborts on any method that
   // names a pointer to a function pointer type.
   [FixedAddressValueType]
@@ -2833,34 +2833,34 @@ internal partial class Module1
 
   internal static void ResetProgressStateC()
   {
-    Module1.progressStateC = default(b.Progress.State);
+    Module1.progressStateC = default(CrtImplementationDetails.Progress.State);
   }
 
   internal static void ResetProgressStateB()
   {
-    Module1.progressStateB = default(b.Progress.State);
+    Module1.progressStateB = default(CrtImplementationDetails.Progress.State);
   }
 
   internal static void ResetProgressStateD()
   {
-    Module1.progressStateD = default(b.Progress.State);
+    Module1.progressStateD = default(CrtImplementationDetails.Progress.State);
   }
 
   internal static void ResetProgressStateA()
   {
-    Module1.progressStateA = default(b.Progress.State);
+    Module1.progressStateA = default(CrtImplementationDetails.Progress.State);
   }
 
-  internal static unsafe void InitializeDefaultAppDomain(b.LanguageSupport* p)
+  internal static unsafe void InitializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* p)
   {
-    Module1.SetHandleTarget((fa*) p, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+    Module1.SetHandleTarget((gcroot*) p, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
     Module1.InitializeDefaultDomain();
   }
 
   [DebuggerStepThrough]
-  internal static unsafe void RegisterUnloadEvents(b.LanguageSupport* p)
+  internal static unsafe void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* p)
   {
-    Module1.SetHandleTarget((fa*) p, "The C++ module failed to load during registration for the unload events.\n");
+    Module1.SetHandleTarget((gcroot*) p, "The C++ module failed to load during registration for the unload events.\n");
     Module1.RegisterUnloadHandler(new EventHandler(Module1.OnAppDomainUnload));
   }
 
@@ -2903,7 +2903,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-  internal static unsafe void HandleUnloadFailure(b.LanguageSupport* p, Exception innerException)
+  internal static unsafe void HandleUnloadFailure(CrtImplementationDetails.LanguageSupport* p, Exception innerException)
   {
     try
     {
@@ -2922,7 +2922,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-  internal static unsafe void StartLanguageSupport(b.LanguageSupport* p)
+  internal static unsafe void StartLanguageSupport(CrtImplementationDetails.LanguageSupport* p)
   {
     bool flag = false;
     RuntimeHelpers.PrepareConstrainedRegions();
@@ -2930,7 +2930,7 @@ internal partial class Module1
     {
       // The handle target holds the message that is reported if loading fails at this stage. Later
       // stages overwrite it with their own messages.
-      Module1.SetHandleTarget((fa*) p, "The C++ module failed to load.\n");
+      Module1.SetHandleTarget((gcroot*) p, "The C++ module failed to load.\n");
       RuntimeHelpers.PrepareConstrainedRegions();
       try
       {
@@ -2948,44 +2948,44 @@ internal partial class Module1
       // using the last stage message.
       if (flag)
         Module1.HandleUnloadFailure(p, ex);
-      Module1.ThrowModuleLoadException(Module1.GetHandleTarget((fa*) p), ex);
+      Module1.ThrowModuleLoadException(Module1.GetHandleTarget((gcroot*) p), ex);
     }
   }
 
-  internal static unsafe b.LanguageSupport* CreateHandleAndReturn(b.LanguageSupport* p)
+  internal static unsafe CrtImplementationDetails.LanguageSupport* CreateHandleAndReturn(CrtImplementationDetails.LanguageSupport* p)
   {
-    Module1.AllocHandle((fa*) p);
+    Module1.AllocHandle((gcroot*) p);
     return p;
   }
 
-  internal static unsafe void FreeHandleOf(b.LanguageSupport* p)
+  internal static unsafe void FreeHandleOf(CrtImplementationDetails.LanguageSupport* p)
   {
-    Module1.FreeHandle((fa*) p);
+    Module1.FreeHandle((gcroot*) p);
   }
 
   [DebuggerStepThrough]
-  internal static unsafe fa* AllocHandle(fa* p)
+  internal static unsafe gcroot* AllocHandle(gcroot* p)
   {
     *(int*) p = ((IntPtr) GCHandle.Alloc((object) null)).ToInt32();
     return p;
   }
 
   [DebuggerStepThrough]
-  internal static unsafe void FreeHandle(fa* p)
+  internal static unsafe void FreeHandle(gcroot* p)
   {
     ((GCHandle) new IntPtr(*(int*) p)).Free();
     *(int*) p = 0;
   }
 
   [DebuggerStepThrough]
-  internal static unsafe fa* SetHandleTarget(fa* p, string message)
+  internal static unsafe gcroot* SetHandleTarget(gcroot* p, string message)
   {
     GCHandle handle = (GCHandle) new IntPtr(*(int*) p);
     handle.Target = (object) message;
     return p;
   }
 
-  internal static unsafe string GetHandleTarget(fa* p)
+  internal static unsafe string GetHandleTarget(gcroot* p)
   {
     return (string) ((GCHandle) new IntPtr(*(int*) p)).Target;
   }
@@ -3038,7 +3038,7 @@ internal partial class Module1
   }
 
   [DebuggerStepThrough]
-  internal static unsafe ValueType GetHandleValue(b.fe* p)
+  internal static unsafe ValueType GetHandleValue(CrtImplementationDetails.GCHandleSlot* p)
   {
     uint num = (uint) *(int*) p;
     // A zero value means no handle, and null is returned.
@@ -3050,7 +3050,7 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static ModuleHandle GetThisModuleHandle()
   {
-    return typeof (b.ThisModule).Module.ModuleHandle;
+    return typeof (CrtImplementationDetails.ThisModule).Module.ModuleHandle;
   }
 
   [DebuggerStepThrough]

@@ -39,8 +39,8 @@ internal struct _SHFILEINFOA { }
 internal struct _s__ThrowInfo { }
 internal struct _EXCEPTION_POINTERS { }
 
-/// <summary>A slot holding a GCHandle.</summary>
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct fa { }
+/// <summary>A slot holding a GCHandle to a managed object.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot { }
 
 internal enum __enative_startup_state
 {
@@ -118,7 +118,7 @@ namespace ATL
   }
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
   internal struct Progress
   {
@@ -130,8 +130,8 @@ namespace b
     }
   }
 
-  /// <summary>The start-up's handle slot, used through fa.</summary>
+  /// <summary>The start-up's handle slot, used through gcroot.</summary>
   [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct LanguageSupport { }
-  [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct fe { }
+  [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct GCHandleSlot { }
   internal class ThisModule { }
 }

@@ -23,7 +23,7 @@ public unsafe class ServerTests
   [Fact]
   public void StartRunsOnceAndUnloadEndsItOnce()
   {
-    var finished = b.Progress.State.Finished;
+    var finished = CrtImplementationDetails.Progress.State.Finished;
     Assert.Equal(new[] { finished, finished, finished, finished },
       new[] { Module1.progressStateA, Module1.progressStateB, Module1.progressStateC, Module1.progressStateD });
     Assert.Equal(1, Module1.appDomainRegistered);
@@ -32,9 +32,9 @@ public unsafe class ServerTests
     Assert.Equal(1L, Module1.__onexitend_app_domain - Module1.__onexitbegin_app_domain);
     byte* module = (byte*) Module1.infoFileModule;
     Assert.Equal(1, module[40]);
-    fixed (b.fe* handle = &Module1.languageHandle)
+    fixed (CrtImplementationDetails.GCHandleSlot* handle = &Module1.languageHandle)
     {
-      Module1.AllocHandle((fa*) handle);
+      Module1.AllocHandle((gcroot*) handle);
       Module1.OnAppDomainUnload(null, EventArgs.Empty);
       Assert.Equal(0, *(int*) handle);
     }
