@@ -635,15 +635,15 @@ internal partial class Module1
 
   internal static unsafe int GetLocaleCount(CATLMTParserInfoFile* p, uint* pNbLocales)
   {
-    int num;
+    int count;
     // A null begin pointer means the locale vector has never allocated, so it counts as empty
     // rather than being subtracted.
     uint begin = (uint) *(int*) ((IntPtr) p + 100 + 4);
     if (begin == 0U)
-      num = 0;
+      count = 0;
     else
-      num = (*(int*) ((IntPtr) p + 100 + 8) - (int) begin) / 28;
-    *pNbLocales = (uint) num;
+      count = (*(int*) ((IntPtr) p + 100 + 8) - (int) begin) / 28;
+    *pNbLocales = (uint) count;
     return 0;
   }
 
@@ -662,61 +662,61 @@ internal partial class Module1
 
   internal static unsafe int GetFunctionCount(CATLMTParserInfoFile* p, uint* pNbFuncs)
   {
-    int num;
+    int count;
     uint begin = (uint) *(int*) ((IntPtr) p + 116 + 4);
     if (begin == 0U)
-      num = 0;
+      count = 0;
     else
-      num = (*(int*) ((IntPtr) p + 116 + 8) - (int) begin) / 140;
-    *pNbFuncs = (uint) num;
+      count = (*(int*) ((IntPtr) p + 116 + 8) - (int) begin) / 140;
+    *pNbFuncs = (uint) count;
     return 0;
   }
 
   internal static unsafe int GetOperationCount(CATLMTParserInfoFile* p, uint* pNbOps)
   {
-    int num;
+    int count;
     uint begin = (uint) *(int*) ((IntPtr) p + 132 + 4);
     if (begin == 0U)
-      num = 0;
+      count = 0;
     else
-      num = (*(int*) ((IntPtr) p + 132 + 8) - (int) begin) / 112;
-    *pNbOps = (uint) num;
+      count = (*(int*) ((IntPtr) p + 132 + 8) - (int) begin) / 112;
+    *pNbOps = (uint) count;
     return 0;
   }
 
   internal static unsafe int GetConstantCount(CATLMTParserInfoFile* p, uint* pNbConsts)
   {
-    int num;
+    int count;
     uint begin = (uint) *(int*) ((IntPtr) p + 148 + 4);
     if (begin == 0U)
-      num = 0;
+      count = 0;
     else
-      num = (*(int*) ((IntPtr) p + 148 + 8) - (int) begin) / 56;
-    *pNbConsts = (uint) num;
+      count = (*(int*) ((IntPtr) p + 148 + 8) - (int) begin) / 56;
+    *pNbConsts = (uint) count;
     return 0;
   }
 
   internal static unsafe int GetVariableCount(CATLMTParserInfoFile* p, uint* pNbVars)
   {
-    int num;
+    int count;
     uint begin = (uint) *(int*) ((IntPtr) p + 164 + 4);
     if (begin == 0U)
-      num = 0;
+      count = 0;
     else
-      num = (*(int*) ((IntPtr) p + 164 + 8) - (int) begin) / 56;
-    *pNbVars = (uint) num;
+      count = (*(int*) ((IntPtr) p + 164 + 8) - (int) begin) / 56;
+    *pNbVars = (uint) count;
     return 0;
   }
 
   internal static unsafe int GetExceptionCount(CATLMTParserInfoFile* p, uint* pNbExceps)
   {
-    int num;
+    int count;
     uint begin = (uint) *(int*) ((IntPtr) p + 180 + 4);
     if (begin == 0U)
-      num = 0;
+      count = 0;
     else
-      num = (*(int*) ((IntPtr) p + 180 + 8) - (int) begin) / 56;
-    *pNbExceps = (uint) num;
+      count = (*(int*) ((IntPtr) p + 180 + 8) - (int) begin) / 56;
+    *pNbExceps = (uint) count;
     return 0;
   }
 
@@ -840,13 +840,13 @@ internal partial class Module1
   internal static unsafe uint WideStringVectorSize(std.vector<std.wstring>* p)
   {
     // A null begin means an empty vector, so the count is zero.
-    uint num = (uint) *(int*) ((IntPtr) p + 4);
-    int num1;
-    if ((int) num == 0)
-      num1 = 0;
+    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    int count;
+    if ((int) begin == 0)
+      count = 0;
     else
-      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 28UL);
-    return (uint) num1;
+      count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 28UL);
+    return (uint) count;
   }
 
   internal static unsafe void DestroyFuncInfoVector(std.vector<CATLMTParserInfoFile.sFuncInfo>* p)
@@ -856,13 +856,13 @@ internal partial class Module1
 
   internal static unsafe uint FuncInfoVectorSize(std.vector<CATLMTParserInfoFile.sFuncInfo>* p)
   {
-    uint num = (uint) *(int*) ((IntPtr) p + 4);
-    int num1;
-    if ((int) num == 0)
-      num1 = 0;
+    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    int count;
+    if ((int) begin == 0)
+      count = 0;
     else
-      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 140UL);
-    return (uint) num1;
+      count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 140UL);
+    return (uint) count;
   }
 
   internal static unsafe void TidyOpInfoVector(std.vector<CATLMTParserInfoFile.sOpInfo>* p)
@@ -881,13 +881,13 @@ internal partial class Module1
 
   internal static unsafe uint OpInfoVectorSize(std.vector<CATLMTParserInfoFile.sOpInfo>* p)
   {
-    uint num = (uint) *(int*) ((IntPtr) p + 4);
-    int num1;
-    if ((int) num == 0)
-      num1 = 0;
+    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    int count;
+    if ((int) begin == 0)
+      count = 0;
     else
-      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 112UL);
-    return (uint) num1;
+      count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 112UL);
+    return (uint) count;
   }
 
   internal static unsafe void DestroyConstInfoVector(std.vector<CATLMTParserInfoFile.sConstInfo>* p)
@@ -897,13 +897,13 @@ internal partial class Module1
 
   internal static unsafe uint ConstInfoVectorSize(std.vector<CATLMTParserInfoFile.sConstInfo>* p)
   {
-    uint num = (uint) *(int*) ((IntPtr) p + 4);
-    int num1;
-    if ((int) num == 0)
-      num1 = 0;
+    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    int count;
+    if ((int) begin == 0)
+      count = 0;
     else
-      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 56UL);
-    return (uint) num1;
+      count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 56UL);
+    return (uint) count;
   }
 
   internal static unsafe void DestroyVarInfoVector(std.vector<CATLMTParserInfoFile.sVarInfo>* p)
@@ -913,13 +913,13 @@ internal partial class Module1
 
   internal static unsafe uint VarInfoVectorSize(std.vector<CATLMTParserInfoFile.sVarInfo>* p)
   {
-    uint num = (uint) *(int*) ((IntPtr) p + 4);
-    int num1;
-    if ((int) num == 0)
-      num1 = 0;
+    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    int count;
+    if ((int) begin == 0)
+      count = 0;
     else
-      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 56UL);
-    return (uint) num1;
+      count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 56UL);
+    return (uint) count;
   }
 
   internal static unsafe void DestroyExcepInfoVector(std.vector<CATLMTParserInfoFile.sExcepInfo>* p)
@@ -929,37 +929,37 @@ internal partial class Module1
 
   internal static unsafe uint ExcepInfoVectorSize(std.vector<CATLMTParserInfoFile.sExcepInfo>* p)
   {
-    uint num = (uint) *(int*) ((IntPtr) p + 4);
-    int num1;
-    if ((int) num == 0)
-      num1 = 0;
+    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    int count;
+    if ((int) begin == 0)
+      count = 0;
     else
-      num1 = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) num) / 56UL);
-    return (uint) num1;
+      count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 56UL);
+    return (uint) count;
   }
 
   internal static unsafe int CreateInstanceDispatch(void* pv, _GUID* riid, void** ppv)
   {
-    int num;
+    int hr;
     if (pv == null)
-      num = Module1.CreateInfoFileObject((void*) null, riid, ppv);
+      hr = Module1.CreateInfoFileObject((void*) null, riid, ppv);
     else
-      num = Module1.CreateAggregatedInfoFileObject(pv, riid, ppv);
-    return num;
+      hr = Module1.CreateAggregatedInfoFileObject(pv, riid, ppv);
+    return hr;
   }
 
   internal static unsafe void TidyWideStringVector(std.vector<std.wstring>* p)
   {
     // The offset +4 holds begin and +8 holds end. Each 28-byte string is destroyed before the
     // block is released.
-    std.wstring* amPtr = (std.wstring*) *(int*) ((IntPtr) p + 4);
-    if (amPtr != null)
+    std.wstring* element = (std.wstring*) *(int*) ((IntPtr) p + 4);
+    if (element != null)
     {
-      std.wstring* pam = *(std.wstring**) ((IntPtr) p + 8);
-      while ((IntPtr) amPtr != (IntPtr) pam)
+      std.wstring* last = *(std.wstring**) ((IntPtr) p + 8);
+      while ((IntPtr) element != (IntPtr) last)
       {
-        Module1.WideStringDestroy(amPtr);
-        amPtr = (std.wstring*) ((IntPtr) amPtr + 28);
+        Module1.WideStringDestroy(element);
+        element = (std.wstring*) ((IntPtr) element + 28);
       }
       // The storage is freed only after every element is destroyed, because the destructors read
       // that memory.
@@ -972,14 +972,14 @@ internal partial class Module1
 
   internal static unsafe void TidyFuncInfoVector(std.vector<CATLMTParserInfoFile.sFuncInfo>* p)
   {
-    CATLMTParserInfoFile.sFuncInfo* sFuncInfoPtr = *(CATLMTParserInfoFile.sFuncInfo**) ((IntPtr) p + 4);
-    if (sFuncInfoPtr != (CATLMTParserInfoFile.sFuncInfo*) null)
+    CATLMTParserInfoFile.sFuncInfo* element = *(CATLMTParserInfoFile.sFuncInfo**) ((IntPtr) p + 4);
+    if (element != (CATLMTParserInfoFile.sFuncInfo*) null)
     {
-      CATLMTParserInfoFile.sFuncInfo* funcInfoPtr = *(CATLMTParserInfoFile.sFuncInfo**) ((IntPtr) p + 8);
-      while ((IntPtr) sFuncInfoPtr != (IntPtr) funcInfoPtr)
+      CATLMTParserInfoFile.sFuncInfo* last = *(CATLMTParserInfoFile.sFuncInfo**) ((IntPtr) p + 8);
+      while ((IntPtr) element != (IntPtr) last)
       {
-        Module1.DestroyFuncInfo(sFuncInfoPtr);
-        sFuncInfoPtr = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) sFuncInfoPtr + 140);
+        Module1.DestroyFuncInfo(element);
+        element = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) element + 140);
       }
       Module1.delete(*(void**) ((IntPtr) p + 4));
     }
@@ -990,14 +990,14 @@ internal partial class Module1
 
   internal static unsafe void TidyConstInfoVector(std.vector<CATLMTParserInfoFile.sConstInfo>* p)
   {
-    CATLMTParserInfoFile.sConstInfo* sConstInfoPtr = *(CATLMTParserInfoFile.sConstInfo**) ((IntPtr) p + 4);
-    if (sConstInfoPtr != (CATLMTParserInfoFile.sConstInfo*) null)
+    CATLMTParserInfoFile.sConstInfo* element = *(CATLMTParserInfoFile.sConstInfo**) ((IntPtr) p + 4);
+    if (element != (CATLMTParserInfoFile.sConstInfo*) null)
     {
-      CATLMTParserInfoFile.sConstInfo* sConstInfoPtr1 = *(CATLMTParserInfoFile.sConstInfo**) ((IntPtr) p + 8);
-      while ((IntPtr) sConstInfoPtr != (IntPtr) sConstInfoPtr1)
+      CATLMTParserInfoFile.sConstInfo* last = *(CATLMTParserInfoFile.sConstInfo**) ((IntPtr) p + 8);
+      while ((IntPtr) element != (IntPtr) last)
       {
-        Module1.DestroyConstInfo((std.allocator<CATLMTParserInfoFile.sConstInfo>*) p, sConstInfoPtr);
-        sConstInfoPtr = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) sConstInfoPtr + 56);
+        Module1.DestroyConstInfo((std.allocator<CATLMTParserInfoFile.sConstInfo>*) p, element);
+        element = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) element + 56);
       }
       Module1.delete(*(void**) ((IntPtr) p + 4));
     }
@@ -1008,14 +1008,14 @@ internal partial class Module1
 
   internal static unsafe void TidyVarInfoVector(std.vector<CATLMTParserInfoFile.sVarInfo>* p)
   {
-    CATLMTParserInfoFile.sVarInfo* sVarInfoPtr = *(CATLMTParserInfoFile.sVarInfo**) ((IntPtr) p + 4);
-    if (sVarInfoPtr != (CATLMTParserInfoFile.sVarInfo*) null)
+    CATLMTParserInfoFile.sVarInfo* element = *(CATLMTParserInfoFile.sVarInfo**) ((IntPtr) p + 4);
+    if (element != (CATLMTParserInfoFile.sVarInfo*) null)
     {
-      CATLMTParserInfoFile.sVarInfo* sVarInfoPtr1 = *(CATLMTParserInfoFile.sVarInfo**) ((IntPtr) p + 8);
-      while ((IntPtr) sVarInfoPtr != (IntPtr) sVarInfoPtr1)
+      CATLMTParserInfoFile.sVarInfo* last = *(CATLMTParserInfoFile.sVarInfo**) ((IntPtr) p + 8);
+      while ((IntPtr) element != (IntPtr) last)
       {
-        Module1.DestroyVarInfo((std.allocator<CATLMTParserInfoFile.sVarInfo>*) p, sVarInfoPtr);
-        sVarInfoPtr = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) sVarInfoPtr + 56);
+        Module1.DestroyVarInfo((std.allocator<CATLMTParserInfoFile.sVarInfo>*) p, element);
+        element = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) element + 56);
       }
       Module1.delete(*(void**) ((IntPtr) p + 4));
     }
@@ -1026,14 +1026,14 @@ internal partial class Module1
 
   internal static unsafe void TidyExcepInfoVector(std.vector<CATLMTParserInfoFile.sExcepInfo>* p)
   {
-    CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr = *(CATLMTParserInfoFile.sExcepInfo**) ((IntPtr) p + 4);
-    if (sExcepInfoPtr != (CATLMTParserInfoFile.sExcepInfo*) null)
+    CATLMTParserInfoFile.sExcepInfo* element = *(CATLMTParserInfoFile.sExcepInfo**) ((IntPtr) p + 4);
+    if (element != (CATLMTParserInfoFile.sExcepInfo*) null)
     {
-      CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr1 = *(CATLMTParserInfoFile.sExcepInfo**) ((IntPtr) p + 8);
-      while ((IntPtr) sExcepInfoPtr != (IntPtr) sExcepInfoPtr1)
+      CATLMTParserInfoFile.sExcepInfo* last = *(CATLMTParserInfoFile.sExcepInfo**) ((IntPtr) p + 8);
+      while ((IntPtr) element != (IntPtr) last)
       {
-        Module1.DestroyExcepInfo((std.allocator<CATLMTParserInfoFile.sExcepInfo>*) p, sExcepInfoPtr);
-        sExcepInfoPtr = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) sExcepInfoPtr + 56);
+        Module1.DestroyExcepInfo((std.allocator<CATLMTParserInfoFile.sExcepInfo>*) p, element);
+        element = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) element + 56);
       }
       Module1.delete(*(void**) ((IntPtr) p + 4));
     }
@@ -1171,24 +1171,24 @@ internal partial class Module1
     // The result is computed before the loop: the destination start is _Dest minus the whole
     // element span, rounded down to whole 28-byte strings. For example, three strings (84 bytes)
     // ending at _Dest give _Dest - 84.
-    std.wstring* akPtr = (std.wstring*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 28 * 28);
-    std.wstring* akPtr2 = _Last;
+    std.wstring* result = (std.wstring*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 28 * 28);
+    std.wstring* source = _Last;
     if ((IntPtr) _First != (IntPtr) _Last)
     {
       // This is the fixed byte distance between each source element and its target. It is applied
       // to every element as the loop moves backward.
-      int num = (int) ((byte*) _Dest - (byte*) _Last);
+      int offset = (int) ((byte*) _Dest - (byte*) _Last);
       do
       {
-        akPtr2 = (std.wstring*) ((IntPtr) akPtr2 - 28);
+        source = (std.wstring*) ((IntPtr) source - 28);
         // The loop swaps rather than assigns, so each target takes over the source's contents and
         // the source keeps the target's old value. It walks from the back so that ranges
         // overlapping toward higher addresses are not overwritten before they are read.
-        Module1.WideStringSwap((std.wstring*) ((byte*) akPtr2 + num), akPtr2);
+        Module1.WideStringSwap((std.wstring*) ((byte*) source + offset), source);
       }
-      while ((IntPtr) akPtr2 != (IntPtr) _First);
+      while ((IntPtr) source != (IntPtr) _First);
     }
-    return akPtr;
+    return result;
   }
 
   internal static unsafe void FillConstInfos(
@@ -1200,11 +1200,11 @@ internal partial class Module1
       return;
     // The value's second string is located once, before the loop. Each entry in the range receives
     // copies of both strings.
-    CATLMTParserInfoFile.sConstInfo* sConstInfoPtr1 = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _Val + 28);
+    CATLMTParserInfoFile.sConstInfo* second = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _Val + 28);
     do
     {
       Module1.WideStringAssign((std.wstring*) _First, (std.wstring*) _Val);
-      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) sConstInfoPtr1);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) second);
       _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
     }
     while ((IntPtr) _First != (IntPtr) _Last);
@@ -1217,11 +1217,11 @@ internal partial class Module1
   {
     if ((IntPtr) _First == (IntPtr) _Last)
       return;
-    CATLMTParserInfoFile.sVarInfo* sVarInfoPtr1 = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _Val + 28);
+    CATLMTParserInfoFile.sVarInfo* second = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _Val + 28);
     do
     {
       Module1.WideStringAssign((std.wstring*) _First, (std.wstring*) _Val);
-      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) sVarInfoPtr1);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) second);
       _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
     }
     while ((IntPtr) _First != (IntPtr) _Last);
@@ -1234,11 +1234,11 @@ internal partial class Module1
   {
     if ((IntPtr) _First == (IntPtr) _Last)
       return;
-    CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr1 = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _Val + 28);
+    CATLMTParserInfoFile.sExcepInfo* second = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _Val + 28);
     do
     {
       Module1.WideStringAssign((std.wstring*) _First, (std.wstring*) _Val);
-      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) sExcepInfoPtr1);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) second);
       _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
     }
     while ((IntPtr) _First != (IntPtr) _Last);
@@ -1254,24 +1254,24 @@ internal partial class Module1
   {
     // The returned pointer is _Dest advanced by the whole source span. For example, four constants
     // (224 bytes) give _Dest + 224.
-    CATLMTParserInfoFile.sConstInfo* sConstInfoPtr = (CATLMTParserInfoFile.sConstInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    CATLMTParserInfoFile.sConstInfo* result = (CATLMTParserInfoFile.sConstInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
     if ((IntPtr) _First != (IntPtr) _Last)
     {
       // One byte offset maps each source string onto its destination. Both 28-byte halves of every
       // entry are assigned through it.
-      int num = (int) ((byte*) _Dest - (byte*) _First);
+      int offset = (int) ((byte*) _Dest - (byte*) _First);
       do
       {
         // Copying runs front to back, so it is suited to non-overlapping ranges or to destinations
         // below the source.
-        Module1.WideStringAssign((std.wstring*) ((byte*) _First + num), (std.wstring*) _First);
-        CATLMTParserInfoFile.sConstInfo* melt = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 28);
-        Module1.WideStringAssign((std.wstring*) ((byte*) melt + num), (std.wstring*) melt);
+        Module1.WideStringAssign((std.wstring*) ((byte*) _First + offset), (std.wstring*) _First);
+        CATLMTParserInfoFile.sConstInfo* second = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 28);
+        Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
         _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
       }
       while ((IntPtr) _First != (IntPtr) _Last);
     }
-    return sConstInfoPtr;
+    return result;
   }
 
   internal static unsafe CATLMTParserInfoFile.sVarInfo* CopyVarInfos(
@@ -1282,20 +1282,20 @@ internal partial class Module1
     std._Nonscalar_ptr_iterator_tag __unnamed004,
     std._Range_checked_iterator_tag __unnamed005)
   {
-    CATLMTParserInfoFile.sVarInfo* sVarInfoPtr1 = (CATLMTParserInfoFile.sVarInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    CATLMTParserInfoFile.sVarInfo* result = (CATLMTParserInfoFile.sVarInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
     if ((IntPtr) _First != (IntPtr) _Last)
     {
-      int num = (int) ((byte*) _Dest - (byte*) _First);
+      int offset = (int) ((byte*) _Dest - (byte*) _First);
       do
       {
-        Module1.WideStringAssign((std.wstring*) ((byte*) _First + num), (std.wstring*) _First);
-        CATLMTParserInfoFile.sVarInfo* sVarInfoPtr2 = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 28);
-        Module1.WideStringAssign((std.wstring*) ((byte*) sVarInfoPtr2 + num), (std.wstring*) sVarInfoPtr2);
+        Module1.WideStringAssign((std.wstring*) ((byte*) _First + offset), (std.wstring*) _First);
+        CATLMTParserInfoFile.sVarInfo* second = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 28);
+        Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
         _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
       }
       while ((IntPtr) _First != (IntPtr) _Last);
     }
-    return sVarInfoPtr1;
+    return result;
   }
 
   internal static unsafe CATLMTParserInfoFile.sExcepInfo* CopyExcepInfos(
@@ -1306,20 +1306,20 @@ internal partial class Module1
     std._Nonscalar_ptr_iterator_tag __unnamed004,
     std._Range_checked_iterator_tag __unnamed005)
   {
-    CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr1 = (CATLMTParserInfoFile.sExcepInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    CATLMTParserInfoFile.sExcepInfo* result = (CATLMTParserInfoFile.sExcepInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
     if ((IntPtr) _First != (IntPtr) _Last)
     {
-      int num = (int) ((byte*) _Dest - (byte*) _First);
+      int offset = (int) ((byte*) _Dest - (byte*) _First);
       do
       {
-        Module1.WideStringAssign((std.wstring*) ((byte*) _First + num), (std.wstring*) _First);
-        CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr2 = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 28);
-        Module1.WideStringAssign((std.wstring*) ((byte*) sExcepInfoPtr2 + num), (std.wstring*) sExcepInfoPtr2);
+        Module1.WideStringAssign((std.wstring*) ((byte*) _First + offset), (std.wstring*) _First);
+        CATLMTParserInfoFile.sExcepInfo* second = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 28);
+        Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
         _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
       }
       while ((IntPtr) _First != (IntPtr) _Last);
     }
-    return sExcepInfoPtr1;
+    return result;
   }
 
   internal static unsafe void FillFuncInfos(
@@ -1331,17 +1331,17 @@ internal partial class Module1
       return;
     // The value's five field addresses are precomputed, and each 140-byte entry gets all five
     // assigned.
-    CATLMTParserInfoFile.sFuncInfo* funcInfoPtr1 = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 28);
-    CATLMTParserInfoFile.sFuncInfo* funcInfoPtr2 = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 56);
-    CATLMTParserInfoFile.sFuncInfo* funcInfoPtr3 = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 84);
-    CATLMTParserInfoFile.sFuncInfo* funcInfoPtr4 = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 112);
+    CATLMTParserInfoFile.sFuncInfo* second = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 28);
+    CATLMTParserInfoFile.sFuncInfo* third = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 56);
+    CATLMTParserInfoFile.sFuncInfo* fourth = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 84);
+    CATLMTParserInfoFile.sFuncInfo* fifth = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Val + 112);
     do
     {
       Module1.WideStringAssign((std.wstring*) _First, (std.wstring*) _Val);
-      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) funcInfoPtr1);
-      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 56), (std.wstring*) funcInfoPtr2);
-      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 84), (std.wstring*) funcInfoPtr3);
-      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 112), (std.wstring*) funcInfoPtr4);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) second);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 56), (std.wstring*) third);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 84), (std.wstring*) fourth);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 112), (std.wstring*) fifth);
       _First = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _First + 140);
     }
     while ((IntPtr) _First != (IntPtr) _Last);
@@ -1355,15 +1355,15 @@ internal partial class Module1
     if ((IntPtr) _First == (IntPtr) _Last)
       return;
     // The value's four field addresses are precomputed for the 112-byte operator entries.
-    CATLMTParserInfoFile.sOpInfo* sOpInfoPtr1 = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Val + 28);
-    CATLMTParserInfoFile.sOpInfo* sOpInfoPtr2 = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Val + 56);
-    CATLMTParserInfoFile.sOpInfo* sOpInfoPtr3 = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Val + 84);
+    CATLMTParserInfoFile.sOpInfo* second = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Val + 28);
+    CATLMTParserInfoFile.sOpInfo* third = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Val + 56);
+    CATLMTParserInfoFile.sOpInfo* fourth = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Val + 84);
     do
     {
       Module1.WideStringAssign((std.wstring*) _First, (std.wstring*) _Val);
-      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) sOpInfoPtr1);
-      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 56), (std.wstring*) sOpInfoPtr2);
-      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 84), (std.wstring*) sOpInfoPtr3);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) second);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 56), (std.wstring*) third);
+      Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 84), (std.wstring*) fourth);
       _First = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _First + 112);
     }
     while ((IntPtr) _First != (IntPtr) _Last);
@@ -1493,23 +1493,23 @@ internal partial class Module1
     std._Range_checked_iterator_tag __unnamed005)
   {
     // The returned pointer is the start of the destination block, which is _Dest minus the span.
-    CATLMTParserInfoFile.sConstInfo* sConstInfoPtr1 = (CATLMTParserInfoFile.sConstInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
-    CATLMTParserInfoFile.sConstInfo* sConstInfoPtr2 = _Last;
+    CATLMTParserInfoFile.sConstInfo* result = (CATLMTParserInfoFile.sConstInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    CATLMTParserInfoFile.sConstInfo* source = _Last;
     if ((IntPtr) _First != (IntPtr) _Last)
     {
-      int num = (int) ((byte*) _Dest - (byte*) _Last);
+      int offset = (int) ((byte*) _Dest - (byte*) _Last);
       do
       {
         // Stepping backward from _Last lets a destination that overlaps above the source be
         // written without clobbering unread entries.
-        sConstInfoPtr2 = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) sConstInfoPtr2 - 56);
-        Module1.WideStringAssign((std.wstring*) ((byte*) sConstInfoPtr2 + num), (std.wstring*) sConstInfoPtr2);
-        CATLMTParserInfoFile.sConstInfo* melt = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) sConstInfoPtr2 + 28);
-        Module1.WideStringAssign((std.wstring*) ((byte*) melt + num), (std.wstring*) melt);
+        source = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) source - 56);
+        Module1.WideStringAssign((std.wstring*) ((byte*) source + offset), (std.wstring*) source);
+        CATLMTParserInfoFile.sConstInfo* second = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) source + 28);
+        Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
       }
-      while ((IntPtr) sConstInfoPtr2 != (IntPtr) _First);
+      while ((IntPtr) source != (IntPtr) _First);
     }
-    return sConstInfoPtr1;
+    return result;
   }
 
   internal static unsafe CATLMTParserInfoFile.sVarInfo* CopyVarInfosBackward(
@@ -1520,21 +1520,21 @@ internal partial class Module1
     std._Nonscalar_ptr_iterator_tag __unnamed004,
     std._Range_checked_iterator_tag __unnamed005)
   {
-    CATLMTParserInfoFile.sVarInfo* sVarInfoPtr1 = (CATLMTParserInfoFile.sVarInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
-    CATLMTParserInfoFile.sVarInfo* sVarInfoPtr2 = _Last;
+    CATLMTParserInfoFile.sVarInfo* result = (CATLMTParserInfoFile.sVarInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    CATLMTParserInfoFile.sVarInfo* source = _Last;
     if ((IntPtr) _First != (IntPtr) _Last)
     {
-      int num = (int) ((byte*) _Dest - (byte*) _Last);
+      int offset = (int) ((byte*) _Dest - (byte*) _Last);
       do
       {
-        sVarInfoPtr2 = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) sVarInfoPtr2 - 56);
-        Module1.WideStringAssign((std.wstring*) ((byte*) sVarInfoPtr2 + num), (std.wstring*) sVarInfoPtr2);
-        CATLMTParserInfoFile.sVarInfo* melt = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) sVarInfoPtr2 + 28);
-        Module1.WideStringAssign((std.wstring*) ((byte*) melt + num), (std.wstring*) melt);
+        source = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) source - 56);
+        Module1.WideStringAssign((std.wstring*) ((byte*) source + offset), (std.wstring*) source);
+        CATLMTParserInfoFile.sVarInfo* second = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) source + 28);
+        Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
       }
-      while ((IntPtr) sVarInfoPtr2 != (IntPtr) _First);
+      while ((IntPtr) source != (IntPtr) _First);
     }
-    return sVarInfoPtr1;
+    return result;
   }
 
   internal static unsafe CATLMTParserInfoFile.sExcepInfo* CopyExcepInfosBackward(
@@ -1545,21 +1545,21 @@ internal partial class Module1
     std._Nonscalar_ptr_iterator_tag __unnamed004,
     std._Range_checked_iterator_tag __unnamed005)
   {
-    CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr1 = (CATLMTParserInfoFile.sExcepInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
-    CATLMTParserInfoFile.sExcepInfo* sExcepInfoPtr2 = _Last;
+    CATLMTParserInfoFile.sExcepInfo* result = (CATLMTParserInfoFile.sExcepInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
+    CATLMTParserInfoFile.sExcepInfo* source = _Last;
     if ((IntPtr) _First != (IntPtr) _Last)
     {
-      int num = (int) ((byte*) _Dest - (byte*) _Last);
+      int offset = (int) ((byte*) _Dest - (byte*) _Last);
       do
       {
-        sExcepInfoPtr2 = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) sExcepInfoPtr2 - 56);
-        Module1.WideStringAssign((std.wstring*) ((byte*) sExcepInfoPtr2 + num), (std.wstring*) sExcepInfoPtr2);
-        CATLMTParserInfoFile.sExcepInfo* melt = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) sExcepInfoPtr2 + 28);
-        Module1.WideStringAssign((std.wstring*) ((byte*) melt + num), (std.wstring*) melt);
+        source = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) source - 56);
+        Module1.WideStringAssign((std.wstring*) ((byte*) source + offset), (std.wstring*) source);
+        CATLMTParserInfoFile.sExcepInfo* second = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) source + 28);
+        Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
       }
-      while ((IntPtr) sExcepInfoPtr2 != (IntPtr) _First);
+      while ((IntPtr) source != (IntPtr) _First);
     }
-    return sExcepInfoPtr1;
+    return result;
   }
 
   internal static unsafe CATLMTParserInfoFile.sFuncInfo* CopyFuncInfosBackward(
@@ -1627,17 +1627,17 @@ internal partial class Module1
   internal static unsafe int InitializeCriticalSectionSafe(ATL.CComCriticalSection* p)
   {
     // The result defaults to E_FAIL and is overwritten on success.
-    int num1 = -2147467259;
+    int hr = -2147467259;
     try
     {
       Module1.InitializeCriticalSection((_RTL_CRITICAL_SECTION*) p);
-      num1 = 0;
+      hr = 0;
     }
     catch when (Marshal.GetExceptionCode() == -1073741801)
     {
-      num1 = -2147024882;
+      hr = -2147024882;
     }
-    return num1;
+    return hr;
   }
 
   internal static unsafe void LeaveCriticalSectionIfOwned(ATL.CComCritSecLock* p)
@@ -1654,11 +1654,11 @@ internal partial class Module1
     // The product is formed in 64 bits so overflow can be seen. Adding 2^31 shifts the int range
     // onto 0..2^32-1, which a single unsigned compare can check. For example, 65536 × 65536 = 2^32
     // fails the check and yields E_INVALIDARG.
-    long num1 = (long) iLeft * (long) iRight;
-    ulong num2 = (ulong) (num1 + 2147483648L);
-    if (num2 <= (ulong) uint.MaxValue)
+    long product = (long) iLeft * (long) iRight;
+    ulong shifted = (ulong) (product + 2147483648L);
+    if (shifted <= (ulong) uint.MaxValue)
     {
-      *(int*) piResult = (int) num1;
+      *(int*) piResult = (int) product;
       return 0;
     }
     return -2147024809;
@@ -1707,16 +1707,16 @@ internal partial class Module1
   {
     // Both arrays are freed and nulled, and the count at +8 is reset, so the vector can be reused
     // or cleared again.
-    uint num = (uint) *(int*) p;
-    if ((int) num != 0)
+    uint keys = (uint) *(int*) p;
+    if ((int) keys != 0)
     {
-      Module1.free((void*) num);
+      Module1.free((void*) keys);
       *(int*) p = 0;
     }
-    uint num2 = (uint) *(int*) ((IntPtr) p + 4);
-    if ((int) num2 != 0)
+    uint values = (uint) *(int*) ((IntPtr) p + 4);
+    if ((int) values != 0)
     {
-      Module1.free((void*) num2);
+      Module1.free((void*) values);
       *(int*) ((IntPtr) p + 4) = 0;
     }
     *(int*) ((IntPtr) p + 8) = 0;
@@ -1759,20 +1759,20 @@ internal partial class Module1
     else
     {
       // The length includes the terminator, so the converted text is null-terminated.
-      int num1 = Module1.lstrlenW(psz) + 1;
+      int length = Module1.lstrlenW(psz) + 1;
       // The first attempt assumes at most four bytes per wide character. For example, 10
       // characters give a 40-byte buffer.
-      int nLength = num1 << 2;
+      int nLength = length << 2;
       Module1.ReallocateConversionBuffer((sbyte**) p, nLength, (sbyte*) ((IntPtr) p + 4), 128);
-      if (0 == Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, num1, *(sbyte**) p, nLength, (sbyte*) null, (int*) null))
+      if (0 == Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, length, *(sbyte**) p, nLength, (sbyte*) null, (int*) null))
       {
         // Only error 122 (insufficient buffer) triggers a retry. The retry first asks for the
         // exact size by passing a zero-length output.
         if ((int) Module1.GetLastError() == 122)
         {
-          int num2 = Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, num1, (sbyte*) null, 0, (sbyte*) null, (int*) null);
-          Module1.ReallocateConversionBuffer((sbyte**) p, num2, (sbyte*) ((IntPtr) p + 4), 128);
-          if (0 != Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, num1, *(sbyte**) p, num2, (sbyte*) null, (int*) null))
+          int required = Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, length, (sbyte*) null, 0, (sbyte*) null, (int*) null);
+          Module1.ReallocateConversionBuffer((sbyte**) p, required, (sbyte*) ((IntPtr) p + 4), 128);
+          if (0 != Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, length, *(sbyte**) p, required, (sbyte*) null, (int*) null))
             return;
         }
         // Any other failure, or a failed retry, is raised as an HRESULT built from the last error.
@@ -1791,14 +1791,14 @@ internal partial class Module1
       Module1.AtlThrow(-2147024809);
     // The buffer in use is either the inline fixed buffer or a heap block. The branches keep heap
     // memory only when the request exceeds the fixed length.
-    uint num = (uint) *(int*) ppBuff;
-    if ((int) num != (int) pszFixedBuffer)
+    uint buffer = (uint) *(int*) ppBuff;
+    if ((int) buffer != (int) pszFixedBuffer)
     {
       if (nLength > nFixedBufferLength)
       {
         // A heap buffer that is still too small grows with _recalloc. On failure, E_OUTOFMEMORY is
         // raised, and the old block is not overwritten before the check.
-        sbyte* memblock = (sbyte*) Module1._recalloc((void*) num, (uint) nLength, 1U);
+        sbyte* memblock = (sbyte*) Module1._recalloc((void*) buffer, (uint) nLength, 1U);
         if (memblock == null)
           Module1.AtlThrow(-2147024882);
         *(IntPtr*) ppBuff = (IntPtr) memblock;
@@ -1807,7 +1807,7 @@ internal partial class Module1
       {
         // A request that now fits the fixed buffer frees the heap block and switches back to the
         // inline storage.
-        Module1.free((void*) num);
+        Module1.free((void*) buffer);
         *(IntPtr*) ppBuff = (IntPtr) pszFixedBuffer;
       }
     }
@@ -1852,16 +1852,16 @@ internal partial class Module1
 
   internal static unsafe int CloseRegKey(ATL.CRegKey* p)
   {
-    int num = 0;
+    int result = 0;
     // A zero handle is skipped, and the stored handle is zeroed after closing so it is never
     // closed twice.
     uint key = (uint) *(int*) p;
     if ((int) key != 0)
     {
-      num = Module1.RegCloseKey((HKEY__*) key);
+      result = Module1.RegCloseKey((HKEY__*) key);
       *(int*) p = 0;
     }
-    return num;
+    return result;
   }
 
   internal static unsafe int SetRegStringValue(ATL.CRegKey* p, sbyte* pszValueName, sbyte* pszValue, uint dwType)
@@ -1895,12 +1895,12 @@ internal partial class Module1
   internal static unsafe sbyte* AllocateTempCharBuffer(ATL.CTempBuffer1024<sbyte>* p, uint nElements)
   {
     uint nBytes = 0;
-    ulong num = (ulong) nElements;
+    ulong product = (ulong) nElements;
     uint tMaxElements = 4294967295;
     // The element count cannot exceed 32 bits here, so this check is always met. A failure would
     // raise E_INVALIDARG.
-    if (num <= tMaxElements)
-      nBytes = (uint) num;
+    if (product <= tMaxElements)
+      nBytes = (uint) product;
     else
       Module1.AtlThrow(-2147024809);
     // Requests over 1024 bytes go to the heap, and smaller ones use the inline storage at +4.
@@ -1923,21 +1923,21 @@ internal partial class Module1
   {
     if (pszValue == null)
       Module1.AtlThrow(-2147467259);
-    sbyte* pszValue1 = pszValue;
-    uint num1;
-    uint num2 = 0U;
+    sbyte* item = pszValue;
+    uint length;
+    uint total = 0U;
     // This walks the double-null-terminated list, adding each string's length plus one. It stops
     // at the empty string, whose contribution of 1 counts the final null. For example, "a\0bc\0\0"
     // totals 2 + 3 + 1 = 6 bytes.
     do
     {
-      num1 = (uint) (Module1.lstrlenA(pszValue1) + 1);
-      pszValue1 = pszValue1 + (int) num1;
-      num2 = num1 + num2;
+      length = (uint) (Module1.lstrlenA(item) + 1);
+      item = item + (int) length;
+      total = length + total;
     }
-    while (num1 != 1U);
+    while (length != 1U);
     // Type 7 is the registry multi-string type.
-    return Module1.RegSetValueExA(*(HKEY__**) p, pszValueName, 0U, 7U, (byte*) pszValue, num2);
+    return Module1.RegSetValueExA(*(HKEY__**) p, pszValueName, 0U, 7U, (byte*) pszValue, total);
   }
 
   internal static unsafe sbyte* GetTempCharBuffer(ATL.CTempBuffer1024<sbyte>* p)
@@ -1958,31 +1958,31 @@ internal partial class Module1
   {
     // The string header sits 16 bytes before the character data. It holds the length at +4, the
     // allocation size at +8 and the reference count at +12.
-    ATL.CStringData* cstringDataPtr = (ATL.CStringData*) (*(int*) p - 16);
-    int num1 = *(int*) ((IntPtr) cstringDataPtr + 4);
+    ATL.CStringData* data = (ATL.CStringData*) (*(int*) p - 16);
+    int length = *(int*) ((IntPtr) data + 4);
     // The request is never smaller than the current length, so existing characters survive.
-    if (num1 > nLength)
-      nLength = num1;
+    if (length > nLength)
+      nLength = length;
     // A shared buffer, with a reference count above 1, must be separated before writing.
-    if (*(int*) ((IntPtr) cstringDataPtr + 12) > 1)
+    if (*(int*) ((IntPtr) data + 12) > 1)
     {
       Module1.ForkString(p, nLength);
     }
     else
     {
       // An unshared buffer that is already big enough is left as it is.
-      int num2 = *(int*) ((IntPtr) cstringDataPtr + 8);
-      if (num2 >= nLength)
+      int allocated = *(int*) ((IntPtr) data + 8);
+      if (allocated >= nLength)
         return;
-      int val2 = num2;
+      int grown = allocated;
       // Growth doubles up to 1024 characters, then adds 1024 at a time, and uses the larger of
       // that and the request. For example, 600 grows to 1200, and 2000 grows to 3024.
-      if (val2 > 1024)
-        val2 += 1024;
+      if (grown > 1024)
+        grown += 1024;
       else
-        val2 <<= 1;
-      if (val2 >= nLength)
-        nLength = val2;
+        grown <<= 1;
+      if (grown >= nLength)
+        nLength = grown;
       Module1.ReallocateString(p, nLength);
     }
   }
@@ -1997,17 +1997,17 @@ internal partial class Module1
     // A length of -1 means measure up to the terminator and include it.
     if (nSrcLength == -1)
     {
-      char* pszSrc1 = pszSrc;
+      char* end = pszSrc;
       if ((int) *(char*) pszSrc != 0)
       {
         do
         {
-          pszSrc1 = (char*) ((IntPtr) pszSrc1 + 2);
+          end = (char*) ((IntPtr) end + 2);
         }
-        while ((int) *(char*) pszSrc1 != 0);
+        while ((int) *(char*) end != 0);
       }
       // The count is in characters; the conversions below shift it left by one to get bytes.
-      nSrcLength = (int) (pszSrc1 - pszSrc) + 1;
+      nSrcLength = (int) (end - pszSrc) + 1;
     }
     // The secure copy's return codes are mapped to HRESULTs. Zero and 80 count as success, 12
     // becomes out of memory, 22 and 34 become invalid argument, and anything else becomes E_FAIL.
@@ -2044,10 +2044,10 @@ internal partial class Module1
 
   internal static unsafe void ClearCharArray(ATL.CSimpleArray* p)
   {
-    uint num = (uint) *(int*) p;
-    if ((int) num != 0)
+    uint data = (uint) *(int*) p;
+    if ((int) data != 0)
     {
-      Module1.free((void*) num);
+      Module1.free((void*) data);
       *(int*) p = 0;
     }
     *(int*) ((IntPtr) p + 4) = 0;
@@ -2081,19 +2081,19 @@ internal partial class Module1
   {
     // Each binary entry is 12 bytes: a data pointer, a 32-bit length, and a byte flag at +8. The
     // function returns 1 only when the flag equals 1.
-    ATL.RGSBinary* rgsBinaryPtr = (ATL.RGSBinary*) ((byte*) rgBinary + (int) (iLoc * 12U));
-    *(IntPtr*) ppValue = *(IntPtr*) rgsBinaryPtr;
-    *(int*) pdwLen = *(int*) ((IntPtr) rgsBinaryPtr + 4);
-    return (int) *((byte*) rgsBinaryPtr + 8) == 1 ? 1 : 0;
+    ATL.RGSBinary* entry = (ATL.RGSBinary*) ((byte*) rgBinary + (int) (iLoc * 12U));
+    *(IntPtr*) ppValue = *(IntPtr*) entry;
+    *(int*) pdwLen = *(int*) ((IntPtr) entry + 4);
+    return (int) *((byte*) entry + 8) == 1 ? 1 : 0;
   }
 
   internal static unsafe byte* AllocateTempByteBuffer(ATL.CTempBuffer1024<byte>* p, uint nElements)
   {
     uint nBytes = 0;
-    ulong num = (ulong) nElements;
+    ulong product = (ulong) nElements;
     uint tMaxElements = 4294967295;
-    if (num <= tMaxElements)
-      nBytes = (uint) num;
+    if (product <= tMaxElements)
+      nBytes = (uint) product;
     else
       Module1.AtlThrow(-2147024809);
     // Byte buffers follow the same rule: more than 1024 bytes uses the heap, otherwise the inline
@@ -2123,8 +2123,8 @@ internal partial class Module1
     // The character is offset from '0'. Digits map to 0–9, 'A'–'F' map to 10–15 via ch-55, and
     // 'a'–'f' map to 10–15 via ch-87. Anything else yields 0, so malformed input is not
     // distinguishable from '0'.
-    int num = (int) ch - 48;
-    switch (num)
+    int digit = (int) ch - 48;
+    switch (digit)
     {
       case 0:
       case 1:
@@ -2136,7 +2136,7 @@ internal partial class Module1
       case 7:
       case 8:
       case 9:
-        return (byte) num;
+        return (byte) digit;
       case 17:
       case 18:
       case 19:
@@ -2160,8 +2160,8 @@ internal partial class Module1
   {
     // The codes are mapped the same way as the other secure copies. On an unknown code, 0 is
     // returned after raising.
-    int num = Module1._mbsnbcpy_s((byte*) _Dest, _SizeInChars, (byte*) _Source, _Count);
-    switch (num)
+    int result = Module1._mbsnbcpy_s((byte*) _Dest, _SizeInChars, (byte*) _Source, _Count);
+    switch (result)
     {
       case 0:
       case 80:
@@ -2177,7 +2177,7 @@ internal partial class Module1
         Module1.AtlThrow(-2147467259);
         return 0;
     }
-    return num;
+    return result;
   }
 
   internal static unsafe int AddToCharArray(ATL.CSimpleArray* p, sbyte* t)
@@ -2188,38 +2188,38 @@ internal partial class Module1
     // 8 and so on.
     if (*sizePtr == *allocatedPtr)
     {
-      int num2;
+      int grown;
       if (*allocatedPtr == 0)
       {
-        num2 = 1;
+        grown = 1;
       }
       else
       {
-        num2 = *sizePtr << 1;
+        grown = *sizePtr << 1;
         // A doubled size that overflows int aborts the add and returns 0.
-        if (num2 < 0 || (uint) num2 > int.MaxValue)
+        if (grown < 0 || (uint) grown > int.MaxValue)
           return 0;
       }
       // On failure the old block and size are left unchanged and 0 is returned.
-      sbyte* memblock = (sbyte*) Module1._recalloc(*(void**) p, (uint) num2, 1U);
+      sbyte* memblock = (sbyte*) Module1._recalloc(*(void**) p, (uint) grown, 1U);
       if (memblock == null)
         return 0;
-      *allocatedPtr = num2;
+      *allocatedPtr = grown;
       *(IntPtr*) p = (IntPtr) memblock;
     }
-    int num1 = *sizePtr;
-    sbyte* amount = *(sbyte**) p + num1;
+    int size = *sizePtr;
+    sbyte* slot = *(sbyte**) p + size;
     bool stored = false;
     try
     {
-      if (amount != null)
-        *amount = *t;
+      if (slot != null)
+        *slot = *t;
       stored = true;
     }
     finally
     {
       if (!stored)
-        Module1.PlacementDeleteChar((void*) amount, *(sbyte**) p + num1);
+        Module1.PlacementDeleteChar((void*) slot, *(sbyte**) p + size);
     }
     *sizePtr = *sizePtr + 1;
     return 1;
@@ -2292,14 +2292,14 @@ internal partial class Module1
     // The key and value arrays each grow by one pointer slot. If the second grow fails, the first
     // array has already been enlarged but the count is unchanged, so both arrays stay consistent
     // for the existing entries.
-    sbyte** memblock1 = (sbyte**) Module1._recalloc(*(void**) p, (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
-    if (memblock1 == null)
+    sbyte** keys = (sbyte**) Module1._recalloc(*(void**) p, (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
+    if (keys == null)
       return 0;
-    *(IntPtr*) p = (IntPtr) memblock1;
-    sbyte** memblock2 = (sbyte**) Module1._recalloc(*(void**) ((IntPtr) p + 4), (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
-    if (memblock2 == null)
+    *(IntPtr*) p = (IntPtr) keys;
+    sbyte** values = (sbyte**) Module1._recalloc(*(void**) ((IntPtr) p + 4), (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
+    if (values == null)
       return 0;
-    *(IntPtr*) ((IntPtr) p + 4) = (IntPtr) memblock2;
+    *(IntPtr*) ((IntPtr) p + 4) = (IntPtr) values;
     Module1.SetAnsiMapEntry(p, *(int*) ((IntPtr) p + 8), key, val);
     // The count rises only after both new slots are filled.
     ++*(int*) ((IntPtr) p + 8);
@@ -2309,32 +2309,32 @@ internal partial class Module1
   internal static unsafe void SetAnsiMapEntry(ATL.AnsiMap* p, int nIndex, sbyte** key, sbyte** val)
   {
     // The slot offset is nIndex times 4 bytes, applied to both the key and value arrays.
-    int num1 = nIndex * 4;
-    ATL.AnsiMap.Wrapper* amount1 = (ATL.AnsiMap.Wrapper*) (*(int*) p + num1);
+    int offset = nIndex * 4;
+    ATL.AnsiMap.Wrapper* keySlot = (ATL.AnsiMap.Wrapper*) (*(int*) p + offset);
     bool keyStored = false;
     try
     {
-      if (amount1 != null)
-        *(int*) amount1 = *(int*) key;
+      if (keySlot != null)
+        *(int*) keySlot = *(int*) key;
       keyStored = true;
     }
     finally
     {
       if (!keyStored)
-        Module1.PlacementDeleteAnsiPointer((void*) amount1, (sbyte**) (*(int*) p + nIndex * 4));
+        Module1.PlacementDeleteAnsiPointer((void*) keySlot, (sbyte**) (*(int*) p + nIndex * 4));
     }
-    ATL.AnsiMap.Wrapper* amount2 = (ATL.AnsiMap.Wrapper*) (*(int*) ((IntPtr) p + 4) + num1);
+    ATL.AnsiMap.Wrapper* valueSlot = (ATL.AnsiMap.Wrapper*) (*(int*) ((IntPtr) p + 4) + offset);
     bool valueStored = false;
     try
     {
-      if (amount2 != null)
-        *(int*) amount2 = *(int*) val;
+      if (valueSlot != null)
+        *(int*) valueSlot = *(int*) val;
       valueStored = true;
     }
     finally
     {
       if (!valueStored)
-        Module1.PlacementDeleteAnsiPointer((void*) amount2, (sbyte**) (*(int*) ((IntPtr) p + 4) + nIndex * 4));
+        Module1.PlacementDeleteAnsiPointer((void*) valueSlot, (sbyte**) (*(int*) ((IntPtr) p + 4) + nIndex * 4));
     }
   }
 
@@ -2345,26 +2345,26 @@ internal partial class Module1
   internal static int HResultFromLastError()
   {
     uint lastError = Module1.GetLastError();
-    uint num;
+    uint hr;
     if ((int) lastError <= 0)
-      num = lastError;
+      hr = lastError;
     else
-      num = (uint) (int) lastError & (uint) ushort.MaxValue | 2147942400U;
-    return (int) num;
+      hr = (uint) (int) lastError & (uint) ushort.MaxValue | 2147942400U;
+    return (int) hr;
   }
 
   internal static unsafe void DeleteModuleCriticalSection(ATL.CComObjectRootEx* p)
   {
     // The critical section starts 4 bytes into the object, and its initialized flag is 24 bytes
     // past that.
-    ATL.CComAutoDeleteCriticalSection* deleteCriticalSection = (ATL.CComAutoDeleteCriticalSection*) ((IntPtr) p + 4);
-    ATL.CComAutoDeleteCriticalSection* autoDeleteCriticalSection = (ATL.CComAutoDeleteCriticalSection*) ((IntPtr) deleteCriticalSection + 24);
+    ATL.CComAutoDeleteCriticalSection* section = (ATL.CComAutoDeleteCriticalSection*) ((IntPtr) p + 4);
+    ATL.CComAutoDeleteCriticalSection* initialized = (ATL.CComAutoDeleteCriticalSection*) ((IntPtr) section + 24);
     // The lock is deleted only when it was initialized, and the flag is cleared first, so a
     // repeated call does nothing.
-    if ((int) *(byte*) autoDeleteCriticalSection == 0)
+    if ((int) *(byte*) initialized == 0)
       return;
-    *(sbyte*) autoDeleteCriticalSection = (sbyte) 0;
-    Module1.DeleteCriticalSection((_RTL_CRITICAL_SECTION*) deleteCriticalSection);
+    *(sbyte*) initialized = (sbyte) 0;
+    Module1.DeleteCriticalSection((_RTL_CRITICAL_SECTION*) section);
   }
 
   internal static unsafe ATL._ATL_CATMAP_ENTRY* GetCategoryMap()
@@ -2440,23 +2440,23 @@ internal partial class Module1
     // A null input returns null.
     if (psz == null)
       return (sbyte*) 0;
-    sbyte* sbytePtr1 = (sbyte*) 0;
-    int num = (int) *psz;
-    while (num != 0)
+    sbyte* extension = (sbyte*) 0;
+    int ch = (int) *psz;
+    while (ch != 0)
     {
       // The last '.' seen is remembered, but a later '\' resets it, so a dot inside a folder name
       // is not taken as the extension.
-      if (num == 46)
-        sbytePtr1 = psz;
-      else if (num == 92)
-        sbytePtr1 = (sbyte*) 0;
+      if (ch == 46)
+        extension = psz;
+      else if (ch == 92)
+        extension = (sbyte*) 0;
       // CharNextA steps over whole multibyte characters, so trail bytes are never tested as '.' or
       // '\'.
       psz = Module1.CharNextA(psz);
-      num = (int) *psz;
+      ch = (int) *psz;
     }
-    if (sbytePtr1 != null)
-      return sbytePtr1;
+    if (extension != null)
+      return extension;
     // With no extension, the pointer to the terminating null is returned rather than null.
     return psz;
   }
@@ -2465,19 +2465,19 @@ internal partial class Module1
   {
     if (lpszPathName == null)
       return 0;
-    char* chPtr1 = lpszPathName;
-    char* chPtr2 = lpszPathName;
-    while (*chPtr2 != '\0')
+    char* directoryEnd = lpszPathName;
+    char* position = lpszPathName;
+    while (*position != '\0')
     {
-      char current = *chPtr2;
-      char* next = chPtr2 + 1;
+      char current = *position;
+      char* next = position + 1;
       // The length runs up to and including the last '\', '/' or ':'. For example, "C:\dir\f.txt"
       // gives 7.
       if (current == '\\' || current == '/' || current == ':')
-        chPtr1 = next;
-      chPtr2 = next;
+        directoryEnd = next;
+      position = next;
     }
-    return (uint) (chPtr1 - lpszPathName);
+    return (uint) (directoryEnd - lpszPathName);
   }
 
   internal static unsafe int RegObjectQueryInterface(ATL.CRegObject* p, _GUID* _t, void** _0)
@@ -2505,16 +2505,16 @@ internal partial class Module1
 
   internal static unsafe void ClearReplacementMap(ATL.ReplacementMap* p)
   {
-    uint num1 = (uint) *(int*) p;
-    if ((int) num1 != 0)
+    uint keys = (uint) *(int*) p;
+    if ((int) keys != 0)
     {
-      Module1.free((void*) num1);
+      Module1.free((void*) keys);
       *(int*) p = 0;
     }
-    uint num2 = (uint) *(int*) ((IntPtr) p + 4);
-    if ((int) num2 != 0)
+    uint values = (uint) *(int*) ((IntPtr) p + 4);
+    if ((int) values != 0)
     {
-      Module1.free((void*) num2);
+      Module1.free((void*) values);
       *(int*) ((IntPtr) p + 4) = 0;
     }
     *(int*) ((IntPtr) p + 8) = 0;
@@ -2557,14 +2557,14 @@ internal partial class Module1
   internal static unsafe int AddReplacement(ATL.ReplacementMap* p, sbyte** key, char** val)
   {
     // Replacements grow by one slot per add, in the same way as the ANSI map.
-    sbyte** memblock1 = (sbyte**) Module1._recalloc(*(void**) p, (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
-    if (memblock1 == null)
+    sbyte** keys = (sbyte**) Module1._recalloc(*(void**) p, (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
+    if (keys == null)
       return 0;
-    *(IntPtr*) p = (IntPtr) memblock1;
-    char** memblock2 = (char**) Module1._recalloc(*(void**) ((IntPtr) p + 4), (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
-    if (memblock2 == null)
+    *(IntPtr*) p = (IntPtr) keys;
+    char** values = (char**) Module1._recalloc(*(void**) ((IntPtr) p + 4), (uint) (*(int*) ((IntPtr) p + 8) + 1), 4U);
+    if (values == null)
       return 0;
-    *(IntPtr*) ((IntPtr) p + 4) = (IntPtr) memblock2;
+    *(IntPtr*) ((IntPtr) p + 4) = (IntPtr) values;
     Module1.SetReplacementEntry(p, *(int*) ((IntPtr) p + 8), key, val);
     ++*(int*) ((IntPtr) p + 8);
     return 1;
@@ -2572,32 +2572,32 @@ internal partial class Module1
 
   internal static unsafe void SetReplacementEntry(ATL.ReplacementMap* p, int nIndex, sbyte** key, char** val)
   {
-    int num1 = nIndex * 4;
-    ATL.ReplacementMap.KeyWrapper* amount1 = (ATL.ReplacementMap.KeyWrapper*) (*(int*) p + num1);
+    int offset = nIndex * 4;
+    ATL.ReplacementMap.KeyWrapper* keySlot = (ATL.ReplacementMap.KeyWrapper*) (*(int*) p + offset);
     bool keyStored = false;
     try
     {
-      if (amount1 != null)
-        *(int*) amount1 = *(int*) key;
+      if (keySlot != null)
+        *(int*) keySlot = *(int*) key;
       keyStored = true;
     }
     finally
     {
       if (!keyStored)
-        Module1.PlacementDeleteKeyPointer((void*) amount1, (sbyte**) (*(int*) p + nIndex * 4));
+        Module1.PlacementDeleteKeyPointer((void*) keySlot, (sbyte**) (*(int*) p + nIndex * 4));
     }
-    ATL.ReplacementMap.ValueWrapper* amount2 = (ATL.ReplacementMap.ValueWrapper*) (*(int*) ((IntPtr) p + 4) + num1);
+    ATL.ReplacementMap.ValueWrapper* valueSlot = (ATL.ReplacementMap.ValueWrapper*) (*(int*) ((IntPtr) p + 4) + offset);
     bool valueStored = false;
     try
     {
-      if (amount2 != null)
-        *(int*) amount2 = *(int*) val;
+      if (valueSlot != null)
+        *(int*) valueSlot = *(int*) val;
       valueStored = true;
     }
     finally
     {
       if (!valueStored)
-        Module1.PlacementDeleteValuePointer((void*) amount2, (char**) (*(int*) ((IntPtr) p + 4) + nIndex * 4));
+        Module1.PlacementDeleteValuePointer((void*) valueSlot, (char**) (*(int*) ((IntPtr) p + 4) + nIndex * 4));
     }
   }
 
@@ -2641,34 +2641,34 @@ internal partial class Module1
   {
     if (lpsz == null)
       return (sbyte*) 0;
-    int num = (int) *lpsz;
-    sbyte* sbytePtr = (sbyte*) 0;
-    if (num != 0)
+    int current = (int) *lpsz;
+    sbyte* found = (sbyte*) 0;
+    if (current != 0)
     {
       do
       {
         // The first match is returned. Stepping with CharNextA skips trail bytes, and null is
         // returned when no match is found.
-        if (num == (int) ch)
+        if (current == (int) ch)
         {
-          sbytePtr = lpsz;
+          found = lpsz;
           break;
         }
         lpsz = Module1.CharNextA(lpsz);
-        num = (int) *lpsz;
+        current = (int) *lpsz;
       }
-      while (num != 0);
+      while (current != 0);
     }
-    return sbytePtr;
+    return found;
   }
 
   internal static unsafe void* ReallocateArray(void* pvMemory, uint nCount, uint nSize)
   {
     // The product is formed in 64 bits. An overflowing size returns null instead of reallocating.
-    ulong num = (ulong) nCount * (ulong) nSize;
+    ulong size = (ulong) nCount * (ulong) nSize;
     uint cb;
-    if (num <= (ulong) uint.MaxValue)
-      cb = (uint) num;
+    if (size <= (ulong) uint.MaxValue)
+      cb = (uint) size;
     else
       return (void*) 0;
     return Module1.CoTaskMemRealloc(pvMemory, cb);
@@ -2689,10 +2689,10 @@ internal partial class Module1
   internal static unsafe sbyte* AllocateSmallCharBuffer(ATL.CTempBuffer256<sbyte>* p, uint nElements)
   {
     uint nBytes = 0;
-    ulong num = (ulong) nElements;
+    ulong product = (ulong) nElements;
     uint tMaxElements = 4294967295;
-    if (num <= tMaxElements)
-      nBytes = (uint) num;
+    if (product <= tMaxElements)
+      nBytes = (uint) product;
     else
       Module1.AtlThrow(-2147024809);
     // The small buffers hold 256 bytes inline; larger requests use the heap.
@@ -2726,10 +2726,10 @@ internal partial class Module1
   internal static unsafe byte* AllocateSmallByteBuffer(ATL.CTempBuffer256<byte>* p, uint nElements)
   {
     uint nBytes = 0;
-    ulong num = (ulong) nElements;
+    ulong product = (ulong) nElements;
     uint tMaxElements = 4294967295;
-    if (num <= tMaxElements)
-      nBytes = (uint) num;
+    if (product <= tMaxElements)
+      nBytes = (uint) product;
     else
       Module1.AtlThrow(-2147024809);
     // The same 256-byte inline limit applies to byte buffers.
@@ -2752,8 +2752,8 @@ internal partial class Module1
   {
     // This is the same hex-digit mapping as above, without the machine argument. Non-hex
     // characters give 0.
-    int num = (int) ch - 48;
-    switch (num)
+    int digit = (int) ch - 48;
+    switch (digit)
     {
       case 0:
       case 1:
@@ -2765,7 +2765,7 @@ internal partial class Module1
       case 7:
       case 8:
       case 9:
-        return (byte) num;
+        return (byte) digit;
       case 17:
       case 18:
       case 19:
@@ -2894,9 +2894,9 @@ internal partial class Module1
     {
       // The counter is decremented before the callbacks. Only the caller that brings it to zero
       // runs the final teardown.
-      bool flag = Interlocked.Decrement(ref Module1.initializedDomainCount) == 0;
+      bool lastDomain = Interlocked.Decrement(ref Module1.initializedDomainCount) == 0;
       Module1._app_exit_callback();
-      if (flag)
+      if (lastDomain)
         Module1.UninitializeDefaultDomain();
     }
   }
@@ -2909,9 +2909,9 @@ internal partial class Module1
     {
       // This is the same decrement-then-callback order as the unload path. A failure here is
       // wrapped together with the original exception.
-      bool flag = Interlocked.Decrement(ref Module1.initializedDomainCount) == 0;
+      bool lastDomain = Interlocked.Decrement(ref Module1.initializedDomainCount) == 0;
       Module1.RunAppExitCallback();
-      if (flag)
+      if (lastDomain)
         Module1.UninitializeDefaultDomain();
     }
     catch (Exception ex)
@@ -2924,7 +2924,7 @@ internal partial class Module1
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
   internal static unsafe void StartLanguageSupport(CrtImplementationDetails.LanguageSupport* p)
   {
-    bool flag = false;
+    bool counted = false;
     RuntimeHelpers.PrepareConstrainedRegions();
     try
     {
@@ -2938,7 +2938,7 @@ internal partial class Module1
       finally
       {
         Interlocked.Increment(ref Module1.initializedDomainCount);
-        flag = true;
+        counted = true;
       }
       Module1.InitializeLanguageSupport(p);
     }
@@ -2946,7 +2946,7 @@ internal partial class Module1
     {
       // The counter is undone only if it was actually raised. The load exception is then thrown
       // using the last stage message.
-      if (flag)
+      if (counted)
         Module1.HandleUnloadFailure(p, ex);
       Module1.ThrowModuleLoadException(Module1.GetHandleTarget((gcroot*) p), ex);
     }
@@ -3008,7 +3008,7 @@ internal partial class Module1
   internal static unsafe int _initatexit_m()
   {
     bool flag = true;
-    int num = 0;
+    int result = 0;
     // The list is set up only if atexit initialization succeeds. Otherwise 0 is returned.
     if (Module1.EnsureAtexitInitialized() == flag)
     {
@@ -3018,9 +3018,9 @@ internal partial class Module1
       Module1.__onexitbegin_m = (void**) hglobal.ToPointer();
       Module1.__onexitend_m = Module1.__onexitbegin_m;
       Module1.__exit_list_size = 32U;
-      num = 1;
+      result = 1;
     }
-    return num;
+    return result;
   }
 
   [DebuggerStepThrough]
@@ -3040,10 +3040,10 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe ValueType GetHandleValue(CrtImplementationDetails.GCHandleSlot* p)
   {
-    uint num = (uint) *(int*) p;
+    uint handle = (uint) *(int*) p;
     // A zero value means no handle, and null is returned.
-    if (num != 0U)
-      return (ValueType) GCHandle.FromIntPtr(new IntPtr((long) num));
+    if (handle != 0U)
+      return (ValueType) GCHandle.FromIntPtr(new IntPtr((long) handle));
     return (ValueType) null;
   }
 
