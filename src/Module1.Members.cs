@@ -41,28 +41,28 @@ internal partial class Module1
   // An entry is its strings side by side, so destroying it destroys that range of strings.
   internal static unsafe void DestroyFuncInfo(CATLMTParserInfoFile.sFuncInfo* p)
   {
-    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) p, (std.wstring*) ((IntPtr) p + 140));
+    Module1.DestroyWideStringRange(null, (std.wstring*) p, (std.wstring*) ((IntPtr) p + 140));
   }
 
   internal static unsafe void DestroyConstInfo(std.allocator<CATLMTParserInfoFile.sConstInfo>* p, CATLMTParserInfoFile.sConstInfo* _Ptr)
   {
-    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) _Ptr, (std.wstring*) ((IntPtr) _Ptr + 56));
+    Module1.DestroyWideStringRange(null, (std.wstring*) _Ptr, (std.wstring*) ((IntPtr) _Ptr + 56));
   }
 
   internal static unsafe void DestroyVarInfo(std.allocator<CATLMTParserInfoFile.sVarInfo>* p, CATLMTParserInfoFile.sVarInfo* _Ptr)
   {
-    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) _Ptr, (std.wstring*) ((IntPtr) _Ptr + 56));
+    Module1.DestroyWideStringRange(null, (std.wstring*) _Ptr, (std.wstring*) ((IntPtr) _Ptr + 56));
   }
 
   internal static unsafe void DestroyExcepInfo(std.allocator<CATLMTParserInfoFile.sExcepInfo>* p, CATLMTParserInfoFile.sExcepInfo* _Ptr)
   {
-    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) _Ptr, (std.wstring*) ((IntPtr) _Ptr + 56));
+    Module1.DestroyWideStringRange(null, (std.wstring*) _Ptr, (std.wstring*) ((IntPtr) _Ptr + 56));
   }
 
   // Its callers pass the end as int and as uint, so it is taken as long.
   internal static unsafe void DestroyOpInfos(uint _First, long _Last, std.allocator<CATLMTParserInfoFile.sOpInfo>* p, std._Nonscalar_ptr_iterator_tag tag)
   {
-    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) _First, (std.wstring*) (uint) _Last);
+    Module1.DestroyWideStringRange(null, (std.wstring*) _First, (std.wstring*) (uint) _Last);
   }
 
   /// <summary>
@@ -75,7 +75,7 @@ internal partial class Module1
   internal static unsafe int CreateInfoFileObject(void* pv, _GUID* riid, void** ppv)
   {
     *ppv = null;
-    CATLMTParserInfoFile* p = (CATLMTParserInfoFile*) Module1.calloc(1U, 364U);
+    CATLMTParserInfoFile* p = (CATLMTParserInfoFile*) Module1.calloc(1U, (uint) sizeof(CATLMTParserInfoFile));
     if (p == null)
       return -2147024882;
     *(IntPtr*) ((IntPtr) p + 8) = (IntPtr) pv;
@@ -95,7 +95,7 @@ internal partial class Module1
       Module1.DestroyInfoFileObject(p);
       return hr;
     }
-    *ppv = (void*) p;
+    *ppv = p;
     Module1.AddRefObject((ATL.CComObject*) p);
     return 0;
   }
@@ -118,10 +118,10 @@ internal partial class Module1
     Module1.DestroyConstInfoVector((std.vector<CATLMTParserInfoFile.sConstInfo>*) ((IntPtr) p + 148));
     Module1.DestroyVarInfoVector((std.vector<CATLMTParserInfoFile.sVarInfo>*) ((IntPtr) p + 164));
     Module1.DestroyExcepInfoVector((std.vector<CATLMTParserInfoFile.sExcepInfo>*) ((IntPtr) p + 180));
-    Module1.DestroyWideStringRange((std.vector<std.wstring>*) null, (std.wstring*) ((IntPtr) p + 196), (std.wstring*) ((IntPtr) p + 364));
+    Module1.DestroyWideStringRange(null, (std.wstring*) ((IntPtr) p + 196), (std.wstring*) ((IntPtr) p + 364));
     Module1.WideStringDestroy((std.wstring*) ((IntPtr) p + 44));
     Module1.DeleteModuleCriticalSection((ATL.CComObjectRootEx*) ((IntPtr) p + 12));
-    Module1.free((void*) p);
+    Module1.free(p);
     Module1.UnlockModule((ATL.CAtlModule*) Module1.infoFileModule);
   }
 
@@ -252,7 +252,7 @@ internal partial class Module1
     {
       Module1.__native_startup_state = __enative_startup_state.initializing;
       // The native initialiser makes the module object: no locks, and its critical section.
-      Module1.infoFileModule = (CMTParserInfoFileModule*) Module1.calloc(1U, 44U);
+      Module1.infoFileModule = (CMTParserInfoFileModule*) Module1.calloc(1U, (uint) sizeof(CMTParserInfoFileModule));
       if (Module1.InitializeCriticalSectionSafe((ATL.CComCriticalSection*) ((IntPtr) Module1.infoFileModule + 16)) == 0)
         *((byte*) Module1.infoFileModule + 40) = 1;
       Module1.__native_startup_state = __enative_startup_state.initialized;
@@ -296,7 +296,7 @@ internal partial class Module1
 
   internal static unsafe void UninitializeDefaultDomain()
   {
-    Module1.RunExitCallbacks((void*) null);
+    Module1.RunExitCallbacks(null);
   }
 
   internal static unsafe void TermInfoFileModuleAtExit()

@@ -27,11 +27,11 @@ internal partial class Module1
     Guid clsid = Module1.CLSID_ATLMTParserInfoFile;
     if (Module1.IsEqualGUID(rclsid, (_GUID*) &clsid) == 0)
       return -2147221231;
-    ATL.CComClassFactory* factory = (ATL.CComClassFactory*) Module1.calloc(1U, 8U);
+    ATL.CComClassFactory* factory = (ATL.CComClassFactory*) Module1.calloc(1U, (uint) sizeof(ATL.CComClassFactory));
     if (factory == null)
       return -2147024882;
     Module1.AddRefClassFactory(factory);
-    *ppv = (void*) factory;
+    *ppv = factory;
     return 0;
   }
 
@@ -51,7 +51,7 @@ internal partial class Module1
   {
     uint count = (uint) Module1.InterlockedDecrement((int*) ((IntPtr) p + 4));
     if (count == 0U)
-      Module1.free((void*) p);
+      Module1.free(p);
     return count;
   }
 

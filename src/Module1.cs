@@ -638,7 +638,7 @@ internal partial class Module1
     int count;
     // A null begin pointer means the locale vector has never allocated, so it counts as empty
     // rather than being subtracted.
-    uint begin = (uint) *(int*) ((IntPtr) p + 100 + 4);
+    uint begin = *(uint*) ((IntPtr) p + 100 + 4);
     if (begin == 0U)
       count = 0;
     else
@@ -649,7 +649,7 @@ internal partial class Module1
 
   internal static unsafe int GetLocaleName(CATLMTParserInfoFile* p, uint id, char** pLocale)
   {
-    uint begin = (uint) *(int*) ((IntPtr) p + 100 + 4);
+    uint begin = *(uint*) ((IntPtr) p + 100 + 4);
     // An id equal to or above the current count, or an empty vector, goes to the invalid-parameter
     // handler before the element address is formed.
     if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 100 + 8) - (int) begin) / 28))
@@ -663,7 +663,7 @@ internal partial class Module1
   internal static unsafe int GetFunctionCount(CATLMTParserInfoFile* p, uint* pNbFuncs)
   {
     int count;
-    uint begin = (uint) *(int*) ((IntPtr) p + 116 + 4);
+    uint begin = *(uint*) ((IntPtr) p + 116 + 4);
     if (begin == 0U)
       count = 0;
     else
@@ -675,7 +675,7 @@ internal partial class Module1
   internal static unsafe int GetOperationCount(CATLMTParserInfoFile* p, uint* pNbOps)
   {
     int count;
-    uint begin = (uint) *(int*) ((IntPtr) p + 132 + 4);
+    uint begin = *(uint*) ((IntPtr) p + 132 + 4);
     if (begin == 0U)
       count = 0;
     else
@@ -687,7 +687,7 @@ internal partial class Module1
   internal static unsafe int GetConstantCount(CATLMTParserInfoFile* p, uint* pNbConsts)
   {
     int count;
-    uint begin = (uint) *(int*) ((IntPtr) p + 148 + 4);
+    uint begin = *(uint*) ((IntPtr) p + 148 + 4);
     if (begin == 0U)
       count = 0;
     else
@@ -699,7 +699,7 @@ internal partial class Module1
   internal static unsafe int GetVariableCount(CATLMTParserInfoFile* p, uint* pNbVars)
   {
     int count;
-    uint begin = (uint) *(int*) ((IntPtr) p + 164 + 4);
+    uint begin = *(uint*) ((IntPtr) p + 164 + 4);
     if (begin == 0U)
       count = 0;
     else
@@ -711,7 +711,7 @@ internal partial class Module1
   internal static unsafe int GetExceptionCount(CATLMTParserInfoFile* p, uint* pNbExceps)
   {
     int count;
-    uint begin = (uint) *(int*) ((IntPtr) p + 180 + 4);
+    uint begin = *(uint*) ((IntPtr) p + 180 + 4);
     if (begin == 0U)
       count = 0;
     else
@@ -728,7 +728,7 @@ internal partial class Module1
     {
       // Bounds are re-read and re-checked on every pass, so the id is validated before every
       // string is read.
-      uint begin = (uint) *(int*) ((IntPtr) p + 116 + 4);
+      uint begin = *(uint*) ((IntPtr) p + 116 + 4);
       if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 116 + 8) - (int) begin) / 140))
         Module1._invalid_parameter_noinfo();
       // The string address is begin plus id times 140, plus field times 28. For example, id 1 and
@@ -744,7 +744,7 @@ internal partial class Module1
     // The four operator strings map one-to-one onto four 4-byte output slots.
     for (int field = 0; field < 4; ++field)
     {
-      uint begin = (uint) *(int*) ((IntPtr) p + 132 + 4);
+      uint begin = *(uint*) ((IntPtr) p + 132 + 4);
       if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 132 + 8) - (int) begin) / 112))
         Module1._invalid_parameter_noinfo();
       // The string address is begin plus id times 112, plus field times 28.
@@ -759,7 +759,7 @@ internal partial class Module1
     // Only the two strings of the 56-byte entry are copied out.
     for (int field = 0; field < 2; ++field)
     {
-      uint begin = (uint) *(int*) ((IntPtr) p + 148 + 4);
+      uint begin = *(uint*) ((IntPtr) p + 148 + 4);
       if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 148 + 8) - (int) begin) / 56))
         Module1._invalid_parameter_noinfo();
       // The string address is begin plus id times 56, plus field times 28. For example, id 3 and
@@ -774,7 +774,7 @@ internal partial class Module1
   {
     for (int field = 0; field < 2; ++field)
     {
-      uint begin = (uint) *(int*) ((IntPtr) p + 164 + 4);
+      uint begin = *(uint*) ((IntPtr) p + 164 + 4);
       if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 164 + 8) - (int) begin) / 56))
         Module1._invalid_parameter_noinfo();
       // This uses the same 56-byte layout as constants, reading from the vector at object offset
@@ -789,7 +789,7 @@ internal partial class Module1
   {
     for (int field = 0; field < 2; ++field)
     {
-      uint begin = (uint) *(int*) ((IntPtr) p + 180 + 4);
+      uint begin = *(uint*) ((IntPtr) p + 180 + 4);
       if (begin == 0U || id >= (uint) ((*(int*) ((IntPtr) p + 180 + 8) - (int) begin) / 56))
         Module1._invalid_parameter_noinfo();
       // This uses the same 56-byte layout, reading from the vector at object offset 180.
@@ -818,7 +818,7 @@ internal partial class Module1
   internal static unsafe sbyte* GetObjectDescription()
   {
     // No description string is provided.
-    return (sbyte*) 0;
+    return null;
   }
 
   /// <summary>
@@ -840,9 +840,9 @@ internal partial class Module1
   internal static unsafe uint WideStringVectorSize(std.vector<std.wstring>* p)
   {
     // A null begin means an empty vector, so the count is zero.
-    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    uint begin = *(uint*) ((IntPtr) p + 4);
     int count;
-    if ((int) begin == 0)
+    if (begin == 0U)
       count = 0;
     else
       count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 28UL);
@@ -856,9 +856,9 @@ internal partial class Module1
 
   internal static unsafe uint FuncInfoVectorSize(std.vector<CATLMTParserInfoFile.sFuncInfo>* p)
   {
-    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    uint begin = *(uint*) ((IntPtr) p + 4);
     int count;
-    if ((int) begin == 0)
+    if (begin == 0U)
       count = 0;
     else
       count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 140UL);
@@ -867,7 +867,7 @@ internal partial class Module1
 
   internal static unsafe void TidyOpInfoVector(std.vector<CATLMTParserInfoFile.sOpInfo>* p)
   {
-    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    uint begin = *(uint*) ((IntPtr) p + 4);
     if (begin != 0U)
     {
       // Operator entries are destroyed over the whole range, then the block is freed.
@@ -881,9 +881,9 @@ internal partial class Module1
 
   internal static unsafe uint OpInfoVectorSize(std.vector<CATLMTParserInfoFile.sOpInfo>* p)
   {
-    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    uint begin = *(uint*) ((IntPtr) p + 4);
     int count;
-    if ((int) begin == 0)
+    if (begin == 0U)
       count = 0;
     else
       count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 112UL);
@@ -897,9 +897,9 @@ internal partial class Module1
 
   internal static unsafe uint ConstInfoVectorSize(std.vector<CATLMTParserInfoFile.sConstInfo>* p)
   {
-    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    uint begin = *(uint*) ((IntPtr) p + 4);
     int count;
-    if ((int) begin == 0)
+    if (begin == 0U)
       count = 0;
     else
       count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 56UL);
@@ -913,9 +913,9 @@ internal partial class Module1
 
   internal static unsafe uint VarInfoVectorSize(std.vector<CATLMTParserInfoFile.sVarInfo>* p)
   {
-    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    uint begin = *(uint*) ((IntPtr) p + 4);
     int count;
-    if ((int) begin == 0)
+    if (begin == 0U)
       count = 0;
     else
       count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 56UL);
@@ -929,9 +929,9 @@ internal partial class Module1
 
   internal static unsafe uint ExcepInfoVectorSize(std.vector<CATLMTParserInfoFile.sExcepInfo>* p)
   {
-    uint begin = (uint) *(int*) ((IntPtr) p + 4);
+    uint begin = *(uint*) ((IntPtr) p + 4);
     int count;
-    if ((int) begin == 0)
+    if (begin == 0U)
       count = 0;
     else
       count = (int) ((ulong) (*(int*) ((IntPtr) p + 8) - (int) begin) / 56UL);
@@ -940,12 +940,9 @@ internal partial class Module1
 
   internal static unsafe int CreateInstanceDispatch(void* pv, _GUID* riid, void** ppv)
   {
-    int hr;
     if (pv == null)
-      hr = Module1.CreateInfoFileObject((void*) null, riid, ppv);
-    else
-      hr = Module1.CreateAggregatedInfoFileObject(pv, riid, ppv);
-    return hr;
+      return Module1.CreateInfoFileObject(null, riid, ppv);
+    return Module1.CreateAggregatedInfoFileObject(pv, riid, ppv);
   }
 
   internal static unsafe void TidyWideStringVector(std.vector<std.wstring>* p)
@@ -956,7 +953,7 @@ internal partial class Module1
     if (element != null)
     {
       std.wstring* last = *(std.wstring**) ((IntPtr) p + 8);
-      while ((IntPtr) element != (IntPtr) last)
+      while (element != last)
       {
         Module1.WideStringDestroy(element);
         element = (std.wstring*) ((IntPtr) element + 28);
@@ -973,10 +970,10 @@ internal partial class Module1
   internal static unsafe void TidyFuncInfoVector(std.vector<CATLMTParserInfoFile.sFuncInfo>* p)
   {
     CATLMTParserInfoFile.sFuncInfo* element = *(CATLMTParserInfoFile.sFuncInfo**) ((IntPtr) p + 4);
-    if (element != (CATLMTParserInfoFile.sFuncInfo*) null)
+    if (element != null)
     {
       CATLMTParserInfoFile.sFuncInfo* last = *(CATLMTParserInfoFile.sFuncInfo**) ((IntPtr) p + 8);
-      while ((IntPtr) element != (IntPtr) last)
+      while (element != last)
       {
         Module1.DestroyFuncInfo(element);
         element = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) element + 140);
@@ -991,10 +988,10 @@ internal partial class Module1
   internal static unsafe void TidyConstInfoVector(std.vector<CATLMTParserInfoFile.sConstInfo>* p)
   {
     CATLMTParserInfoFile.sConstInfo* element = *(CATLMTParserInfoFile.sConstInfo**) ((IntPtr) p + 4);
-    if (element != (CATLMTParserInfoFile.sConstInfo*) null)
+    if (element != null)
     {
       CATLMTParserInfoFile.sConstInfo* last = *(CATLMTParserInfoFile.sConstInfo**) ((IntPtr) p + 8);
-      while ((IntPtr) element != (IntPtr) last)
+      while (element != last)
       {
         Module1.DestroyConstInfo((std.allocator<CATLMTParserInfoFile.sConstInfo>*) p, element);
         element = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) element + 56);
@@ -1009,10 +1006,10 @@ internal partial class Module1
   internal static unsafe void TidyVarInfoVector(std.vector<CATLMTParserInfoFile.sVarInfo>* p)
   {
     CATLMTParserInfoFile.sVarInfo* element = *(CATLMTParserInfoFile.sVarInfo**) ((IntPtr) p + 4);
-    if (element != (CATLMTParserInfoFile.sVarInfo*) null)
+    if (element != null)
     {
       CATLMTParserInfoFile.sVarInfo* last = *(CATLMTParserInfoFile.sVarInfo**) ((IntPtr) p + 8);
-      while ((IntPtr) element != (IntPtr) last)
+      while (element != last)
       {
         Module1.DestroyVarInfo((std.allocator<CATLMTParserInfoFile.sVarInfo>*) p, element);
         element = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) element + 56);
@@ -1027,10 +1024,10 @@ internal partial class Module1
   internal static unsafe void TidyExcepInfoVector(std.vector<CATLMTParserInfoFile.sExcepInfo>* p)
   {
     CATLMTParserInfoFile.sExcepInfo* element = *(CATLMTParserInfoFile.sExcepInfo**) ((IntPtr) p + 4);
-    if (element != (CATLMTParserInfoFile.sExcepInfo*) null)
+    if (element != null)
     {
       CATLMTParserInfoFile.sExcepInfo* last = *(CATLMTParserInfoFile.sExcepInfo**) ((IntPtr) p + 8);
-      while ((IntPtr) element != (IntPtr) last)
+      while (element != last)
       {
         Module1.DestroyExcepInfo((std.allocator<CATLMTParserInfoFile.sExcepInfo>*) p, element);
         element = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) element + 56);
@@ -1046,7 +1043,7 @@ internal partial class Module1
   {
     // Elements in [_First, _Last) are destroyed one at a time, and the storage itself is not
     // freed.
-    while ((IntPtr) _First != (IntPtr) _Last)
+    while (_First != _Last)
     {
       Module1.WideStringDestroy(_First);
       _First = (std.wstring*) ((IntPtr) _First + 28);
@@ -1059,7 +1056,7 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void DeallocateWideStrings(std.allocator<std.wstring>* p, std.wstring* _Ptr, uint __unnamed001)
   {
-    Module1.delete((void*) _Ptr);
+    Module1.delete(_Ptr);
   }
 
   internal static unsafe void DestroyFuncInfoRange(
@@ -1067,7 +1064,7 @@ internal partial class Module1
     CATLMTParserInfoFile.sFuncInfo* _First,
     CATLMTParserInfoFile.sFuncInfo* _Last)
   {
-    while ((IntPtr) _First != (IntPtr) _Last)
+    while (_First != _Last)
     {
       Module1.DestroyFuncInfo(_First);
       _First = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _First + 140);
@@ -1079,7 +1076,7 @@ internal partial class Module1
     CATLMTParserInfoFile.sFuncInfo* _Ptr,
     uint __unnamed001)
   {
-    Module1.delete((void*) _Ptr);
+    Module1.delete(_Ptr);
   }
 
   internal static unsafe void DestroyOpInfoRange(
@@ -1092,7 +1089,7 @@ internal partial class Module1
 
   internal static unsafe void DeallocateOpInfos(std.allocator<CATLMTParserInfoFile.sOpInfo>* p, CATLMTParserInfoFile.sOpInfo* _Ptr, uint __unnamed001)
   {
-    Module1.delete((void*) _Ptr);
+    Module1.delete(_Ptr);
   }
 
   internal static unsafe void DestroyConstInfoRange(
@@ -1100,7 +1097,7 @@ internal partial class Module1
     CATLMTParserInfoFile.sConstInfo* _First,
     CATLMTParserInfoFile.sConstInfo* _Last)
   {
-    while ((IntPtr) _First != (IntPtr) _Last)
+    while (_First != _Last)
     {
       Module1.DestroyConstInfo((std.allocator<CATLMTParserInfoFile.sConstInfo>*) p, _First);
       _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
@@ -1112,12 +1109,12 @@ internal partial class Module1
     CATLMTParserInfoFile.sConstInfo* _Ptr,
     uint __unnamed001)
   {
-    Module1.delete((void*) _Ptr);
+    Module1.delete(_Ptr);
   }
 
   internal static unsafe void DestroyVarInfoRange(std.vector<CATLMTParserInfoFile.sVarInfo>* p, CATLMTParserInfoFile.sVarInfo* _First, CATLMTParserInfoFile.sVarInfo* _Last)
   {
-    while ((IntPtr) _First != (IntPtr) _Last)
+    while (_First != _Last)
     {
       Module1.DestroyVarInfo((std.allocator<CATLMTParserInfoFile.sVarInfo>*) p, _First);
       _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
@@ -1126,7 +1123,7 @@ internal partial class Module1
 
   internal static unsafe void DeallocateVarInfos(std.allocator<CATLMTParserInfoFile.sVarInfo>* p, CATLMTParserInfoFile.sVarInfo* _Ptr, uint __unnamed001)
   {
-    Module1.delete((void*) _Ptr);
+    Module1.delete(_Ptr);
   }
 
   internal static unsafe void DestroyExcepInfoRange(
@@ -1134,7 +1131,7 @@ internal partial class Module1
     CATLMTParserInfoFile.sExcepInfo* _First,
     CATLMTParserInfoFile.sExcepInfo* _Last)
   {
-    while ((IntPtr) _First != (IntPtr) _Last)
+    while (_First != _Last)
     {
       Module1.DestroyExcepInfo((std.allocator<CATLMTParserInfoFile.sExcepInfo>*) p, _First);
       _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
@@ -1146,7 +1143,7 @@ internal partial class Module1
     CATLMTParserInfoFile.sExcepInfo* _Ptr,
     uint __unnamed001)
   {
-    Module1.delete((void*) _Ptr);
+    Module1.delete(_Ptr);
   }
 
   internal static unsafe uint AddRefObject(ATL.CComObject* p)
@@ -1173,7 +1170,7 @@ internal partial class Module1
     // ending at _Dest give _Dest - 84.
     std.wstring* result = (std.wstring*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 28 * 28);
     std.wstring* source = _Last;
-    if ((IntPtr) _First != (IntPtr) _Last)
+    if (_First != _Last)
     {
       // This is the fixed byte distance between each source element and its target. It is applied
       // to every element as the loop moves backward.
@@ -1186,7 +1183,7 @@ internal partial class Module1
         // overlapping toward higher addresses are not overwritten before they are read.
         Module1.WideStringSwap((std.wstring*) ((byte*) source + offset), source);
       }
-      while ((IntPtr) source != (IntPtr) _First);
+      while (source != _First);
     }
     return result;
   }
@@ -1196,7 +1193,7 @@ internal partial class Module1
     CATLMTParserInfoFile.sConstInfo* _Last,
     CATLMTParserInfoFile.sConstInfo* _Val)
   {
-    if ((IntPtr) _First == (IntPtr) _Last)
+    if (_First == _Last)
       return;
     // The value's second string is located once, before the loop. Each entry in the range receives
     // copies of both strings.
@@ -1207,7 +1204,7 @@ internal partial class Module1
       Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) second);
       _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
     }
-    while ((IntPtr) _First != (IntPtr) _Last);
+    while (_First != _Last);
   }
 
   internal static unsafe void FillVarInfos(
@@ -1215,7 +1212,7 @@ internal partial class Module1
     CATLMTParserInfoFile.sVarInfo* _Last,
     CATLMTParserInfoFile.sVarInfo* _Val)
   {
-    if ((IntPtr) _First == (IntPtr) _Last)
+    if (_First == _Last)
       return;
     CATLMTParserInfoFile.sVarInfo* second = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _Val + 28);
     do
@@ -1224,7 +1221,7 @@ internal partial class Module1
       Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) second);
       _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
     }
-    while ((IntPtr) _First != (IntPtr) _Last);
+    while (_First != _Last);
   }
 
   internal static unsafe void FillExcepInfos(
@@ -1232,7 +1229,7 @@ internal partial class Module1
     CATLMTParserInfoFile.sExcepInfo* _Last,
     CATLMTParserInfoFile.sExcepInfo* _Val)
   {
-    if ((IntPtr) _First == (IntPtr) _Last)
+    if (_First == _Last)
       return;
     CATLMTParserInfoFile.sExcepInfo* second = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _Val + 28);
     do
@@ -1241,7 +1238,7 @@ internal partial class Module1
       Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 28), (std.wstring*) second);
       _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
     }
-    while ((IntPtr) _First != (IntPtr) _Last);
+    while (_First != _Last);
   }
 
   internal static unsafe CATLMTParserInfoFile.sConstInfo* CopyConstInfos(
@@ -1255,7 +1252,7 @@ internal partial class Module1
     // The returned pointer is _Dest advanced by the whole source span. For example, four constants
     // (224 bytes) give _Dest + 224.
     CATLMTParserInfoFile.sConstInfo* result = (CATLMTParserInfoFile.sConstInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
-    if ((IntPtr) _First != (IntPtr) _Last)
+    if (_First != _Last)
     {
       // One byte offset maps each source string onto its destination. Both 28-byte halves of every
       // entry are assigned through it.
@@ -1269,7 +1266,7 @@ internal partial class Module1
         Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
         _First = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) _First + 56);
       }
-      while ((IntPtr) _First != (IntPtr) _Last);
+      while (_First != _Last);
     }
     return result;
   }
@@ -1283,7 +1280,7 @@ internal partial class Module1
     std._Range_checked_iterator_tag __unnamed005)
   {
     CATLMTParserInfoFile.sVarInfo* result = (CATLMTParserInfoFile.sVarInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
-    if ((IntPtr) _First != (IntPtr) _Last)
+    if (_First != _Last)
     {
       int offset = (int) ((byte*) _Dest - (byte*) _First);
       do
@@ -1293,7 +1290,7 @@ internal partial class Module1
         Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
         _First = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) _First + 56);
       }
-      while ((IntPtr) _First != (IntPtr) _Last);
+      while (_First != _Last);
     }
     return result;
   }
@@ -1307,7 +1304,7 @@ internal partial class Module1
     std._Range_checked_iterator_tag __unnamed005)
   {
     CATLMTParserInfoFile.sExcepInfo* result = (CATLMTParserInfoFile.sExcepInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
-    if ((IntPtr) _First != (IntPtr) _Last)
+    if (_First != _Last)
     {
       int offset = (int) ((byte*) _Dest - (byte*) _First);
       do
@@ -1317,7 +1314,7 @@ internal partial class Module1
         Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
         _First = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) _First + 56);
       }
-      while ((IntPtr) _First != (IntPtr) _Last);
+      while (_First != _Last);
     }
     return result;
   }
@@ -1327,7 +1324,7 @@ internal partial class Module1
     CATLMTParserInfoFile.sFuncInfo* _Last,
     CATLMTParserInfoFile.sFuncInfo* _Val)
   {
-    if ((IntPtr) _First == (IntPtr) _Last)
+    if (_First == _Last)
       return;
     // The value's five field addresses are precomputed, and each 140-byte entry gets all five
     // assigned.
@@ -1344,7 +1341,7 @@ internal partial class Module1
       Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 112), (std.wstring*) fifth);
       _First = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _First + 140);
     }
-    while ((IntPtr) _First != (IntPtr) _Last);
+    while (_First != _Last);
   }
 
   internal static unsafe void FillOpInfos(
@@ -1352,7 +1349,7 @@ internal partial class Module1
     CATLMTParserInfoFile.sOpInfo* _Last,
     CATLMTParserInfoFile.sOpInfo* _Val)
   {
-    if ((IntPtr) _First == (IntPtr) _Last)
+    if (_First == _Last)
       return;
     // The value's four field addresses are precomputed for the 112-byte operator entries.
     CATLMTParserInfoFile.sOpInfo* second = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Val + 28);
@@ -1366,7 +1363,7 @@ internal partial class Module1
       Module1.WideStringAssign((std.wstring*) ((IntPtr) _First + 84), (std.wstring*) fourth);
       _First = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _First + 112);
     }
-    while ((IntPtr) _First != (IntPtr) _Last);
+    while (_First != _Last);
   }
 
   internal static unsafe void ConstructWideString(
@@ -1388,7 +1385,7 @@ internal partial class Module1
     finally
     {
       if (!constructed)
-        Module1.delete((void*) _Ptr, (void*) _Ptr);
+        Module1.delete(_Ptr, _Ptr);
     }
   }
 
@@ -1409,7 +1406,7 @@ internal partial class Module1
     finally
     {
       if (!constructed)
-        Module1.delete((void*) _Ptr, (void*) _Ptr);
+        Module1.delete(_Ptr, _Ptr);
     }
   }
 
@@ -1429,7 +1426,7 @@ internal partial class Module1
     finally
     {
       if (!constructed)
-        Module1.delete((void*) _Ptr, (void*) _Ptr);
+        Module1.delete(_Ptr, _Ptr);
     }
   }
 
@@ -1443,7 +1440,7 @@ internal partial class Module1
   {
     // This copies forward entry by entry and returns the position one past the last written
     // destination.
-    if ((IntPtr) _First != (IntPtr) _Last)
+    if (_First != _Last)
     {
       do
       {
@@ -1455,7 +1452,7 @@ internal partial class Module1
         _Dest = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _Dest + 140);
         _First = (CATLMTParserInfoFile.sFuncInfo*) ((IntPtr) _First + 140);
       }
-      while ((IntPtr) _First != (IntPtr) _Last);
+      while (_First != _Last);
     }
     return _Dest;
   }
@@ -1468,7 +1465,7 @@ internal partial class Module1
     std._Nonscalar_ptr_iterator_tag __unnamed004,
     std._Range_checked_iterator_tag __unnamed005)
   {
-    if ((IntPtr) _First != (IntPtr) _Last)
+    if (_First != _Last)
     {
       do
       {
@@ -1479,7 +1476,7 @@ internal partial class Module1
         _Dest = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _Dest + 112);
         _First = (CATLMTParserInfoFile.sOpInfo*) ((IntPtr) _First + 112);
       }
-      while ((IntPtr) _First != (IntPtr) _Last);
+      while (_First != _Last);
     }
     return _Dest;
   }
@@ -1495,7 +1492,7 @@ internal partial class Module1
     // The returned pointer is the start of the destination block, which is _Dest minus the span.
     CATLMTParserInfoFile.sConstInfo* result = (CATLMTParserInfoFile.sConstInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
     CATLMTParserInfoFile.sConstInfo* source = _Last;
-    if ((IntPtr) _First != (IntPtr) _Last)
+    if (_First != _Last)
     {
       int offset = (int) ((byte*) _Dest - (byte*) _Last);
       do
@@ -1507,7 +1504,7 @@ internal partial class Module1
         CATLMTParserInfoFile.sConstInfo* second = (CATLMTParserInfoFile.sConstInfo*) ((IntPtr) source + 28);
         Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
       }
-      while ((IntPtr) source != (IntPtr) _First);
+      while (source != _First);
     }
     return result;
   }
@@ -1522,7 +1519,7 @@ internal partial class Module1
   {
     CATLMTParserInfoFile.sVarInfo* result = (CATLMTParserInfoFile.sVarInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
     CATLMTParserInfoFile.sVarInfo* source = _Last;
-    if ((IntPtr) _First != (IntPtr) _Last)
+    if (_First != _Last)
     {
       int offset = (int) ((byte*) _Dest - (byte*) _Last);
       do
@@ -1532,7 +1529,7 @@ internal partial class Module1
         CATLMTParserInfoFile.sVarInfo* second = (CATLMTParserInfoFile.sVarInfo*) ((IntPtr) source + 28);
         Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
       }
-      while ((IntPtr) source != (IntPtr) _First);
+      while (source != _First);
     }
     return result;
   }
@@ -1547,7 +1544,7 @@ internal partial class Module1
   {
     CATLMTParserInfoFile.sExcepInfo* result = (CATLMTParserInfoFile.sExcepInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
     CATLMTParserInfoFile.sExcepInfo* source = _Last;
-    if ((IntPtr) _First != (IntPtr) _Last)
+    if (_First != _Last)
     {
       int offset = (int) ((byte*) _Dest - (byte*) _Last);
       do
@@ -1557,7 +1554,7 @@ internal partial class Module1
         CATLMTParserInfoFile.sExcepInfo* second = (CATLMTParserInfoFile.sExcepInfo*) ((IntPtr) source + 28);
         Module1.WideStringAssign((std.wstring*) ((byte*) second + offset), (std.wstring*) second);
       }
-      while ((IntPtr) source != (IntPtr) _First);
+      while (source != _First);
     }
     return result;
   }
@@ -1570,7 +1567,7 @@ internal partial class Module1
     std._Nonscalar_ptr_iterator_tag __unnamed004,
     std._Range_checked_iterator_tag __unnamed005)
   {
-    if ((IntPtr) _First != (IntPtr) _Last)
+    if (_First != _Last)
     {
       do
       {
@@ -1584,7 +1581,7 @@ internal partial class Module1
         Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 84), (std.wstring*) ((IntPtr) _Last + 84));
         Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 112), (std.wstring*) ((IntPtr) _Last + 112));
       }
-      while ((IntPtr) _Last != (IntPtr) _First);
+      while (_Last != _First);
     }
     return _Dest;
   }
@@ -1597,7 +1594,7 @@ internal partial class Module1
     std._Nonscalar_ptr_iterator_tag __unnamed004,
     std._Range_checked_iterator_tag __unnamed005)
   {
-    if ((IntPtr) _First != (IntPtr) _Last)
+    if (_First != _Last)
     {
       do
       {
@@ -1608,7 +1605,7 @@ internal partial class Module1
         Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 56), (std.wstring*) ((IntPtr) _Last + 56));
         Module1.WideStringAssign((std.wstring*) ((IntPtr) _Dest + 84), (std.wstring*) ((IntPtr) _Last + 84));
       }
-      while ((IntPtr) _Last != (IntPtr) _First);
+      while (_Last != _First);
     }
     return _Dest;
   }
@@ -1643,10 +1640,10 @@ internal partial class Module1
   internal static unsafe void LeaveCriticalSectionIfOwned(ATL.CComCritSecLock* p)
   {
     // The byte at +4 records whether the lock is held, so leaving is skipped when it is not owned.
-    if ((int) *((byte*) p + 4) == 0)
+    if (*((byte*) p + 4) == 0)
       return;
     Module1.LeaveCriticalSection(*(_RTL_CRITICAL_SECTION**) p);
-    *((sbyte*) p + 4) = (sbyte) 0;
+    *((sbyte*) p + 4) = 0;
   }
 
   internal static unsafe int MultiplyIntChecked(int* piResult, int iLeft, int iRight)
@@ -1658,7 +1655,7 @@ internal partial class Module1
     ulong shifted = (ulong) (product + 2147483648L);
     if (shifted <= (ulong) uint.MaxValue)
     {
-      *(int*) piResult = (int) product;
+      *piResult = (int) product;
       return 0;
     }
     return -2147024809;
@@ -1686,7 +1683,7 @@ internal partial class Module1
     ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode* memblock = (ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode*) Module1.malloc(tMaxBytes);
     // An allocation failure returns null instead of throwing.
     if (memblock == null)
-      return (void*) 0;
+      return null;
     *(int*) memblock = *(int*) p;
     *(int*) p = (int) memblock;
     // The caller receives the memory just past the 8-byte header.
@@ -1707,14 +1704,14 @@ internal partial class Module1
   {
     // Both arrays are freed and nulled, and the count at +8 is reset, so the vector can be reused
     // or cleared again.
-    uint keys = (uint) *(int*) p;
-    if ((int) keys != 0)
+    uint keys = *(uint*) p;
+    if (keys != 0U)
     {
       Module1.free((void*) keys);
       *(int*) p = 0;
     }
-    uint values = (uint) *(int*) ((IntPtr) p + 4);
-    if ((int) values != 0)
+    uint values = *(uint*) ((IntPtr) p + 4);
+    if (values != 0U)
     {
       Module1.free((void*) values);
       *(int*) ((IntPtr) p + 4) = 0;
@@ -1764,15 +1761,15 @@ internal partial class Module1
       // characters give a 40-byte buffer.
       int nLength = length << 2;
       Module1.ReallocateConversionBuffer((sbyte**) p, nLength, (sbyte*) ((IntPtr) p + 4), 128);
-      if (0 == Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, length, *(sbyte**) p, nLength, (sbyte*) null, (int*) null))
+      if (0 == Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, length, *(sbyte**) p, nLength, null, null))
       {
         // Only error 122 (insufficient buffer) triggers a retry. The retry first asks for the
         // exact size by passing a zero-length output.
         if ((int) Module1.GetLastError() == 122)
         {
-          int required = Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, length, (sbyte*) null, 0, (sbyte*) null, (int*) null);
+          int required = Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, length, null, 0, null, null);
           Module1.ReallocateConversionBuffer((sbyte**) p, required, (sbyte*) ((IntPtr) p + 4), 128);
-          if (0 != Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, length, *(sbyte**) p, required, (sbyte*) null, (int*) null))
+          if (0 != Module1.WideCharToMultiByte(nConvertCodePage, 0U, psz, length, *(sbyte**) p, required, null, null))
             return;
         }
         // Any other failure, or a failed retry, is raised as an HRESULT built from the last error.
@@ -1791,7 +1788,7 @@ internal partial class Module1
       Module1.AtlThrow(-2147024809);
     // The buffer in use is either the inline fixed buffer or a heap block. The branches keep heap
     // memory only when the request exceeds the fixed length.
-    uint buffer = (uint) *(int*) ppBuff;
+    uint buffer = *(uint*) ppBuff;
     if ((int) buffer != (int) pszFixedBuffer)
     {
       if (nLength > nFixedBufferLength)
@@ -1831,7 +1828,7 @@ internal partial class Module1
     if ((int) lastError <= 0)
       hr = lastError;
     else
-      hr = (uint) (int) lastError & (uint) ushort.MaxValue | 2147942400U;
+      hr = lastError & ushort.MaxValue | 2147942400U;
     Module1.AtlThrow((int) hr);
   }
 
@@ -1855,8 +1852,8 @@ internal partial class Module1
     int result = 0;
     // A zero handle is skipped, and the stored handle is zeroed after closing so it is never
     // closed twice.
-    uint key = (uint) *(int*) p;
-    if ((int) key != 0)
+    uint key = *(uint*) p;
+    if (key != 0U)
     {
       result = Module1.RegCloseKey((HKEY__*) key);
       *(int*) p = 0;
@@ -1896,10 +1893,9 @@ internal partial class Module1
   {
     uint nBytes = 0;
     ulong product = (ulong) nElements;
-    uint tMaxElements = 4294967295;
     // The element count cannot exceed 32 bits here, so this check is always met. A failure would
     // raise E_INVALIDARG.
-    if (product <= tMaxElements)
+    if (product <= uint.MaxValue)
       nBytes = (uint) product;
     else
       Module1.AtlThrow(-2147024809);
@@ -1951,7 +1947,7 @@ internal partial class Module1
     // when that flag equals 1.
     byte* entry = (byte*) rgDWORDS + (int) (iLoc * 8U);
     *(int*) dwValueOrIndex = *(int*) entry;
-    return (int) *(entry + 4) == 1 ? 1 : 0;
+    return *(entry + 4) == 1 ? 1 : 0;
   }
 
   internal static unsafe void PrepareStringWrite(ATL.CSimpleStringT* p, int nLength)
@@ -1998,13 +1994,13 @@ internal partial class Module1
     if (nSrcLength == -1)
     {
       char* end = pszSrc;
-      if ((int) *(char*) pszSrc != 0)
+      if (*pszSrc != 0)
       {
         do
         {
           end = (char*) ((IntPtr) end + 2);
         }
-        while ((int) *(char*) end != 0);
+        while (*end != 0);
       }
       // The count is in characters; the conversions below shift it left by one to get bytes.
       nSrcLength = (int) (end - pszSrc) + 1;
@@ -2044,8 +2040,8 @@ internal partial class Module1
 
   internal static unsafe void ClearCharArray(ATL.CSimpleArray* p)
   {
-    uint data = (uint) *(int*) p;
-    if ((int) data != 0)
+    uint data = *(uint*) p;
+    if (data != 0U)
     {
       Module1.free((void*) data);
       *(int*) p = 0;
@@ -2084,15 +2080,14 @@ internal partial class Module1
     ATL.RGSBinary* entry = (ATL.RGSBinary*) ((byte*) rgBinary + (int) (iLoc * 12U));
     *(IntPtr*) ppValue = *(IntPtr*) entry;
     *(int*) pdwLen = *(int*) ((IntPtr) entry + 4);
-    return (int) *((byte*) entry + 8) == 1 ? 1 : 0;
+    return *((byte*) entry + 8) == 1 ? 1 : 0;
   }
 
   internal static unsafe byte* AllocateTempByteBuffer(ATL.CTempBuffer1024<byte>* p, uint nElements)
   {
     uint nBytes = 0;
     ulong product = (ulong) nElements;
-    uint tMaxElements = 4294967295;
-    if (product <= tMaxElements)
+    if (product <= uint.MaxValue)
       nBytes = (uint) product;
     else
       Module1.AtlThrow(-2147024809);
@@ -2123,7 +2118,7 @@ internal partial class Module1
     // The character is offset from '0'. Digits map to 0–9, 'A'–'F' map to 10–15 via ch-55, and
     // 'a'–'f' map to 10–15 via ch-87. Anything else yields 0, so malformed input is not
     // distinguishable from '0'.
-    int digit = (int) ch - 48;
+    int digit = ch - 48;
     switch (digit)
     {
       case 0:
@@ -2143,14 +2138,14 @@ internal partial class Module1
       case 20:
       case 21:
       case 22:
-        return (byte) ((int) ch - 55);
+        return (byte) (ch - 55);
       case 49:
       case 50:
       case 51:
       case 52:
       case 53:
       case 54:
-        return (byte) ((int) ch - 87);
+        return (byte) (ch - 87);
       default:
         return 0;
     }
@@ -2237,9 +2232,9 @@ internal partial class Module1
 
   internal static unsafe void DestroyRegKey(ATL.CRegKey* p)
   {
-    uint key = (uint) *(int*) p;
+    uint key = *(uint*) p;
     // A zero handle means nothing is open. The handle is cleared after closing.
-    if ((int) key == 0)
+    if (key == 0U)
       return;
     Module1.RegCloseKey((HKEY__*) key);
     *(int*) p = 0;
@@ -2257,7 +2252,7 @@ internal partial class Module1
     if ((int) nError <= 0)
       nHr = nError;
     else
-      nHr = (uint) (int) nError & (uint) ushort.MaxValue | 2147942400U;
+      nHr = nError & ushort.MaxValue | 2147942400U;
     return (int) nHr;
   }
 
@@ -2349,7 +2344,7 @@ internal partial class Module1
     if ((int) lastError <= 0)
       hr = lastError;
     else
-      hr = (uint) (int) lastError & (uint) ushort.MaxValue | 2147942400U;
+      hr = lastError & ushort.MaxValue | 2147942400U;
     return (int) hr;
   }
 
@@ -2361,16 +2356,16 @@ internal partial class Module1
     ATL.CComAutoDeleteCriticalSection* initialized = (ATL.CComAutoDeleteCriticalSection*) ((IntPtr) section + 24);
     // The lock is deleted only when it was initialized, and the flag is cleared first, so a
     // repeated call does nothing.
-    if ((int) *(byte*) initialized == 0)
+    if (*(byte*) initialized == 0)
       return;
-    *(sbyte*) initialized = (sbyte) 0;
+    *(sbyte*) initialized = 0;
     Module1.DeleteCriticalSection((_RTL_CRITICAL_SECTION*) section);
   }
 
   internal static unsafe ATL._ATL_CATMAP_ENTRY* GetCategoryMap()
   {
     // No component categories are registered.
-    return (ATL._ATL_CATMAP_ENTRY*) null;
+    return null;
   }
 
   internal static unsafe void TermInfoFileModule(CMTParserInfoFileModule* p)
@@ -2439,9 +2434,9 @@ internal partial class Module1
   {
     // A null input returns null.
     if (psz == null)
-      return (sbyte*) 0;
-    sbyte* extension = (sbyte*) 0;
-    int ch = (int) *psz;
+      return null;
+    sbyte* extension = null;
+    int ch = *psz;
     while (ch != 0)
     {
       // The last '.' seen is remembered, but a later '\' resets it, so a dot inside a folder name
@@ -2449,11 +2444,11 @@ internal partial class Module1
       if (ch == 46)
         extension = psz;
       else if (ch == 92)
-        extension = (sbyte*) 0;
+        extension = null;
       // CharNextA steps over whole multibyte characters, so trail bytes are never tested as '.' or
       // '\'.
       psz = Module1.CharNextA(psz);
-      ch = (int) *psz;
+      ch = *psz;
     }
     if (extension != null)
       return extension;
@@ -2505,14 +2500,14 @@ internal partial class Module1
 
   internal static unsafe void ClearReplacementMap(ATL.ReplacementMap* p)
   {
-    uint keys = (uint) *(int*) p;
-    if ((int) keys != 0)
+    uint keys = *(uint*) p;
+    if (keys != 0U)
     {
       Module1.free((void*) keys);
       *(int*) p = 0;
     }
-    uint values = (uint) *(int*) ((IntPtr) p + 4);
-    if ((int) values != 0)
+    uint values = *(uint*) ((IntPtr) p + 4);
+    if (values != 0U)
     {
       Module1.free((void*) values);
       *(int*) ((IntPtr) p + 4) = 0;
@@ -2525,7 +2520,7 @@ internal partial class Module1
   {
     // The destination size is in characters and the source byte count includes the terminator. The
     // result is true only on a successful copy.
-    return (int) (byte) (0 == Module1.memcpy_s((void*) dest, maxSize << 1, (void*) src, (uint) (Module1.lstrlenW(src) * 2 + 2)) ? 1 : 0) != 0;
+    return 0 == Module1.memcpy_s(dest, maxSize << 1, src, (uint) (Module1.lstrlenW(src) * 2 + 2));
   }
 
   internal static unsafe void ReleaseHeldWideBuffer(ATL.HeldWideBuffer* p)
@@ -2618,17 +2613,14 @@ internal partial class Module1
     *(int*) ((IntPtr) p + 4) = nInitial;
     void* pointer;
     if ((ulong) nInitial <= (ulong) uint.MaxValue)
-    {
-      uint cb = (uint) nInitial;
-      pointer = Module1.CoTaskMemAlloc(cb);
-    }
+      pointer = Module1.CoTaskMemAlloc((uint) nInitial);
     else
-      pointer = (void*) 0;
+      pointer = null;
     *(IntPtr*) ((IntPtr) p + 8) = (IntPtr) pointer;
     // The first byte is set to zero, so a fresh buffer reads as an empty string. A failed
     // allocation leaves the pointer null.
     if (pointer != null)
-      *(sbyte*) pointer = (sbyte) 0;
+      *(sbyte*) pointer = 0;
     return p;
   }
 
@@ -2640,22 +2632,22 @@ internal partial class Module1
   internal static unsafe sbyte* FindCharacter(sbyte* lpsz, sbyte ch)
   {
     if (lpsz == null)
-      return (sbyte*) 0;
-    int current = (int) *lpsz;
-    sbyte* found = (sbyte*) 0;
+      return null;
+    int current = *lpsz;
+    sbyte* found = null;
     if (current != 0)
     {
       do
       {
         // The first match is returned. Stepping with CharNextA skips trail bytes, and null is
         // returned when no match is found.
-        if (current == (int) ch)
+        if (current == ch)
         {
           found = lpsz;
           break;
         }
         lpsz = Module1.CharNextA(lpsz);
-        current = (int) *lpsz;
+        current = *lpsz;
       }
       while (current != 0);
     }
@@ -2670,7 +2662,7 @@ internal partial class Module1
     if (size <= (ulong) uint.MaxValue)
       cb = (uint) size;
     else
-      return (void*) 0;
+      return null;
     return Module1.CoTaskMemRealloc(pvMemory, cb);
   }
 
@@ -2690,8 +2682,7 @@ internal partial class Module1
   {
     uint nBytes = 0;
     ulong product = (ulong) nElements;
-    uint tMaxElements = 4294967295;
-    if (product <= tMaxElements)
+    if (product <= uint.MaxValue)
       nBytes = (uint) product;
     else
       Module1.AtlThrow(-2147024809);
@@ -2727,8 +2718,7 @@ internal partial class Module1
   {
     uint nBytes = 0;
     ulong product = (ulong) nElements;
-    uint tMaxElements = 4294967295;
-    if (product <= tMaxElements)
+    if (product <= uint.MaxValue)
       nBytes = (uint) product;
     else
       Module1.AtlThrow(-2147024809);
@@ -2752,7 +2742,7 @@ internal partial class Module1
   {
     // This is the same hex-digit mapping as above, without the machine argument. Non-hex
     // characters give 0.
-    int digit = (int) ch - 48;
+    int digit = ch - 48;
     switch (digit)
     {
       case 0:
@@ -2772,14 +2762,14 @@ internal partial class Module1
       case 20:
       case 21:
       case 22:
-        return (byte) ((int) ch - 55);
+        return (byte) (ch - 55);
       case 49:
       case 50:
       case 51:
       case 52:
       case 53:
       case 54:
-        return (byte) ((int) ch - 87);
+        return (byte) (ch - 87);
       default:
         return 0;
     }
@@ -2787,7 +2777,7 @@ internal partial class Module1
 
   internal static unsafe void RegisterAtexitCallback()
   {
-    Module1._atexit_m((delegate*<void>) &Module1.TermInfoFileModuleAtExit);
+    Module1._atexit_m(&Module1.TermInfoFileModuleAtExit);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -2806,14 +2796,14 @@ internal partial class Module1
   {
     // The dummy object only keeps the call from being optimized away, and it always reports
     // success.
-    GC.KeepAlive((object) int.MaxValue);
+    GC.KeepAlive(int.MaxValue);
     return 0;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool DefaultDomainNeedsInitialization()
   {
-    return Module1.HasPerProcessInitializers() && !Module1.initializedPerProcess || Module1.HasNativeInitializers() && !Module1.initializedNative && (int) Module1.__native_startup_state == 0;
+    return Module1.HasPerProcessInitializers() && !Module1.initializedPerProcess || Module1.HasNativeInitializers() && !Module1.initializedNative && Module1.__native_startup_state == __enative_startup_state.uninitialized;
   }
 
   internal static void ResetAppDomainRegistered()
@@ -2966,7 +2956,7 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe gcroot* AllocHandle(gcroot* p)
   {
-    *(int*) p = ((IntPtr) GCHandle.Alloc((object) null)).ToInt32();
+    *(int*) p = ((IntPtr) GCHandle.Alloc(null)).ToInt32();
     return p;
   }
 
@@ -2981,7 +2971,7 @@ internal partial class Module1
   internal static unsafe gcroot* SetHandleTarget(gcroot* p, string message)
   {
     GCHandle handle = (GCHandle) new IntPtr(*(int*) p);
-    handle.Target = (object) message;
+    handle.Target = message;
     return p;
   }
 
@@ -2992,7 +2982,7 @@ internal partial class Module1
 
   internal static unsafe void RegisterAppDomainAtexit()
   {
-    Module1._atexit_m_appdomain((delegate*<void>) &Module1.FreeLanguageHandle);
+    Module1._atexit_m_appdomain(&Module1.FreeLanguageHandle);
   }
 
   [DebuggerStepThrough]
@@ -3007,10 +2997,9 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe int _initatexit_m()
   {
-    bool flag = true;
     int result = 0;
     // The list is set up only if atexit initialization succeeds. Otherwise 0 is returned.
-    if (Module1.EnsureAtexitInitialized() == flag)
+    if (Module1.EnsureAtexitInitialized())
     {
       // 128 bytes hold 32 four-byte function pointers, so the list size is 32. Begin and end start
       // equal, meaning the list is empty.
@@ -3040,11 +3029,11 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe ValueType GetHandleValue(CrtImplementationDetails.GCHandleSlot* p)
   {
-    uint handle = (uint) *(int*) p;
+    uint handle = *(uint*) p;
     // A zero value means no handle, and null is returned.
     if (handle != 0U)
-      return (ValueType) GCHandle.FromIntPtr(new IntPtr((long) handle));
-    return (ValueType) null;
+      return GCHandle.FromIntPtr(new IntPtr((long) handle));
+    return null;
   }
 
   [DebuggerStepThrough]
