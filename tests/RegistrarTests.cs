@@ -14,7 +14,7 @@ public unsafe class RegistrarTests
   {
     ATL.CRegKey key;
     uint disposition;
-    Assert.Equal(0, Module1.RegCreateKeyExA((HKEY__*) 0x80000001, A("Software\\Issue5\\" + name), 0, null, 0, 0, null, (HKEY__**) &key, &disposition));
+    Assert.Equal(0, Module1.RegCreateKeyExA((HKEY__*) 0x80000001, A("Software\\RegistrarTests\\" + name), 0, null, 0, 0, null, (HKEY__**) &key, &disposition));
     return key;
   }
 
