@@ -36,107 +36,107 @@ internal partial class Module1
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.@string* NarrowStringConstruct(std.@string* param0, std.@string* param1);
+  public static extern unsafe std.@string* NarrowStringConstruct(std.@string* self, std.@string* other);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.@string* NarrowStringConstruct(std.@string* param0, sbyte* param1);
+  public static extern unsafe std.@string* NarrowStringConstruct(std.@string* self, sbyte* chars);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void NarrowStringDestroy(std.@string* param0);
+  public static extern unsafe void NarrowStringDestroy(std.@string* self);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe sbyte* NarrowStringCStr(std.@string* param0);
+  public static extern unsafe sbyte* NarrowStringCStr(std.@string* self);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.wstring* WideStringConstruct(std.wstring* param0);
+  public static extern unsafe std.wstring* WideStringConstruct(std.wstring* self);
 
   [DllImport("winstub", EntryPoint = "WideStringCopyConstruct", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.wstring* WideStringConstruct(std.wstring* param0, std.wstring* param1);
+  public static extern unsafe std.wstring* WideStringConstruct(std.wstring* self, std.wstring* other);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void WideStringDestroy(std.wstring* param0);
+  public static extern unsafe void WideStringDestroy(std.wstring* self);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.wstring* WideStringAssign(std.wstring* param0, std.wstring* param1);
+  public static extern unsafe std.wstring* WideStringAssign(std.wstring* self, std.wstring* other);
 
   [DllImport("winstub", EntryPoint = "WideStringAssignChars", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.wstring* WideStringAssign(std.wstring* param0, char* param1);
+  public static extern unsafe std.wstring* WideStringAssign(std.wstring* self, char* chars);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.wstring* WideStringAppend(std.wstring* param0, [MarshalAs(UnmanagedType.U2)] char param1);
+  public static extern unsafe std.wstring* WideStringAppend(std.wstring* self, [MarshalAs(UnmanagedType.U2)] char ch);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe char* WideStringCStr(std.wstring* param0);
+  public static extern unsafe char* WideStringCStr(std.wstring* self);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void WideStringSwap(std.wstring* param0, std.wstring* param1);
+  public static extern unsafe void WideStringSwap(std.wstring* self, std.wstring* other);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe sbyte* CharNextA(sbyte* param0);
+  public static extern unsafe sbyte* CharNextA(sbyte* lpsz);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* param0);
+  public static extern unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* lpCriticalSection);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int InterlockedDecrement(int* param0);
+  public static extern unsafe int InterlockedDecrement(int* lpAddend);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int InterlockedIncrement(int* param0);
+  public static extern unsafe int InterlockedIncrement(int* lpAddend);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* param0);
+  public static extern unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* lpCriticalSection);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* param0);
+  public static extern unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* lpCriticalSection);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe uint GetModuleFileNameA(HINSTANCE__* param0, sbyte* param1, uint param2);
+  public static extern unsafe uint GetModuleFileNameA(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int lstrlenA(sbyte* param0);
+  public static extern unsafe int lstrlenA(sbyte* lpString);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int MultiByteToWideChar(uint param0, uint param1, sbyte* param2, int param3, char* param4, int param5);
+  public static extern unsafe int MultiByteToWideChar(uint codePage, uint dwFlags, sbyte* lpMultiByteStr, int cbMultiByte, char* lpWideCharStr, int cchWideChar);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -146,53 +146,53 @@ internal partial class Module1
   [DllImport("libc", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* malloc(uint param0);
+  public static extern unsafe void* malloc(uint size);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int LoadTypeLib(char* param0, ITypeLib** param1);
+  public static extern unsafe int LoadTypeLib(char* szFile, ITypeLib** pptlib);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int LoadRegTypeLib(_GUID* param0, ushort param1, ushort param2, uint param3, ITypeLib** param4);
+  public static extern unsafe int LoadRegTypeLib(_GUID* rguid, ushort wVerMajor, ushort wVerMinor, uint lcid, ITypeLib** pptlib);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void SysFreeString(char* param0);
+  public static extern unsafe void SysFreeString(char* bstrString);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe uint SysStringLen(char* param0);
+  public static extern unsafe uint SysStringLen(char* pbstr);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int lstrlenW(char* param0);
+  public static extern unsafe int lstrlenW(char* lpString);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* _recalloc(void* param0, uint param1, uint param2);
+  public static extern unsafe void* _recalloc(void* memblock, uint num, uint size);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void RaiseException(uint param0, uint param1, uint param2, uint* param3);
+  public static extern unsafe void RaiseException(uint dwExceptionCode, uint dwExceptionFlags, uint nNumberOfArguments, uint* lpArguments);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe char* SysAllocString(char* param0);
+  public static extern unsafe char* SysAllocString(char* psz);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void DeleteCriticalSection(
-    _RTL_CRITICAL_SECTION* param0);
+    _RTL_CRITICAL_SECTION* lpCriticalSection);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -202,171 +202,171 @@ internal partial class Module1
   [DllImport("libc", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* calloc(uint param0, uint param1);
+  public static extern unsafe void* calloc(uint num, uint size);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int WideCharToMultiByte(
-    uint param0,
-    uint param1,
-    char* param2,
-    int param3,
-    sbyte* param4,
-    int param5,
-    sbyte* param6,
-    int* param7);
+    uint codePage,
+    uint dwFlags,
+    char* lpWideCharStr,
+    int cchWideChar,
+    sbyte* lpMultiByteStr,
+    int cbMultiByte,
+    sbyte* lpDefaultChar,
+    int* lpUsedDefaultChar);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegOpenKeyExA(
-    HKEY__* param0,
-    sbyte* param1,
-    uint param2,
-    uint param3,
-    HKEY__** param4);
+    HKEY__* hKey,
+    sbyte* lpSubKey,
+    uint ulOptions,
+    uint samDesired,
+    HKEY__** phkResult);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int RegCloseKey(HKEY__* param0);
+  public static extern unsafe int RegCloseKey(HKEY__* hKey);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegCreateKeyExA(
-    HKEY__* param0,
-    sbyte* param1,
-    uint param2,
-    sbyte* param3,
-    uint param4,
-    uint param5,
-    _SECURITY_ATTRIBUTES* param6,
-    HKEY__** param7,
-    uint* param8);
+    HKEY__* hKey,
+    sbyte* lpSubKey,
+    uint reserved,
+    sbyte* lpClass,
+    uint dwOptions,
+    uint samDesired,
+    _SECURITY_ATTRIBUTES* lpSecurityAttributes,
+    HKEY__** phkResult,
+    uint* lpdwDisposition);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegEnumKeyExA(
-    HKEY__* param0,
-    uint param1,
-    sbyte* param2,
-    uint* param3,
-    uint* param4,
-    sbyte* param5,
-    uint* param6,
-    _FILETIME* param7);
+    HKEY__* hKey,
+    uint dwIndex,
+    sbyte* lpName,
+    uint* lpcchName,
+    uint* lpReserved,
+    sbyte* lpClass,
+    uint* lpcchClass,
+    _FILETIME* lpftLastWriteTime);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int RegDeleteKeyA(HKEY__* param0, sbyte* param1);
+  public static extern unsafe int RegDeleteKeyA(HKEY__* hKey, sbyte* lpSubKey);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegSetValueExA(
-    HKEY__* param0,
-    sbyte* param1,
-    uint param2,
-    uint param3,
-    byte* param4,
-    uint param5);
+    HKEY__* hKey,
+    sbyte* lpValueName,
+    uint reserved,
+    uint dwType,
+    byte* lpData,
+    uint cbData);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern int IsDBCSLeadByte(byte param0);
+  public static extern int IsDBCSLeadByte(byte testChar);
 
   [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe HINSTANCE__* GetResourceInstanceAt(ATL.CAtlBaseModule* param0, int param1);
+  public static extern unsafe HINSTANCE__* GetResourceInstanceAt(ATL.CAtlBaseModule* self, int i);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe HRSRC__* FindResourceExA(
-    HINSTANCE__* param0,
-    sbyte* param1,
-    sbyte* param2,
-    ushort param3);
+    HINSTANCE__* hModule,
+    sbyte* lpType,
+    sbyte* lpName,
+    ushort wLanguage);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* LoadResource(HINSTANCE__* param0, HRSRC__* param1);
+  public static extern unsafe void* LoadResource(HINSTANCE__* hModule, HRSRC__* hResInfo);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* LockResource(void* param0);
+  public static extern unsafe void* LockResource(void* hResData);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe uint SizeofResource(
-    HINSTANCE__* param0,
-    HRSRC__* param1);
+    HINSTANCE__* hModule,
+    HRSRC__* hResInfo);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe HRSRC__* FindResourceA(
-    HINSTANCE__* param0,
-    sbyte* param1,
-    sbyte* param2);
+    HINSTANCE__* hModule,
+    sbyte* lpName,
+    sbyte* lpType);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int VarUI4FromStr(char* param0, uint param1, uint param2, uint* param3);
+  public static extern unsafe int VarUI4FromStr(char* strIn, uint lcid, uint dwFlags, uint* pulOut);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int _mbsnbcpy_s(byte* param0, uint param1, byte* param2, uint param3);
+  public static extern unsafe int _mbsnbcpy_s(byte* strDest, uint sizeInBytes, byte* strSource, uint count);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int lstrcmpiA(sbyte* param0, sbyte* param1);
+  public static extern unsafe int lstrcmpiA(sbyte* lpString1, sbyte* lpString2);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int strcpy_s(sbyte* param0, uint param1, sbyte* param2);
+  public static extern unsafe int strcpy_s(sbyte* dest, uint dest_size, sbyte* src);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe HINSTANCE__* GetModuleHandleA(sbyte* param0);
+  public static extern unsafe HINSTANCE__* GetModuleHandleA(sbyte* lpModuleName);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int StringFromCLSID(_GUID* param0, char** param1);
+  public static extern unsafe int StringFromCLSID(_GUID* rclsid, char** lplpsz);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void CoTaskMemFree(void* param0);
+  public static extern unsafe void CoTaskMemFree(void* pv);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe uint SHGetFileInfoA(
-    sbyte* param0,
-    uint param1,
-    _SHFILEINFOA* param2,
-    uint param3,
-    uint param4);
+    sbyte* pszPath,
+    uint dwFileAttributes,
+    _SHFILEINFOA* psfi,
+    uint cbFileInfo,
+    uint uFlags);
 
   [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
   [SuppressUnmanagedCodeSecurity]
   public static extern void SetNativeFlag(
-    [MarshalAs(UnmanagedType.U1)] bool param0);
+    [MarshalAs(UnmanagedType.U1)] bool value);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
@@ -375,14 +375,14 @@ internal partial class Module1
 
   [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* AllocateNative(uint param0);
+  public static extern unsafe void* AllocateNative(uint size);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void __CxxUnregisterExceptionObject(
-    void* param0,
-    int param1);
+    void* pStorage,
+    int bRethrow);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -392,143 +392,143 @@ internal partial class Module1
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int __CxxDetectRethrow(void* param0);
+  public static extern unsafe int __CxxDetectRethrow(void* pExcept);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int __CxxRegisterExceptionObject(void* param0, void* param1);
+  public static extern unsafe int __CxxRegisterExceptionObject(void* pExcept, void* pStorage);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int __CxxExceptionFilter(
-    void* param0,
-    void* param1,
-    int param2,
-    void* param3);
+    void* pExcept,
+    void* pType,
+    int adjectives,
+    void* ppBuildCatchObject);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* @new(uint param0);
+  public static extern unsafe void* @new(uint size);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.exception* ExceptionConstruct(
-    std.exception* param0,
-    std.exception* param1);
+    std.exception* self,
+    std.exception* other);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void _CxxThrowException(void* param0, _s__ThrowInfo* param1);
+  public static extern unsafe void _CxxThrowException(void* pExceptionObject, _s__ThrowInfo* pThrowInfo);
 
   [DllImport("libc", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void free(void* param0);
+  public static extern unsafe void free(void* memblock);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.exception* ExceptionConstruct(std.exception* param0);
+  public static extern unsafe std.exception* ExceptionConstruct(std.exception* self);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int memcpy_s(
-    void* param0,
-    uint param1,
-    void* param2,
-    uint param3);
+    void* dest,
+    uint destSize,
+    void* src,
+    uint count);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void ReleaseNative(void* param0);
+  public static extern unsafe void ReleaseNative(void* memory);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void delete(void* param0);
+  public static extern unsafe void delete(void* memory);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
-  public static extern unsafe void ExceptionDestroy(std.exception* param0);
+  public static extern unsafe void ExceptionDestroy(std.exception* self);
 
   [DllImport("winstub", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.exception* ExceptionConstruct(std.exception* param0, sbyte** param1);
+  public static extern unsafe std.exception* ExceptionConstruct(std.exception* self, sbyte** message);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int CoCreateInstance(
-    _GUID* param0,
-    IUnknown* param1,
-    uint param2,
-    _GUID* param3,
-    void** param4);
+    _GUID* rclsid,
+    IUnknown* pUnkOuter,
+    uint dwClsContext,
+    _GUID* riid,
+    void** ppv);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int StringFromGUID2(_GUID* param0, char* param1, int param2);
+  public static extern unsafe int StringFromGUID2(_GUID* rguid, char* lpsz, int cchMax);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int strcat_s(sbyte* param0, uint param1, sbyte* param2);
+  public static extern unsafe int strcat_s(sbyte* strDestination, uint numberOfElements, sbyte* strSource);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int RegQueryInfoKeyA(
-    HKEY__* param0,
-    sbyte* param1,
-    uint* param2,
-    uint* param3,
-    uint* param4,
-    uint* param5,
-    uint* param6,
-    uint* param7,
-    uint* param8,
-    uint* param9,
-    uint* param10,
-    _FILETIME* param11);
+    HKEY__* hKey,
+    sbyte* lpClass,
+    uint* lpcchClass,
+    uint* lpReserved,
+    uint* lpcSubKeys,
+    uint* lpcbMaxSubKeyLen,
+    uint* lpcbMaxClassLen,
+    uint* lpcValues,
+    uint* lpcbMaxValueNameLen,
+    uint* lpcbMaxValueLen,
+    uint* lpcbSecurityDescriptor,
+    _FILETIME* lpftLastWriteTime);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int UnRegisterTypeLib(
-    _GUID* param0,
-    ushort param1,
-    ushort param2,
-    uint param3,
-    int param4);
+    _GUID* libID,
+    ushort wVerMajor,
+    ushort wVerMinor,
+    uint lcid,
+    int syskind);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int wcsncpy_s(
-    char* param0,
-    uint param1,
-    char* param2,
-    uint param3);
+    char* strDest,
+    uint numberOfElements,
+    char* strSource,
+    uint count);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int RegisterTypeLib(ITypeLib* param0, char* param1, char* param2);
+  public static extern unsafe int RegisterTypeLib(ITypeLib* ptlib, char* szFullPath, char* szHelpDir);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
-  public static extern int SetThreadLocale(uint param0);
+  public static extern int SetThreadLocale(uint locale);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -539,29 +539,29 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   public static extern unsafe HINSTANCE__* LoadLibraryExA(
-    sbyte* param0,
-    void* param1,
-    uint param2);
+    sbyte* lpLibFileName,
+    void* hFile,
+    uint dwFlags);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
-  public static extern unsafe void* CoTaskMemAlloc(uint param0);
+  public static extern unsafe void* CoTaskMemAlloc(uint cb);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* CoTaskMemRealloc(void* param0, uint param1);
+  public static extern unsafe void* CoTaskMemRealloc(void* pv, uint cb);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int RegDeleteValueA(HKEY__* param0, sbyte* param1);
+  public static extern unsafe int RegDeleteValueA(HKEY__* hKey, sbyte* lpValueName);
 
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int FreeLibrary(HINSTANCE__* param0);
+  public static extern unsafe int FreeLibrary(HINSTANCE__* hLibModule);
 
   [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
   [SuppressUnmanagedCodeSecurity]
@@ -570,7 +570,7 @@ internal partial class Module1
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
-  public static extern void _amsg_exit(int param0);
+  public static extern void _amsg_exit(int rterrnum);
 
   [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
   [SuppressUnmanagedCodeSecurity]
@@ -579,19 +579,19 @@ internal partial class Module1
   [DllImport("winstub", CallingConvention = CallingConvention.StdCall, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern void Sleep(uint param0);
+  public static extern void Sleep(uint dwMilliseconds);
 
   [SuppressUnmanagedCodeSecurity]
-  public static void ThrowModuleLoadException(string param0, Exception param1)
+  public static void ThrowModuleLoadException(string message, Exception innerException)
   {
-    throw new Exception(param0, param1);
+    throw new Exception(message, innerException);
   }
 
   [SuppressUnmanagedCodeSecurity]
   public static void ThrowModuleLoadException(
-    string param0)
+    string message)
   {
-    throw new Exception(param0);
+    throw new Exception(message);
   }
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
@@ -600,16 +600,16 @@ internal partial class Module1
   public static extern void NativeCleanup();
 
   [SuppressUnmanagedCodeSecurity]
-  public static void ThrowUnloadException(Exception param0, Exception param1)
+  public static void ThrowUnloadException(Exception innerException, Exception nestedException)
   {
-    throw new AggregateException(param0, param1);
+    throw new AggregateException(innerException, nestedException);
   }
 
   [SuppressUnmanagedCodeSecurity]
-  public static void RegisterUnloadHandler(EventHandler param0)
+  public static void RegisterUnloadHandler(EventHandler handler)
   {
-    AppDomain.CurrentDomain.DomainUnload += param0;
-    AppDomain.CurrentDomain.ProcessExit += param0;
+    AppDomain.CurrentDomain.DomainUnload += handler;
+    AppDomain.CurrentDomain.ProcessExit += handler;
   }
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
@@ -620,7 +620,7 @@ internal partial class Module1
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* param0);
+  public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* pExPtrs);
 
   [DllImport("winstub", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
