@@ -1054,7 +1054,7 @@ internal partial class Module1
   /// This only releases storage. The element count argument is ignored, and the elements must
   /// already be destroyed.
   /// </summary>
-  internal static unsafe void DeallocateWideStrings(std.allocator<std.wstring>* p, std.wstring* _Ptr, uint __unnamed001)
+  internal static unsafe void DeallocateWideStrings(std.allocator<std.wstring>* p, std.wstring* _Ptr, uint count)
   {
     Module1.delete(_Ptr);
   }
@@ -1074,7 +1074,7 @@ internal partial class Module1
   internal static unsafe void DeallocateFuncInfos(
     std.allocator<CATLMTParserInfoFile.sFuncInfo>* p,
     CATLMTParserInfoFile.sFuncInfo* _Ptr,
-    uint __unnamed001)
+    uint count)
   {
     Module1.delete(_Ptr);
   }
@@ -1087,7 +1087,7 @@ internal partial class Module1
     Module1.DestroyOpInfos((uint) _First, (uint) _Last, (std.allocator<CATLMTParserInfoFile.sOpInfo>*) p, new std._Nonscalar_ptr_iterator_tag());
   }
 
-  internal static unsafe void DeallocateOpInfos(std.allocator<CATLMTParserInfoFile.sOpInfo>* p, CATLMTParserInfoFile.sOpInfo* _Ptr, uint __unnamed001)
+  internal static unsafe void DeallocateOpInfos(std.allocator<CATLMTParserInfoFile.sOpInfo>* p, CATLMTParserInfoFile.sOpInfo* _Ptr, uint count)
   {
     Module1.delete(_Ptr);
   }
@@ -1107,7 +1107,7 @@ internal partial class Module1
   internal static unsafe void DeallocateConstInfos(
     std.allocator<CATLMTParserInfoFile.sConstInfo>* p,
     CATLMTParserInfoFile.sConstInfo* _Ptr,
-    uint __unnamed001)
+    uint count)
   {
     Module1.delete(_Ptr);
   }
@@ -1121,7 +1121,7 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void DeallocateVarInfos(std.allocator<CATLMTParserInfoFile.sVarInfo>* p, CATLMTParserInfoFile.sVarInfo* _Ptr, uint __unnamed001)
+  internal static unsafe void DeallocateVarInfos(std.allocator<CATLMTParserInfoFile.sVarInfo>* p, CATLMTParserInfoFile.sVarInfo* _Ptr, uint count)
   {
     Module1.delete(_Ptr);
   }
@@ -1141,7 +1141,7 @@ internal partial class Module1
   internal static unsafe void DeallocateExcepInfos(
     std.allocator<CATLMTParserInfoFile.sExcepInfo>* p,
     CATLMTParserInfoFile.sExcepInfo* _Ptr,
-    uint __unnamed001)
+    uint count)
   {
     Module1.delete(_Ptr);
   }
@@ -1245,9 +1245,9 @@ internal partial class Module1
     CATLMTParserInfoFile.sConstInfo* _First,
     CATLMTParserInfoFile.sConstInfo* _Last,
     CATLMTParserInfoFile.sConstInfo* _Dest,
-    std.random_access_iterator_tag __unnamed003,
-    std._Nonscalar_ptr_iterator_tag __unnamed004,
-    std._Range_checked_iterator_tag __unnamed005)
+    std.random_access_iterator_tag category,
+    std._Nonscalar_ptr_iterator_tag nonscalar,
+    std._Range_checked_iterator_tag rangeChecked)
   {
     // The returned pointer is _Dest advanced by the whole source span. For example, four constants
     // (224 bytes) give _Dest + 224.
@@ -1275,9 +1275,9 @@ internal partial class Module1
     CATLMTParserInfoFile.sVarInfo* _First,
     CATLMTParserInfoFile.sVarInfo* _Last,
     CATLMTParserInfoFile.sVarInfo* _Dest,
-    std.random_access_iterator_tag __unnamed003,
-    std._Nonscalar_ptr_iterator_tag __unnamed004,
-    std._Range_checked_iterator_tag __unnamed005)
+    std.random_access_iterator_tag category,
+    std._Nonscalar_ptr_iterator_tag nonscalar,
+    std._Range_checked_iterator_tag rangeChecked)
   {
     CATLMTParserInfoFile.sVarInfo* result = (CATLMTParserInfoFile.sVarInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
     if (_First != _Last)
@@ -1299,9 +1299,9 @@ internal partial class Module1
     CATLMTParserInfoFile.sExcepInfo* _First,
     CATLMTParserInfoFile.sExcepInfo* _Last,
     CATLMTParserInfoFile.sExcepInfo* _Dest,
-    std.random_access_iterator_tag __unnamed003,
-    std._Nonscalar_ptr_iterator_tag __unnamed004,
-    std._Range_checked_iterator_tag __unnamed005)
+    std.random_access_iterator_tag category,
+    std._Nonscalar_ptr_iterator_tag nonscalar,
+    std._Range_checked_iterator_tag rangeChecked)
   {
     CATLMTParserInfoFile.sExcepInfo* result = (CATLMTParserInfoFile.sExcepInfo*) ((byte*) _Dest + (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
     if (_First != _Last)
@@ -1434,9 +1434,9 @@ internal partial class Module1
     CATLMTParserInfoFile.sFuncInfo* _First,
     CATLMTParserInfoFile.sFuncInfo* _Last,
     CATLMTParserInfoFile.sFuncInfo* _Dest,
-    std.forward_iterator_tag __unnamed003,
-    std._Nonscalar_ptr_iterator_tag __unnamed004,
-    std._Range_checked_iterator_tag __unnamed005)
+    std.forward_iterator_tag category,
+    std._Nonscalar_ptr_iterator_tag nonscalar,
+    std._Range_checked_iterator_tag rangeChecked)
   {
     // This copies forward entry by entry and returns the position one past the last written
     // destination.
@@ -1461,9 +1461,9 @@ internal partial class Module1
     CATLMTParserInfoFile.sOpInfo* _First,
     CATLMTParserInfoFile.sOpInfo* _Last,
     CATLMTParserInfoFile.sOpInfo* _Dest,
-    std.forward_iterator_tag __unnamed003,
-    std._Nonscalar_ptr_iterator_tag __unnamed004,
-    std._Range_checked_iterator_tag __unnamed005)
+    std.forward_iterator_tag category,
+    std._Nonscalar_ptr_iterator_tag nonscalar,
+    std._Range_checked_iterator_tag rangeChecked)
   {
     if (_First != _Last)
     {
@@ -1485,9 +1485,9 @@ internal partial class Module1
     CATLMTParserInfoFile.sConstInfo* _First,
     CATLMTParserInfoFile.sConstInfo* _Last,
     CATLMTParserInfoFile.sConstInfo* _Dest,
-    std.random_access_iterator_tag __unnamed003,
-    std._Nonscalar_ptr_iterator_tag __unnamed004,
-    std._Range_checked_iterator_tag __unnamed005)
+    std.random_access_iterator_tag category,
+    std._Nonscalar_ptr_iterator_tag nonscalar,
+    std._Range_checked_iterator_tag rangeChecked)
   {
     // The returned pointer is the start of the destination block, which is _Dest minus the span.
     CATLMTParserInfoFile.sConstInfo* result = (CATLMTParserInfoFile.sConstInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
@@ -1513,9 +1513,9 @@ internal partial class Module1
     CATLMTParserInfoFile.sVarInfo* _First,
     CATLMTParserInfoFile.sVarInfo* _Last,
     CATLMTParserInfoFile.sVarInfo* _Dest,
-    std.random_access_iterator_tag __unnamed003,
-    std._Nonscalar_ptr_iterator_tag __unnamed004,
-    std._Range_checked_iterator_tag __unnamed005)
+    std.random_access_iterator_tag category,
+    std._Nonscalar_ptr_iterator_tag nonscalar,
+    std._Range_checked_iterator_tag rangeChecked)
   {
     CATLMTParserInfoFile.sVarInfo* result = (CATLMTParserInfoFile.sVarInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
     CATLMTParserInfoFile.sVarInfo* source = _Last;
@@ -1538,9 +1538,9 @@ internal partial class Module1
     CATLMTParserInfoFile.sExcepInfo* _First,
     CATLMTParserInfoFile.sExcepInfo* _Last,
     CATLMTParserInfoFile.sExcepInfo* _Dest,
-    std.random_access_iterator_tag __unnamed003,
-    std._Nonscalar_ptr_iterator_tag __unnamed004,
-    std._Range_checked_iterator_tag __unnamed005)
+    std.random_access_iterator_tag category,
+    std._Nonscalar_ptr_iterator_tag nonscalar,
+    std._Range_checked_iterator_tag rangeChecked)
   {
     CATLMTParserInfoFile.sExcepInfo* result = (CATLMTParserInfoFile.sExcepInfo*) ((byte*) _Dest - (int) ((byte*) _Last - (byte*) _First) / 56 * 56);
     CATLMTParserInfoFile.sExcepInfo* source = _Last;
@@ -1563,9 +1563,9 @@ internal partial class Module1
     CATLMTParserInfoFile.sFuncInfo* _First,
     CATLMTParserInfoFile.sFuncInfo* _Last,
     CATLMTParserInfoFile.sFuncInfo* _Dest,
-    std.forward_iterator_tag __unnamed003,
-    std._Nonscalar_ptr_iterator_tag __unnamed004,
-    std._Range_checked_iterator_tag __unnamed005)
+    std.forward_iterator_tag category,
+    std._Nonscalar_ptr_iterator_tag nonscalar,
+    std._Range_checked_iterator_tag rangeChecked)
   {
     if (_First != _Last)
     {
@@ -1590,9 +1590,9 @@ internal partial class Module1
     CATLMTParserInfoFile.sOpInfo* _First,
     CATLMTParserInfoFile.sOpInfo* _Last,
     CATLMTParserInfoFile.sOpInfo* _Dest,
-    std.forward_iterator_tag __unnamed003,
-    std._Nonscalar_ptr_iterator_tag __unnamed004,
-    std._Range_checked_iterator_tag __unnamed005)
+    std.forward_iterator_tag category,
+    std._Nonscalar_ptr_iterator_tag nonscalar,
+    std._Range_checked_iterator_tag rangeChecked)
   {
     if (_First != _Last)
     {
@@ -2475,7 +2475,7 @@ internal partial class Module1
     return (uint) (directoryEnd - lpszPathName);
   }
 
-  internal static unsafe int RegObjectQueryInterface(ATL.CRegObject* p, _GUID* _t, void** _0)
+  internal static unsafe int RegObjectQueryInterface(ATL.CRegObject* p, _GUID* riid, void** ppvObject)
   {
     // Always returns E_NOTIMPL; this object hands out no interfaces.
     return -2147467263;
