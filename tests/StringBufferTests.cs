@@ -56,32 +56,32 @@ public unsafe class StringBufferTests
   [Fact]
   public void TemporaryBuffersUseTheirInlineStorageUpToItsSizeAndTheHeapBeyond()
   {
-    ATL.CTempBuffer1024<sbyte> dm;
-    ATL.CTempBuffer1024<byte> dr;
-    ATL.CTempBuffer256<sbyte> eu;
-    ATL.CTempBuffer256<byte> ev;
+    ATL.CTempBuffer1024<sbyte> tempChars;
+    ATL.CTempBuffer1024<byte> tempBytes;
+    ATL.CTempBuffer256<sbyte> smallChars;
+    ATL.CTempBuffer256<byte> smallBytes;
     byte* p;
     foreach (uint n in new[] { 1024U, 1025U })
     {
-      p = (byte*) Module1.AllocateTempCharBuffer(&dm, n);
-      Assert.Equal(n <= 1024, p == (byte*) &dm + 4);
+      p = (byte*) Module1.AllocateTempCharBuffer(&tempChars, n);
+      Assert.Equal(n <= 1024, p == (byte*) &tempChars + 4);
       p[n - 1] = 1;
-      Module1.DestroyTempCharBuffer(&dm);
-      p = Module1.AllocateTempByteBuffer(&dr, n);
-      Assert.Equal(n <= 1024, p == (byte*) &dr + 4);
+      Module1.DestroyTempCharBuffer(&tempChars);
+      p = Module1.AllocateTempByteBuffer(&tempBytes, n);
+      Assert.Equal(n <= 1024, p == (byte*) &tempBytes + 4);
       p[n - 1] = 1;
-      Module1.DestroyTempByteBuffer(&dr);
+      Module1.DestroyTempByteBuffer(&tempBytes);
     }
     foreach (uint n in new[] { 256U, 257U })
     {
-      p = (byte*) Module1.AllocateSmallCharBuffer(&eu, n);
-      Assert.Equal(n <= 256, p == (byte*) &eu + 4);
+      p = (byte*) Module1.AllocateSmallCharBuffer(&smallChars, n);
+      Assert.Equal(n <= 256, p == (byte*) &smallChars + 4);
       p[n - 1] = 1;
-      Module1.DestroySmallCharBuffer(&eu);
-      p = Module1.AllocateSmallByteBuffer(&ev, n);
-      Assert.Equal(n <= 256, p == (byte*) &ev + 4);
+      Module1.DestroySmallCharBuffer(&smallChars);
+      p = Module1.AllocateSmallByteBuffer(&smallBytes, n);
+      Assert.Equal(n <= 256, p == (byte*) &smallBytes + 4);
       p[n - 1] = 1;
-      Module1.DestroySmallByteBuffer(&ev);
+      Module1.DestroySmallByteBuffer(&smallBytes);
     }
   }
 
